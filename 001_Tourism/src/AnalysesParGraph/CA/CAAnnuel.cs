@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+
+using DesignProgress;
+
+using Listes.Extraction;
+
+using RepGestionSQL;
+
+using Filters;
+
+using TemplateObjet;
+
+using VReport.Graphs.TypeDonnees;
+using VReport.Graphs;
+
+using LienSGBDM;
+using LoadResources;
+
+using Parametre;
+
+namespace AnalysesParGraph.CA
+{
+    public partial class CAAnnuel : GraphStat.FilteredStatistique
+    {
+
+        public CAAnnuel()
+        {
+            InitializeComponent();
+        }
+
+        public override void Compute()
+        {
+            base.Compute();
+
+            Traitment pop = new Traitment();
+
+            pop.TraitmentProc += getResult_TraitmentProc;
+            pop.TraitmentComplete += getResult_TraitmentComplete;
+            pop.BeginExecute(FindForm());
+        }
+
+        public SQLSelectQuery GetSqlQuery()
+        {
+
+            SQLSelectQuery query;
+            query = new SQLSelectQuery(0);
+
+            query.AddSelectField("EXTRACT(year from e.date_vte)", "SUM(d.pvt - d.remise)");
+            
+            query.FromClause = "detvte AS d LEFT JOIN article AS a ON (a.no_article = d.no_article) LEFT JOIN critmod AS c ON (c.no_critmod = a.no_critmod) LEFT JOIN modele AS m ON (m.no_modele = c.no_modele) LEFT JOIN ligvte AS l ON (d.no_ligvte = l.no_ligvte) LEFT JOIN entvte AS e ON (l.no_entvte = e.no_entvte)";
+
+            frontEndFilterComponent1.FilterQuery(query.Query);
+            query.WhereClause = frontEndFilterComponent1.SQLFilter;
+
+            query.WhereClause += " AND e.date_vte IS NOT NULL"; // sinon plantage
+            
+            return query;
+        }
+
+        void getResult_TraitmentProc(Traitment Source, ProgressStats Stats)
+        {
+            SQLDirectReader reader = new SQLDirectReader(SGBDM.ListeConnexions, GetSqlQuery().Query);
+            reader.DatasTraitment += reader_DatasTraitment;
+
+            reader.Execute(Source);
+            Source.ContextReturnData = reader.ContextReturnData;
+        }
+
+        void reader_DatasTraitment(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
+        {
+            Dictionary<int, decimal> dict = new Dictionary<int, decimal>();
+
+            while (SqlDataResult.DataReader.Read())
+            {
+                Reader.CancelCheck();
+
+                int annee = SqlDataResult.DataReader.GetInt32(0);
+                decimal ca = SqlDataResult.DataReader.GetDecimal(1);
+
+                if (!dict.ContainsKey(annee))
+                    dict.Add(annee, 0);
+
+                dict[annee] += ca;
+            }
+
+            Reader.ContextReturnData = dict;
+        }
+
+        void getResult_TraitmentComplete(Traitment Source, Exception Error, ref bool ExceptionHandled)
+        {
+            if (Error == null)
+            {
+                Dictionary<int, decimal> dict = ((Dictionary<int, decimal>)Source.ContextReturnData);
+
+                Serie serie = new Serie(LoadPack.Translate("C.A"), "#0.00", TypeGraphSerie.Lineaire);
+
+                List<int> list = new List<int>();
+
+                foreach (int x in dict.Keys)
+                    list.Add(x);
+
+                list.Sort(this.Comparaison);
+
+                foreach (int x in list)
+                    serie.Add(LoadPack.StringFormat("{0}", x), dict[x]);
+
+                BeginGraph();
+                try
+                {
+                    this.Stat.Clear();
+                    this.Stat.Add("C.A", serie);
+                }
+                finally
+                {
+                    this.EndGraph();
+                }
+
+            }
+        }
+
+        private int Comparaison(int x, int y)
+        {
+            return x.CompareTo(y);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace AnalysesParGraph.CA
+{
+    partial class CAHebdo
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.Name = "CAHebdo";
+            this.Size = new System.Drawing.Size(1227, 531);
+            this.ResumeLayout(false);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace RenviNex.Utilitaire.IMessage
+{
+    /// <summary>
+    /// Méthode de compression pour les pièces jointes de IMessage
+    /// </summary>
+    public enum UMessageAttachmentZipMethod : int
+    {
+        /// <summary>
+        /// Aucune compression en-dessous d'un seuil de taille
+        /// </summary>
+        Auto,
+        /// <summary>
+        /// Aucune compression
+        /// </summary>
+        NoCompression,
+        /// <summary>
+        /// Standard zip
+        /// </summary>
+        Zip
+    }
+}

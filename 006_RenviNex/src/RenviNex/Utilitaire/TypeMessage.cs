@@ -1,0 +1,6 @@
+using System;
+
+namespace RenviNex.Utilitaire
+{
+    public enum TypeMessage { String, Debit, Login, Maintenance }
+}

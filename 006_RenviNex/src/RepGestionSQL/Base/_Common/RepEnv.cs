@@ -1,0 +1,7 @@
+namespace RenviNex {
+    public class RepEnv {
+        public string NoReplicateur = "";
+        public string Domain;
+        public int SecuredPort;
+    }
+}
