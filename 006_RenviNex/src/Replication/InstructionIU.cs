@@ -12,7 +12,7 @@ using System.Resources;
 using logger;
 using TemplateObjet;
 
-using NoReturns;
+using static RenviNex.Replication.NoReturns;
 using RepCommon;
 
 
@@ -83,7 +83,7 @@ namespace RenviNex.Replication
         {
         }
 
-        public InstructionIU(string table, Field[] fields)
+        public InstructionIU(string table, params Field[] fields)
        : base(table)
         {
             if (fields != null)
@@ -976,7 +976,7 @@ namespace RenviNex.Replication
         }
 
         #region virtuel
-        public virtual string SafeValue(RepEnvironment Environment, IDbConnection SqlConnection, bool Condition)
+        public virtual string SafeValue(RepEnvironment Environment, IDbConnection SqlConnection, bool Condition = false)
         {
             if (Value == null || Value == "%nil%")
             {
@@ -1001,7 +1001,7 @@ namespace RenviNex.Replication
             return string.Format("'{0}'", StringSQL.AddSlash(Value));
         }
 
-        public virtual void SafeValue(StringBuilder buffer, RepEnvironment Environment, IDbConnection SqlConnection, bool Condition)
+        public virtual void SafeValue(StringBuilder buffer, RepEnvironment Environment, IDbConnection SqlConnection, bool Condition = false)
         {
             buffer.Append(Champ);
             buffer.Append(" = ");

@@ -189,6 +189,11 @@ namespace RenviNex.Replication.Utilities
             return MinimumMap;
         }
 
+        public static RepMap MaximumOf(params RepMap[] Maps)
+        {
+            return MaximumOf((IEnumerable<RepMap>)Maps);
+        }
+
         public static RepMap MaximumOf(IEnumerable<RepMap> Maps)
         {
             RepMap MaximumMap = new RepMap();

@@ -123,7 +123,7 @@ namespace RenviNex
 
 
 				RenviNex.Replication.Instructions InstructionsToRep = new Replication.Instructions();
-				foreach (var Instruction in Instructions)
+				foreach (Replication.Instruction Instruction in Instructions)
 				{
 					InstructionsToRep.Add(Instruction);
 

@@ -5,7 +5,7 @@ using System.IO;
 using LoadResources;
 using System.Xml.Serialization;
 using RepCommon;
-using ReplicationDaemon;
+using static RenviNex.ReplicationDaemon;
 using TemplateObjet;
 
 namespace RenviNex.Replication

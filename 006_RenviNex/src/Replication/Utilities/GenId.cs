@@ -37,12 +37,12 @@ namespace RenviNex.Replication.Utilities
 
     public static class OpIdUtils
     {
-        public static Int32 NUR(UInt64 OpId)
+        public static Int32 NUR(this UInt64 OpId)
         {
             return (Int32)(OpId & 16383);
         }
 
-        public static UInt64 ID(UInt64 OpId)
+        public static UInt64 ID(this UInt64 OpId)
         {
             return OpId >> 14;
         }

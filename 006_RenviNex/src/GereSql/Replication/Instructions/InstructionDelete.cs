@@ -48,7 +48,7 @@ namespace RenviNex.Replication
                 this.TypeInstruction = RepCommon.TypeInstruction.ForceEdition;
                 if (this.Instructions.Count != 0)
                 {
-                    foreach (Instruction instruction in (InstructionBase)this.Instructions)
+                    foreach (Instruction instruction in this.Instructions)
                     {
                         instruction._WriteSql(Operation, Version, NoReturns);
                     }

@@ -92,7 +92,7 @@ namespace RenviNex.Replication
             {
                 foreach (AutoCalCul autoCalCul in this._AutoCalCuls)
                 {
-                    autoCalCul.CalCul((Instruction)this, NoReturns, Operation._EspaceOperation);
+                    autoCalCul.CalCul(this, NoReturns, Operation._EspaceOperation);
                 }
 
                 if (!this.RechercheNoInterne())
@@ -106,7 +106,7 @@ namespace RenviNex.Replication
             this.TypeInstruction = RepCommon.TypeInstruction.ForceEdition;
             if (this.Instructions.Count != 0)
             {
-                foreach (Instruction instruction in (InstructionBase)this.Instructions)
+                foreach (Instruction instruction in this.Instructions)
                 {
                     instruction._WriteSql(Operation, Version, NoReturns);
                 }

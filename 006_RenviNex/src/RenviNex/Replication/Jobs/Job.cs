@@ -322,7 +322,7 @@ namespace RenviNex.Replication
                     }
 
                     ctx.Daemon._PublishStats(StatsToUpdate);
-                    ctx.Daemon.SignalNewOperations(this.Priority, OperationWay.OuterFromParent);
+                    ctx.Daemon.SignalNewOperations(this.Priority, OperationWay.OuterFromParent, ctx.RepEnvironment.IdSlot);
                 }
                 finally
                 {
@@ -366,7 +366,7 @@ namespace RenviNex.Replication
                     }
 
                     Environment.Daemon._PublishStats(StatsToUpdate);
-                    Environment.Daemon.SignalNewOperations(this.Priority, OperationWay.Inner);
+                    Environment.Daemon.SignalNewOperations(this.Priority, OperationWay.Inner, Environment.IdSlot);
                 }
                 finally
                 {
@@ -428,7 +428,7 @@ namespace RenviNex.Replication
                         }
 
                         Environment.Daemon._PublishStats(StatsToUpdate);
-                        Environment.Daemon.SignalNewOperations(this.Priority, OperationWay.Inner);
+                        Environment.Daemon.SignalNewOperations(this.Priority, OperationWay.Inner, Environment.IdSlot);
                     }
                 }
                 finally

@@ -256,7 +256,7 @@ namespace RenviNex
         /// <returns></returns>
         public override NoReturns SendToReplicateur(RepJob Job)
         {
-            if ((Job.F & RepJob.JobFlags.Differee) != 0)
+            if ((Job.F & OperationFlag.Differed) != 0)
             {
                 Job.StoreForLater(ProgressTraitment, RepEnvironment, SqlConnection);
                 return null;

@@ -9,7 +9,7 @@ using RenviNex.Replication;
 using RepCommon;
 using RepCommon.Routing;
 using RepClient;
-using RepCommon.StringSQL;
+using static RepCommon.StringSQL;
 using TemplateObjet.ParamsControl;
 using RepClient.Api;
 using RepCommon.Ihm;

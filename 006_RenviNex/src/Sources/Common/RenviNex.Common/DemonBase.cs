@@ -578,7 +578,7 @@ namespace RenviNex
 		public RepMap LocalReplicationMap;
 		public RepMap LocalOldOpsReplicationMap;
 
-		public abstract void SendUMessage(ContexteMetier ctx, string subject, string msgBody, string[] destinataires, string targetDirectory = null, IMessage.UMessageAttachment[] Attachements = null, string expediteur = null);
+		public abstract void SendUMessage(ContexteMetier ctx, string subject, string msgBody, string[] destinataires, string targetDirectory = null, Utilitaire.IMessage.UMessageAttachment[] Attachements = null, string expediteur = null);
 		public abstract void EnqueueWork(ContexteReplicateur ctx, RepQueuedWork Work, DateTime executionDate = default(DateTime));
 		public abstract void SignalNewOperations(RepPriorities Priority, RepJob.OperationWay OpWay, int IdSlot);
 

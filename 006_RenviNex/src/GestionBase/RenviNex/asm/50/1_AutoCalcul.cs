@@ -20,7 +20,7 @@ namespace RenviNex.Replication
 
 		}
 
-		public AutoCodeBarres(string Masque,TTypeDeCode[] typeDeCode)
+		public AutoCodeBarres(string Masque,params TTypeDeCode[] typeDeCode)
 			:this()
 		{
 			_ChampAutoCalcul = "code";

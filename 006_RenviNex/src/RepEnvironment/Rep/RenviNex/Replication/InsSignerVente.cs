@@ -38,21 +38,21 @@ namespace RenviNex.Replication
                         case "ligvte":
                             {
                                 Date = _Fields.ReturnObject("no_ligvte").Value;
-                                Signature = RepGestionSQL.Signature.GetChaineVente(Ctx, Convert.ToInt64(Date));
+                                Signature = RenviNex.Signature.GetChaineVente(Ctx, Convert.ToInt64(Date));
                                 _Execute($"UPDATE ligvte SET signature = '{Signature}' WHERE no_ligvte = {Date}");
                                 break;
                             }
                         case "duplicata":
                             {
                                 string numDuplicata = _Fields.ReturnObject("no_duplicata").Value;
-                                Signature = RepGestionSQL.Signature.GetChaineDuplicata(Ctx, Convert.ToInt64(numDuplicata));
+                                Signature = RenviNex.Signature.GetChaineDuplicata(Ctx, Convert.ToInt64(numDuplicata));
                                 _Execute($"UPDATE duplicata SET signature = '{Signature}' WHERE no_duplicata = {numDuplicata}");
                                 break;
                             }
                         case "grandticket":
                             {
                                 Date = _Fields.ReturnObject("no_ligvte").Value;
-                                Signature = RepGestionSQL.Signature.GetChaineGrandTicket(Ctx, Convert.ToInt64(Date));
+                                Signature = RenviNex.Signature.GetChaineGrandTicket(Ctx, Convert.ToInt64(Date));
                                 _Execute($"UPDATE grandticket SET signature = '{Signature}' WHERE no_ligvte = {Date}");
                                 break;
                             }
@@ -60,8 +60,8 @@ namespace RenviNex.Replication
                             {
                                 Date = _Fields.ReturnObject("code_grandtotal").Value;
                                 DDate = new DateTime(Convert.ToInt32(Date.Substring(0, 4)), Convert.ToInt32(Date.Substring(4, 2)), Convert.ToInt32(Date.Substring(6, 2)));
-                                Signature = RepGestionSQL.Signature.GetChaineGrandTotalJournalier(Ctx, DDate, Ctx.NUR, "");
-                                fac = RepGestionSQL.Signature.GetChaineGrandTotalJournalier(Ctx, DDate, Ctx.NUR, "_fac");
+                                Signature = RenviNex.Signature.GetChaineGrandTotalJournalier(Ctx, DDate, Ctx.NUR, "");
+                                fac = RenviNex.Signature.GetChaineGrandTotalJournalier(Ctx, DDate, Ctx.NUR, "_fac");
                                 _Fields.Add(new Field("signature_fac", fac));
                                 _Execute($"UPDATE grandtotal SET signature = '{Signature}', signature_fac = '{fac}' WHERE code_grandtotal = {DDate.ToString("yyyyMMdd")}{Ctx.NUR}");
                                 break;
@@ -69,7 +69,7 @@ namespace RenviNex.Replication
                         case "facture":
                             {
                                 string numFacure = _Fields.ReturnObject("no_facture").Value;
-                                Signature = RepGestionSQL.Signature.GetChaineFacture(Ctx, Convert.ToInt64(numFacure));
+                                Signature = RenviNex.Signature.GetChaineFacture(Ctx, Convert.ToInt64(numFacure));
                                 _Execute($"UPDATE facture SET signature = '{Signature}' WHERE no_facture = {numFacure}");
                                 break;
                             }
@@ -77,9 +77,9 @@ namespace RenviNex.Replication
                             {
                                 Date = _Fields.ReturnObject("code_grandtotalperiode").Value;
                                 DDate = new DateTime(Convert.ToInt32(Date.Substring(0, 4)), Convert.ToInt32(Date.Substring(4, 2)), 1);
-                                Signature = RepGestionSQL.Signature.GetChaineGrandTotalPeriode(Ctx, DDate, Ctx.NUR, "");
+                                Signature = RenviNex.Signature.GetChaineGrandTotalPeriode(Ctx, DDate, Ctx.NUR, "");
 
-                                fac = RepGestionSQL.Signature.GetChaineGrandTotalPeriode(Ctx, DDate, Ctx.NUR, "_fac");
+                                fac = RenviNex.Signature.GetChaineGrandTotalPeriode(Ctx, DDate, Ctx.NUR, "_fac");
                                 _Fields.Add(new Field("signature_fac", fac));
 
                                 _Execute($"UPDATE grandtotalperiode SET signature = '{Signature}', signature_fac = '{fac}' WHERE code_grandtotalperiode = {DDate.ToString("yyyyMM")}{Ctx.NUR}");
@@ -89,9 +89,9 @@ namespace RenviNex.Replication
                             {
                                 Date = _Fields.ReturnObject("code_grandtotalperiodeexercice").Value;
                                 DDate = new DateTime(Convert.ToInt32(Date.Substring(0, 4)), Convert.ToInt32(Date.Substring(4, 2)), 1);
-                                Signature = RepGestionSQL.Signature.GetChaineGrandTotalPeriodeExercice(Ctx, DDate, Ctx.NUR, "");
+                                Signature = RenviNex.Signature.GetChaineGrandTotalPeriodeExercice(Ctx, DDate, Ctx.NUR, "");
 
-                                fac = RepGestionSQL.Signature.GetChaineGrandTotalPeriodeExercice(Ctx, DDate, Ctx.NUR, "_fac");
+                                fac = RenviNex.Signature.GetChaineGrandTotalPeriodeExercice(Ctx, DDate, Ctx.NUR, "_fac");
                                 _Fields.Add(new Field("signature_fac", fac));
 
                                 _Execute($"UPDATE grandtotalperiodeexercice SET signature = '{Signature}', signature_fac = '{fac}' WHERE code_grandtotalperiodeexercice = {DDate.ToString("yyyyMM")}{Ctx.NUR}");

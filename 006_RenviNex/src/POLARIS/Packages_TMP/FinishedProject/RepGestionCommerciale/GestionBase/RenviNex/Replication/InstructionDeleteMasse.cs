@@ -85,7 +85,7 @@ namespace RenviNex.Replication
 
 		public override bool CompareTo(Instruction Instr)
 		{
-			return StaticCompareTo(this,Instr)==0;
+			return AutoObject.StaticCompareTo(this,Instr)==0;
 		}
 
 		protected internal override string _SqlQuery()

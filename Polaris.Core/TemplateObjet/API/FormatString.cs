@@ -1,0 +1,58 @@
+using System.Globalization;
+using System.Linq;
+
+namespace TemplateObjet.API
+{
+    // Mises en forme et tests de chaînes.
+    public static class FormatString
+    {
+        public static string Replace(string texte, char[] caracteres, char remplacement)
+        {
+            if (texte == null)
+                return null;
+            char[] r = texte.ToCharArray();
+            for (int i = 0; i < r.Length; i++)
+                if (caracteres.Contains(r[i]))
+                    r[i] = remplacement;
+            return new string(r);
+        }
+
+        // Entier (signe accepté).
+        public static bool IsNumeric(string texte)
+        {
+            if (string.IsNullOrEmpty(texte))
+                return false;
+            string t = texte[0] == '-' || texte[0] == '+' ? texte.Substring(1) : texte;
+            return t.Length > 0 && t.All(char.IsDigit);
+        }
+
+        // Nombre décimal, avec un point ou une virgule.
+        public static bool IsDecimal(string texte)
+        {
+            decimal d;
+            return texte != null && decimal.TryParse(texte.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out d);
+        }
+
+        // Code barre pour l'affichage : sans blancs, un EAN-13 groupé « 1 234567 890128 ».
+        public static string FormatageCodeBarre(string code)
+        {
+            code = (code ?? "").Trim();
+            if (code.Length == 13 && code.All(char.IsDigit))
+                return code.Substring(0, 1) + " " + code.Substring(1, 6) + " " + code.Substring(7);
+            return code;
+        }
+
+        // Libellé : sans blancs autour, première lettre en majuscule.
+        public static string Style(string texte)
+        {
+            texte = (texte ?? "").Trim();
+            return texte.Length == 0 ? "" : char.ToUpper(texte[0]) + texte.Substring(1);
+        }
+
+        // Les parties non vides, séparées par un espace.
+        public static string SansChaineVide(string[] parties)
+        {
+            return string.Join(" ", parties.Where(p => !string.IsNullOrWhiteSpace(p)).Select(p => p.Trim()));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace TemplateObjet
+{
+    // Liste typée sérialisable.
+    [Serializable]
+    public class CollectionClass<T> : List<T>
+    {
+    }
+}

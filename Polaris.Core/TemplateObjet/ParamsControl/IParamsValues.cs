@@ -1,0 +1,12 @@
+using TemplateObjet.ParamsControl.TypeParametre;
+
+namespace TemplateObjet.ParamsControl
+{
+    // Paramètres en vigueur pour un utilisateur (profil) d'un magasin.
+    public interface IParamsValues
+    {
+        string No_Profil { get; }
+        string XmlFilter { get; }
+        LocalComportement LocalComportement { get; }
+    }
+}

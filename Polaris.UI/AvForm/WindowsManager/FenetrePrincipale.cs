@@ -1,0 +1,42 @@
+using System;
+using System.Windows.Forms;
+
+namespace AvForm.WindowsManager
+{
+    // Fenêtre principale : un menu dont les entrées sont ajoutées par chemin "Menu|Sous-menu|Entrée".
+    public class FenetrePrincipale : Form
+    {
+        public readonly MenuStrip Menu = new MenuStrip();
+
+        public FenetrePrincipale()
+        {
+            Text = "Polaris";
+            Size = new System.Drawing.Size(1024, 700);
+            MainMenuStrip = Menu;
+            Controls.Add(Menu);
+            Manager.MainWindow = this;
+        }
+
+        public ToolStripMenuItem AjouteMenu(string Chemin, EventHandler Clic)
+        {
+            ToolStripItemCollection niveau = Menu.Items;
+            ToolStripMenuItem entree = null;
+            foreach (string nom in Chemin.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                entree = null;
+                foreach (ToolStripItem i in niveau)
+                    if (i is ToolStripMenuItem && i.Text == nom)
+                        entree = (ToolStripMenuItem)i;
+                if (entree == null)
+                {
+                    entree = new ToolStripMenuItem(nom);
+                    niveau.Add(entree);
+                }
+                niveau = entree.DropDownItems;
+            }
+            if (entree != null && Clic != null)
+                entree.Click += Clic;
+            return entree;
+        }
+    }
+}

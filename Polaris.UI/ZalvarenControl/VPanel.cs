@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace ZalvarenControl
+{
+    public class VPanel : Panel
+    {
+    }
+}
