@@ -7,3 +7,10 @@ namespace RenviNex.SQLDataManagement { }
 namespace RenviNex.Replicateur { }
 namespace RenviNex.Replication.Dll { }
 namespace RenviNex.Utilitaire.TacheCron.PlugIns { }
+// Framework namespaces imported only by RenviNex files.
+namespace RepCommon.API.Replication.Requin.Operations { }
+namespace RepCommon.Converter { }
+namespace RepCommon.Routing { }
+namespace RepCommon.Ihm { }
+namespace RepClient.Environnement { }
+namespace TemplateObjet.Net { }

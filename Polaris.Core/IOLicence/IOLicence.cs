@@ -11,6 +11,14 @@ namespace IOLicence
         CST_DROIT_LECTURE = 2,
         CST_DROIT_CREATION = 4,
         CST_DROIT_ENLEVER = 8,
+        ENVOIE_SMS = 16,
+        GestionPub = 32,
+        SURVOL_PUBLIPOSTAGE = 64,
+        MODIFICATION_PUBLIPOSTAGE = 128,
+        Mailing_Annuler_Envoi = 256,
+        Desabo = 512,
+        Tous = ACCESS_NEEDED | CST_DROIT_LECTURE | CST_DROIT_CREATION | CST_DROIT_ENLEVER | ENVOIE_SMS | GestionPub
+            | SURVOL_PUBLIPOSTAGE | MODIFICATION_PUBLIPOSTAGE | Mailing_Annuler_Envoi | Desabo,
     }
 
     [Flags]
@@ -25,6 +33,38 @@ namespace IOLicence
     {
         public CSTRights Masque;
 
+        public Rights()
+        {
+        }
+
+        public Rights(bool Tous)
+        {
+            Masque = Tous ? CSTRights.Tous : CSTRights.Aucun;
+        }
+
+        // Texte d'un profil : "*" (tous), un masque numérique ou des noms séparés par des virgules ; vide : ParDefaut.
+        public static Rights FromString(string Texte, bool ParDefaut)
+        {
+            if (string.IsNullOrWhiteSpace(Texte))
+                return new Rights(ParDefaut);
+            if (Texte.Trim() == "*")
+                return new Rights(true);
+            CSTRights masque;
+            if (!Enum.TryParse(Texte, true, out masque))
+                throw new FormatException("Droits illisibles : " + Texte);
+            return new Rights { Masque = masque };
+        }
+
+        public void LogicalOr(Rights Autres)
+        {
+            Masque |= Autres.Masque;
+        }
+
+        public void LogicalAnd(Rights Autres)
+        {
+            Masque &= Autres.Masque;
+        }
+
         public bool ContainsAll(CSTRights Droits)
         {
             return (Masque & Droits) == Droits;
@@ -37,6 +77,8 @@ namespace IOLicence
     {
         public string LicenceID = "";
         public string Passphrase = "";
+        public string CustomerCode = "";
+        public string Name = "";
         public int Magasins;
         public int NUR;
         public CSTRights Droits;

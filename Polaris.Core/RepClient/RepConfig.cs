@@ -11,5 +11,6 @@ namespace RepClient
         public string ZonePath = Path.Combine(Path.GetTempPath(), "polaris-zone");
         public string TmpExePath = Path.Combine(Path.GetTempPath(), "polaris-tmpexe");
         public RepRemoteConfig RemoteConfiguration = new RepRemoteConfig();
+        public string Proxy = "";                   // mandataire "hôte:port" des connexions sortantes, vide : direct
     }
 }

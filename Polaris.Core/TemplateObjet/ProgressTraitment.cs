@@ -61,7 +61,7 @@ namespace TemplateObjet
         public void CancelCheck()
         {
             if (IsCanceled)
-                throw new OperationCanceledException("Traitement annulé");
+                throw new CancelException();
         }
 
         public void Register(ProgressTraitment enfant)

@@ -42,7 +42,7 @@ namespace logger
             NUR = nur;
         }
 
-        private string FileName(DateTime jourUtc, int nur)
+        internal string FileName(DateTime jourUtc, int nur)
         {
             return Path.Combine(Folder, string.Format("{0:yyyyMMdd}-{1}.log", jourUtc, nur));
         }

@@ -27,9 +27,9 @@ namespace ZalvarenControl
                 e.ItemHeight = 5;
             else
             {
-                Size s = TextRenderer.MeasureText(Text, SystemInformation.MenuFont);
+                Size s = Size.Ceiling(e.Graphics.MeasureString(Text, SystemInformation.MenuFont));
                 e.ItemHeight = Math.Max(22, s.Height + 6);
-                e.ItemWidth = s.Width + LargeurBarre + 24;
+                e.ItemWidth = s.Width + LargeurBarre + 40;
             }
             base.OnMeasureItem(e);
         }
@@ -53,7 +53,7 @@ namespace ZalvarenControl
                     e.Graphics.DrawImage(Image, barre.X + (LargeurBarre - 16) / 2, barre.Y + (barre.Height - 16) / 2, 16, 16);
                 Rectangle zone = new Rectangle(barre.Right + 6, e.Bounds.Y, e.Bounds.Width - LargeurBarre - 6, e.Bounds.Height);
                 Color texte = !Enabled ? SystemColors.GrayText : choisie ? SystemColors.HighlightText : SystemColors.MenuText;
-                TextRenderer.DrawText(e.Graphics, Text, SystemInformation.MenuFont, zone, texte, TextFormatFlags.Left | TextFormatFlags.VerticalCenter);
+                TextRenderer.DrawText(e.Graphics, Text, SystemInformation.MenuFont, zone, texte, TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
             }
             base.OnDrawItem(e);
         }

@@ -94,10 +94,5 @@ namespace NetworkLayer.Comm
             }
             return buffer;
         }
-
-        public override string ToString()
-        {
-            return Type + " " + Command;
-        }
     }
 }

@@ -28,11 +28,6 @@ namespace NetworkLayer.Comm
             RemoteEndPoint = Client.Client.RemoteEndPoint;
         }
 
-        public bool Connected
-        {
-            get { return _Client.Connected; }
-        }
-
         public void SendPacket(ProgressTraitment Traitment, VNWPacket Packet)
         {
             if (Traitment != null)

@@ -54,5 +54,27 @@ namespace TemplateObjet.API
         {
             return string.Join(" ", parties.Where(p => !string.IsNullOrWhiteSpace(p)).Select(p => p.Trim()));
         }
+
+        // Texte pour une requête SQL entre apostrophes.
+        public static string SqlEscape(string texte)
+        {
+            return (texte ?? "").Replace("'", "''");
+        }
+
+        public static bool IsMail(string texte)
+        {
+            return texte != null && System.Text.RegularExpressions.Regex.IsMatch(texte.Trim(), @"^[^@\s;,]+@[^@\s;,]+\.[^@\s;,]+$");
+        }
+
+        // Prénom : chaque partie (espaces, tirets) en capitale puis minuscules.
+        public static string StylePrenom(string texte)
+        {
+            return System.Text.RegularExpressions.Regex.Replace((texte ?? "").Trim().ToLower(), @"(^|[\s\-])(\w)", m => m.Groups[1].Value + m.Groups[2].Value.ToUpper());
+        }
+
+        public static string Liste(string separateur, System.Collections.IEnumerable valeurs)
+        {
+            return string.Join(separateur, valeurs.Cast<object>());
+        }
     }
 }

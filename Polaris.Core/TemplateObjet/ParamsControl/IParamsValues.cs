@@ -6,7 +6,10 @@ namespace TemplateObjet.ParamsControl
     public interface IParamsValues
     {
         string No_Profil { get; }
+        string Username { get; }
+        IOLicence.IOLicence Licence { get; }
         string XmlFilter { get; }
         LocalComportement LocalComportement { get; }
+        int GetInt32(string Nom);
     }
 }

@@ -1,25 +1,25 @@
 using System;
 using System.Windows.Forms;
 
-namespace AvForm.WindowsManager
+namespace AvForm
 {
     // Fenêtre principale : un menu dont les entrées sont ajoutées par chemin "Menu|Sous-menu|Entrée".
     public class FenetrePrincipale : Form
     {
-        public readonly MenuStrip Menu = new MenuStrip();
+        public readonly MenuStrip MenuPrincipal = new MenuStrip();
 
         public FenetrePrincipale()
         {
             Text = "Polaris";
             Size = new System.Drawing.Size(1024, 700);
-            MainMenuStrip = Menu;
-            Controls.Add(Menu);
-            Manager.MainWindow = this;
+            MainMenuStrip = MenuPrincipal;
+            Controls.Add(MenuPrincipal);
+            WindowsManager.Manager.MainWindow = this;
         }
 
         public ToolStripMenuItem AjouteMenu(string Chemin, EventHandler Clic)
         {
-            ToolStripItemCollection niveau = Menu.Items;
+            ToolStripItemCollection niveau = MenuPrincipal.Items;
             ToolStripMenuItem entree = null;
             foreach (string nom in Chemin.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
             {

@@ -1,10 +1,13 @@
 using System.Windows.Forms;
 
-namespace AvForm.WindowsManager
+namespace AvForm
 {
-    // La fenêtre principale du programme, propriétaire par défaut des autres fenêtres.
-    public static class Manager
+    public static class WindowsManager
     {
-        public static Form MainWindow { get; set; }
+        // La fenêtre principale du programme, propriétaire par défaut des autres fenêtres.
+        public static class Manager
+        {
+            public static Form MainWindow { get; set; }
+        }
     }
 }

@@ -10,6 +10,7 @@ namespace norroZo.Utilitaire
         NonUsed1 = 1 << 0,
         [Description("Tâche système")]
         SystemTask = 1 << 1,
+        SYSTEM = SystemTask,
         [Description("Seulement en cas d'erreur")]
         SendOnlyWhenError = 1 << 2,
         [Description("Prévenir les connectés au service")]
@@ -25,6 +26,8 @@ namespace norroZo.Utilitaire
         [Description("Exécuter sur le TLR")]
         StartTLR = 1 << 8,
         [Description("Exécuter en mode débogage")]
-        DebugMode = 1 << 9
+        DebugMode = 1 << 9,
+        [Description("Afficher la progression sur la console du propriétaire")]
+        ConsoleInform = 1 << 10
     }
 }

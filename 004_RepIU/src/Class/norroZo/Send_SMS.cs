@@ -119,6 +119,8 @@ namespace norroZo.Utilitaire
 
 		NetworkLayer.Utilitaires.HttpClient _CommApiCall;
 		string _Address = "comm-api.sms-service.example";
+		/// <summary>Adresse du service comm-api (réglage ; un stand-in local pour les essais)</summary>
+		public static string CommApiUrl = "https://comm-api.sms-service.example";
 
 		/// <summary>
 		/// Le paramètrage des informations d'identification à l'API
@@ -140,7 +142,7 @@ namespace norroZo.Utilitaire
 					Identifiant = Identifiant.Substring( 0 , pos );
 			}
 
-			_CommApiCall.SetCredentials( _Address , Identifiant , MotDePasse );
+			_CommApiCall.SetCredentials( new Uri( CommApiUrl ).Host , Identifiant , MotDePasse );
 		}
 
 		/// <summary>
@@ -153,7 +155,7 @@ namespace norroZo.Utilitaire
 
 			try {
 				//on créer la requête vers l'API Comm-Api
-				reponse = _CommApiCall.DownloadString( "https://" + _Address + "/api/obtenirSoldeSMS.php" );
+				reponse = _CommApiCall.DownloadString( CommApiUrl + "/api/obtenirSoldeSMS.php" );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -194,7 +196,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/obtenirReleveUtilisation.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/obtenirReleveUtilisation.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -252,7 +254,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/creerEnvoi.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/creerEnvoi.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -416,7 +418,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/planifierEnvoi.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/planifierEnvoi.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -460,7 +462,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/annulerEnvoi.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/annulerEnvoi.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -504,7 +506,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/obtenirTravail.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/obtenirTravail.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -549,7 +551,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/obtenirHistorique.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/obtenirHistorique.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;
@@ -599,7 +601,7 @@ namespace norroZo.Utilitaire
 
 				UrlEncoder.Add( "id_travail" , id_travail.ToString() );
 
-				var donnees = _CommApiCall.UploadValues( "https://" + _Address + "/api/obtenirAdressesInvalides.php" , UrlEncoder );
+				var donnees = _CommApiCall.UploadValues( CommApiUrl + "/api/obtenirAdressesInvalides.php" , UrlEncoder );
 
 				reponse = System.Text.Encoding.UTF8.GetString( donnees , 0 , donnees.Length );
 
@@ -677,7 +679,7 @@ namespace norroZo.Utilitaire
 			byte[] reponse = new byte[0];
 
 			try {
-				reponse = _CommApiCall.UploadValues( "https://" + _Address + "/api/changerExpediteur.php" , UrlEncoder );
+				reponse = _CommApiCall.UploadValues( CommApiUrl + "/api/changerExpediteur.php" , UrlEncoder );
 			}
 			catch( Exception ex ) {
 				var webException = ex as WebException;

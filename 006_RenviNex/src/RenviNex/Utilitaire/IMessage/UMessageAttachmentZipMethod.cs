@@ -16,6 +16,9 @@ namespace RenviNex.Utilitaire.IMessage
         /// <summary>
         /// Standard zip
         /// </summary>
-        Zip
+        Zip,
+        // noms utilisés par 004 UMessage
+        MODEZIP_NONE = NoCompression,
+        MODEZIP_ZIP = Zip
     }
 }

@@ -45,7 +45,7 @@ namespace RenviNex
 
 		internal void _ExecuteTriggersOn(ContexteReplicateur ctx, TriggerContext tgctx, Operation operation)
 		{
-			foreach (var instr in operation.Instructions)
+			foreach (Instruction instr in operation.Instructions)
 			{
 				_ExecuteTriggersOn(ctx, tgctx, instr);
 			}
@@ -122,7 +122,7 @@ namespace RenviNex
 			}
 			if (instr.Instructions != null)
 			{
-				foreach (var i in instr.Instructions)
+				foreach (Instruction i in instr.Instructions)
 				{
 					_ExecuteTriggersOn(ctx, tgctx, i);
 				}

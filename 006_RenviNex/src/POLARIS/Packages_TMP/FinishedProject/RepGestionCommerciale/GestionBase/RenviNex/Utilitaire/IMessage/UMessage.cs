@@ -17,7 +17,15 @@ namespace RenviNex.Utilitaire.IMessage
             SmallAttachment = 1,
             BigAttachment = 2,
             SmallBody = 4,
-            BigBody = 8
+            BigBody = 8,
+            // destinataires et contenus pris en charge (processeurs de 004)
+            System = 16,
+            Contact = 32,
+            Both = System | Contact,
+            Phone = 64,
+            LocalPath = 128,
+            Subject = 256,
+            Body = SmallBody | BigBody
         }
 
         public abstract string ID

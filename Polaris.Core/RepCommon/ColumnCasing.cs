@@ -1,0 +1,9 @@
+namespace RepCommon
+{
+    // Mise en forme d'une colonne de liste : valeur telle quelle ou date.
+    public enum ColumnCasing
+    {
+        None,
+        Date
+    }
+}
