@@ -82,7 +82,12 @@ namespace Listes
         // Index de la première ligne choisie, -1 sans choix.
         public int Selected
         {
-            get { return SelectedIndices.Count > 0 ? SelectedIndices[0] : -1; }
+            get
+            {
+                foreach (int i in SelectedIndices)
+                    return i;
+                return -1;
+            }
         }
 
         internal void Indente(BListViewItem Item)

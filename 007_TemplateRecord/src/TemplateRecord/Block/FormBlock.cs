@@ -177,7 +177,7 @@ namespace TemplateRecord.Block
                 Instructions.Add(_Metier.InstructionDelete(Convert.ToString(reference[i]), Convert.ToString(Quarantaine[i]) == "0" ? TypeQuarantaine.NoInQuarantine : TypeQuarantaine.InQuarantine));
             }
             RepMessage Reponse = SGBDM.SendToReplicateur(DeleteTraitment, _Metier.GetRepPriorities(), Instructions, No_Magasins);
-            if (Reponse.AnswerCode != CommandCodeEnum.Execute) throw new RepException(Reponse);
+            if (Reponse.AnswerCode != RepMessage.CodeRéponse.TraitementOk) throw new RepException(Reponse);
 
         }
         public virtual object GetActiveReference()
