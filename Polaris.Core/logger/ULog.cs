@@ -37,6 +37,21 @@ namespace logger
             return log;
         }
 
+        // Journal nommé : le journal courant s'il porte déjà ce nom et onlyIfNotExist, sinon un nouveau
+        // qui, si forcerInScopeOnly, ne rassemble que les entrées de sa portée (nouveau contexte).
+        public ULog OpenLog(string name, bool onlyIfNotExist, bool forcerInScopeOnly)
+        {
+            if (onlyIfNotExist && Name == name)
+                return this;
+            return OpenLog(name, forcerInScopeOnly);
+        }
+
+        // Remet ce journal comme journal du traitement (après un sous-traitement qui en a changé).
+        public void AttachTraitment(TemplateObjet.ProgressTraitment traitment)
+        {
+            traitment.UseLog(this, true);
+        }
+
         internal void Write(LogLevel level, int indent, string body)
         {
             if (level == LogLevel.Debug && !DebugMode && !LogSystem.DebugMode)

@@ -108,5 +108,58 @@ namespace Polaris.Tests
             using (Image i = Image.FromFile(dst))
                 Assert.Equal(new Size(400, 200), i.Size);
         }
+
+        // Messagerie, caches et journaux sur lesquels reposent UMessage, MetierMsg et CronTache.
+        [Fact]
+        public void CacheStore_AddPuisGetEtGetOrCreate_MemeCache()
+        {
+            UCacheStore store = new UCacheStore();
+            USingleCache<string, Version> cache = new USingleCache<string, Version>("versions", (c, k) => new Version(k));
+            store.Add(cache);
+            Assert.Same(cache, store.Get<string, Version>());
+            Assert.Same(cache, store.GetOrCreate<string, Version>(() => new USingleCache<string, Version>("autre", null)));
+            Assert.Equal(new Version(1, 2), store.Get<string, Version>().Fetch(new CtxSansBase(), "1.2"));
+            Assert.ThrowsAny<Exception>(() => store.Add(new USingleCache<string, Version>("double", null)));
+        }
+
+        [Fact]
+        public void ListeDiffusion_SansDoublonNiExclus()
+        {
+            string liste = norroZo.IMail.MetierMsg.ParseListeDiffusion(new CtxSansBase(),
+                "a@b.fr; sms://0612345678;;A@B.fr ;ftp://hote/x;c@d.fr", new System.Collections.Generic.List<string> { "C@D.FR" });
+            Assert.Equal("a@b.fr;sms://0612345678;ftp://hote/x", liste);
+            Assert.Equal("", norroZo.IMail.MetierMsg.ParseListeDiffusion(new CtxSansBase(), null, null));
+        }
+
+        [Fact]
+        public void UMessage_RelueDepuisLaFileXml()
+        {
+            norroZo.IMail.UMessage m = new norroZo.IMail.UMessage { Subject = "Sujet", BigBody = "<p>Corps</p>", TargetDirectory = "Alertes" };
+            m.AddRecipients("lea; a@b.fr");
+            m.Priority = RenviNex.Utilitaire.IMessage.IMailPriorities.High;
+            norroZo.IMail.UMessage r = (norroZo.IMail.UMessage)SerializableXml<RepCommon.RepQueuedWork>.LoadFromXML(m.ToXml());
+            Assert.Equal(new[] { "lea", "a@b.fr" }, r.Recipients);
+            Assert.Equal("Sujet", r.Subject);
+            Assert.Equal("Alertes", r.TargetDirectory);
+            Assert.Equal(RenviNex.Utilitaire.IMessage.IMailPriorities.High, r.Priority);
+        }
+
+        [Fact]
+        public void OpenLog_JournalDeTachePropreEtRattache()
+        {
+            logger.ULog log = new logger.ULog("Daemon");
+            Assert.Same(log, log.OpenLog("Daemon", onlyIfNotExist: true, forcerInScopeOnly: true));
+            logger.ULog tache = log.OpenLog("Daemon", onlyIfNotExist: false, forcerInScopeOnly: true);
+            Assert.NotSame(log, tache);
+            Assert.NotEqual(log.CtxId, tache.CtxId);
+            Assert.Equal(log.CtxId, log.OpenLog("Tache", false, false).CtxId);
+
+            ProgressTraitment pt = new ProgressTraitment(log);
+            using (pt.UseLog(tache))
+                Assert.Same(tache, pt.Logs);
+            pt.UseLog(tache, true);
+            log.AttachTraitment(pt);
+            Assert.Same(log, pt.Logs);
+        }
     }
 }

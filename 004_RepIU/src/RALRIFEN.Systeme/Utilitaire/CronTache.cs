@@ -23,6 +23,7 @@ using RenviNex.Replication;
 using RepGestionSQL;
 
 using TemplateObjet;
+using TemplateObjet.API;
 
 using NetworkLayer.Utilitaires;
 using ICSharpCode.SharpZipLib.Zip.Compression;

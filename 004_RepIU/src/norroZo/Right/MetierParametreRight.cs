@@ -25,7 +25,7 @@ namespace norroZo.Right
 
             var rights = ctx.CacheStore.GetOrCreate<string, Rights>(() =>
             {
-                return new USingleCache<string, Rights>("droits", fetchAndStore: delegate (ContexteMetier c, string k) {
+                return new USingleCache<string, Rights>("droits", fetchHandler: delegate (ContexteMetier c, string k) {
                     using (c.Logs.Do("Chargement des droits du profil n°{0}", k))
                     {
                         Rights droits = null;
@@ -56,7 +56,7 @@ namespace norroZo.Right
                     }
 
                 },
-                        invalidationSQLTables: new string[] { "profil", "groupe_profils", "groupe_profils_composition" });
+                        invalidateOnTables: new string[] { "profil", "groupe_profils", "groupe_profils_composition" });
 
                     }).Fetch(ctx,key);
 
