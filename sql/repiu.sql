@@ -20,8 +20,8 @@ CREATE TABLE IF NOT EXISTS imessage_alerte (no_profil bigint, type_info integer,
 CREATE TABLE IF NOT EXISTS piece_jointe (no_piece_jointe bigserial PRIMARY KEY, nom text, taille integer, data bytea);
 CREATE TABLE IF NOT EXISTS piece_jointe_imessage (no_piece_jointe_imessage bigserial PRIMARY KEY, no_imessage bigint,
     no_piece_jointe bigint, nom text);
--- tâches planifiées (CronTache) : clés et dates lues en texte
-CREATE TABLE IF NOT EXISTS crontab (no_crontab text PRIMARY KEY, no_profil text, no_rep_replicateur text, libelle text,
+-- tâches planifiées (CronTache) : dates en texte
+CREATE TABLE IF NOT EXISTS crontab (no_crontab bigint PRIMARY KEY, no_profil text, no_rep_replicateur text, libelle text,
     operation text, args text DEFAULT '', options integer DEFAULT 0, minutes text, heures text, jom text, mois text,
     annee text, jos text, send_report_to text, lastexecution text DEFAULT '', lastexecution_we text DEFAULT '',
-    nextexecution text);
+    nextexecution text, quarantaine integer DEFAULT 0);

@@ -34,7 +34,7 @@ namespace RepMetier
             return Erreurs.Count == 0;
         }
 
-        public bool IsCreation => _Tables[0].IsCreation;
+        public bool IsCreation() => _Tables[0].IsCreation;
 
         public RepPriorities GetRepPriorities()
         {
@@ -56,10 +56,21 @@ namespace RepMetier
             Instructions res = new Instructions();
             foreach (TClassTable t in _Tables)
             {
-                t.Delete = true;
+                t.Delete();
                 t.AddInstructions(res);
             }
             return res;
+        }
+
+        // Mise en quarantaine (ou sortie) de la ligne No de la table principale, comme CronTache.InstructionDelete.
+        public Instruction InstructionDelete(string No, RepCommon.TypeQuarantaine Quarantaine)
+        {
+            return new InstructionQuarantaine(_Tables[0].Ref.Table, No, Quarantaine);
+        }
+
+        // Instructions envoyées avec les écritures de l'objet, après elles (mises à jour qu'elles entraînent).
+        protected virtual void AddInstructionsSuite(ContexteMetier ctx, Instructions Liste)
+        {
         }
 
         // Vérifie puis envoie les écritures au réplicateur ; en création, relit la clé rendue.
@@ -69,11 +80,22 @@ namespace RepMetier
             if (Controle && !CheckData(ctx, out erreurs))
                 throw new LException("Données incorrectes pour {0} : erreurs {1}", GetType().Name, string.Join(", ", erreurs));
             Instructions liste = new Instructions();
+            List<TClassTable> crees = new List<TClassTable>();
             foreach (TClassTable t in _Tables)
-                t.AddInstructions(liste);
+                t.AddInstructions(liste, crees);
+            AddInstructionsSuite(ctx, liste);
             NoReturns res = liste.Count == 0 ? null : ctx.SendToReplicateur(liste, RepPriorities);
-            foreach (TClassTable t in _Tables)
-                t.Sauve(res?.ListReturn.Where(r => r.NomTable == t.Ref.Table).Select(r => r.No_Interne).FirstOrDefault() ?? 0);
+            // Chaque ligne créée prend, dans l'ordre, le numéro rendu pour sa table qui n'est pas celui d'une ligne connue.
+            List<TClassTable> lignes = _Tables.SelectMany(t => t.Arbre()).ToList();
+            List<NoReturn> nos = res?.ListReturn.Where(r => r.No_Interne != 0).ToList() ?? new List<NoReturn>();
+            foreach (TClassTable t in crees)
+            {
+                NoReturn r = nos.FirstOrDefault(x => x.NomTable == t.Ref.Table.ToLower() && !lignes.Any(l => !l.IsCreation && l.Ref.Table == t.Ref.Table && Convert.ToInt64(l[l.Ref.Cle]) == x.No_Interne));
+                nos.Remove(r);
+                t.Sauve(r?.No_Interne ?? 0);
+            }
+            foreach (TClassTable t in lignes)
+                t.Sauve(0);
             return res;
         }
     }

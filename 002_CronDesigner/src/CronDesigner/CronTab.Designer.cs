@@ -115,8 +115,8 @@ namespace CronDesigner
             | IOLicence.CSTRights.CST_DROIT_ENLEVER)));
             this.browse.Size = new System.Drawing.Size(694, 151);
             this.browse.SqlAddColSelect = "\'\'";
-            this.browse.SqlAddTable = "crontab AS ct LEFT JOIN rep_replicateur AS r ON (r.no_rep_replicateur = ct.no_rep_" +
-    "replicateur) LEFT JOIN profil AS p ON (p.no_profil = ct.no_profil)";
+            this.browse.SqlAddTable = "crontab AS ct LEFT JOIN rep_replicateur AS r ON (r.no_rep_replicateur::text = ct.no_rep_" +
+    "replicateur::text) LEFT JOIN profil AS p ON (p.no_profil::text = ct.no_profil::text)";
             this.browse.SqlChampDeReference = "ct.no_crontab";
             this.browse.TailleHeader = 20;
             this.browse.Tailleligne = 18;

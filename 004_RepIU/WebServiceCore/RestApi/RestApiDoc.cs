@@ -2,15 +2,16 @@ using System;
 
 namespace WebServiceCore.RestApi
 {
-    // Documentation d'une méthode ou d'un type exposé par l'API REST.
+    // Documentation d'une méthode ou d'un type exposé par l'API REST : texte, et page Readme liée.
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
     public class RestApiDocAttribute : Attribute
     {
-        public readonly string Readme;
+        public readonly string Texte;
+        public string Readme;
 
-        public RestApiDocAttribute(string Readme)
+        public RestApiDocAttribute(string Texte)
         {
-            this.Readme = Readme;
+            this.Texte = Texte;
         }
     }
 }

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using RenviNex;
+using RenviNex.Replication;
 using TemplateObjet.API;
 using TemplateObjet.ParamsControl;
 using TemplateObjet.ParamsControl.TypeParametre;
@@ -13,6 +16,7 @@ namespace norroZo.Parametre
     public class MetierParametre : IParamsValues
     {
         private readonly Dictionary<string, string> _Valeurs = new Dictionary<string, string>();
+        private readonly HashSet<string> _Modifies = new HashSet<string>();
         private LocalComportement _LocalComportement;
         public string No_Magasin { get; private set; }
         public string No_Profil { get; private set; }
@@ -58,6 +62,26 @@ namespace norroZo.Parametre
         }
 
         public string XmlFilter => GetString("XmlFilter");
+
+        // Change une valeur (un booléen vaut 1 ou 0) ; Sauvegarde l'écrit.
+        public void SetValue(string Nom, object Valeur)
+        {
+            _Valeurs[Nom] = Valeur is bool ? ((bool)Valeur ? "1" : "0") : Convert.ToString(Valeur, CultureInfo.InvariantCulture);
+            _Modifies.Add(Nom);
+        }
+
+        // Écrit les valeurs changées par le service de réplication : au profil (params_profil), sinon au magasin (params_magasin).
+        public void Sauvegarde(ContexteMetier ctx, bool Profil)
+        {
+            string table = Profil ? "params_profil" : "params_magasin", cle = Profil ? "no_profil" : "no_magasin";
+            Instructions l = new Instructions();
+            foreach (string nom in _Modifies)
+                l.Add(new InstSQL(string.Format("INSERT INTO {0} ({1}, nom, valeur) VALUES ('{2}', '{3}', '{4}') ON CONFLICT ({1}, nom) DO UPDATE SET valeur = EXCLUDED.valeur",
+                    table, cle, FormatString.SqlEscape(Profil ? No_Profil : No_Magasin), FormatString.SqlEscape(nom), FormatString.SqlEscape(_Valeurs[nom]))));
+            if (l.Count > 0)
+                ctx.SendToReplicateur(l);
+            _Modifies.Clear();
+        }
 
         // Paramètre "LocalComportement" en XML ; les valeurs par défaut s'il est absent.
         public LocalComportement LocalComportement

@@ -76,5 +76,11 @@ namespace TemplateObjet.API
         {
             return string.Join(separateur, valeurs.Cast<object>());
         }
+
+        // Lignes d'un texte (fins de ligne \r\n, \n ou \r) ; aucune pour null.
+        public static string[] TransformIntoLines(string texte)
+        {
+            return texte == null ? new string[0] : texte.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+        }
     }
 }

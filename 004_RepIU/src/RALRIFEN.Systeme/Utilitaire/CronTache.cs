@@ -457,6 +457,7 @@ namespace norroZo.Utilitaire
             ctache.SetDateString("0", "22", "*", "*", "*", "*");
             ctache.NoProfil = No_Profil;
             ctache.Libelle = LoadPack.Translate("Remise en exploitation des opérations râtées");
+            l.Add(ctache.InstructionSave());
 
             ctache = new CronTache();
             ctache.PluginEntryName = "RepDaemon|RepDaemon.TachesCron.BDDMaintenance";

@@ -18,6 +18,8 @@ namespace TemplateObjet.ParamsControl.TypeParametre
         public string MonnaieDefaut = "";
         public int TailleDecimal = 2;
         public string TaxeDefault = "";
+        public int JourDebutSemaine = (int)DayOfWeek.Monday;   // 0 = dimanche, comme EXTRACT(dow)
+        public int AlertDurationSec = 5;                       // durée d'affichage des alertes
     }
 
     [Serializable]

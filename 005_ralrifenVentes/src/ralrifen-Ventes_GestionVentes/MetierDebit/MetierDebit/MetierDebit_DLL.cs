@@ -149,7 +149,7 @@ namespace evroBex
 
                         DetVte dv = null;
                         if (MetaCentral.TagExiste(Detail.CodeBarre))
-                            dv = d.AddDetail(ContexteMetier, Detail.CodeBarre, QueVeuxTu.TAction.ENREG_VENTE, Detail.Qte.Value);
+                            dv = d.AddDetail(ContexteMetier, Detail.CodeBarre, ralrifen_GestionStock.QueVeuxTu.TAction.ENREG_VENTE, Detail.Qte.Value);
                         else
                         {
                             long? NoClassification = null;
@@ -192,6 +192,7 @@ namespace evroBex
                         if (CodeControl.Count > 0 && CodeControl[0] == 2)
                         {
                             ContexteMetier.Logs.Warning("Erreur de débit déséquilibre : \n" + d.InfoVente()?.ToString());
+                            ContexteMetier.RollBack();
                             return;
                         }
 
@@ -200,24 +201,24 @@ namespace evroBex
 
                         Instructions Ins = new Instructions();
                         if (Ticket.Annulation)
-                            Ins.Add(new InsUpdateMagic("ligvte", new Field("annulation", true), d.GetPrincipalMagicField("no_ligvte")));
+                            Ins.Add(new InsUpdateMagic("ligvte", new[] { new Field("annulation", true) }, d.GetPrincipalMagicField("no_ligvte")));
                         if (Ticket.TagMetaLienAnnulation != null)
                         {
                             long? NoLig = (long?)ContexteMetier.SQLReader(string.Format("SELECT no_ligvte FROM ligvte WHERE tagmeta = '{0}'", EchapperSQL(Ticket.TagMetaLienAnnulation)));
                             if (NoLig.HasValue)
                             {
-                                Ins.Add(new InsUpdateMagic("ligvte", new Field("no_ligvteann", NoLig), d.GetPrincipalMagicField("no_ligvte")));
-                                Ins.Add(new InsUpdateMagic("ligvte", new Field("annulation", true), NoLig));
+                                Ins.Add(new InsUpdateMagic("ligvte", new[] { new Field("no_ligvteann", NoLig) }, d.GetPrincipalMagicField("no_ligvte")));
+                                Ins.Add(new InsUpdateMagic("ligvte", new[] { new Field("annulation", true) }, NoLig));
                             }
                         }
                         if (Ticket.TagMetaLienModification != null)
                         {
                             long? NoLig = (long?)ContexteMetier.SQLReader(string.Format("SELECT no_ligvte FROM ligvte WHERE tagmeta = '{0}'", EchapperSQL(Ticket.TagMetaLienModification)));
                             if (NoLig.HasValue)
-                                Ins.Add(new InsUpdateMagic("ligvte", new Field("no_ligvtemodif", NoLig), d.GetPrincipalMagicField("no_ligvte")));
+                                Ins.Add(new InsUpdateMagic("ligvte", new[] { new Field("no_ligvtemodif", NoLig) }, d.GetPrincipalMagicField("no_ligvte")));
                         }
                         if (Ins.Count > 0)
-                            ContexteMetier.SendToReplicateur(Ins, Constantes.RepPriorities.MOYENNE, Constantes.JobTypes.REMOTE, new string[] { NoMagasin.Value.ToString() });
+                            ContexteMetier.SendToReplicateur(Ins, RepCommon.Constantes.RepPriorities.MOYENNE, RepCommon.Constantes.JobTypes.REMOTE, new string[] { NoMagasin.Value.ToString() });
 
                         ContexteMetier.Commit();
                     }
@@ -389,7 +390,7 @@ namespace evroBex
                             dv.PVUSaisie = (WCD.MontantTTC + WCD.RemiseTTC) / WCD.Qte;
                         }
                         else
-                            dv = v.AddDetail(ctx, WCD.SKU, QueVeuxTu.TAction.ENREG_VENTE, WCD.Qte, (WCD.MontantTTC + WCD.RemiseTTC) / WCD.Qte);
+                            dv = v.AddDetail(ctx, WCD.SKU, ralrifen_GestionStock.QueVeuxTu.TAction.ENREG_VENTE, WCD.Qte, (WCD.MontantTTC + WCD.RemiseTTC) / WCD.Qte);
                         if (WCD.TypeRemise != StatutVte.STANDARD)
                             dv.Statut = WCD.TypeRemise;
                         dv.PVT = WCD.MontantTTC;

@@ -493,6 +493,7 @@ namespace RenviNex.Replication
         {
             bool NotReload = false;
             FileTransation Ft = null;
+            string AndJobXml = AndOperation?._Job.ToXml();
 
             using (logger.LogProcess LP = OperationTraitment.Logs.Do("Ecriture d'opérations"))
             {
@@ -738,6 +739,7 @@ namespace RenviNex.Replication
                                 if (EXNpgsql != null && DataZalvaren.CodeErreur(EXNpgsql) == "40P01")
                                 {
                                     EncoreTent = true;
+                                    if (AndJobXml != null) AndOperation._Job = SerializableXml<RepJob>.LoadFromXML(AndJobXml);
                                 }
                             }
                             if (EncoreTent)

@@ -1,0 +1,368 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using IOLicence;
+using logger;
+using NetworkLayer.Comm;
+using RenviNex;
+using RenviNex.Replication;
+using RenviNex.Replication.Utilities;
+using RenviNex.Utilitaire;
+using RepClient;
+using RepClient.Api;
+using RepCommon;
+using RepCommon.Constantes;
+using RepCommon.Utilitaires;
+using RepGestionSQL;
+using TemplateObjet;
+using TemplateObjet.ParamsControl;
+
+namespace RepDaemon
+{
+    // Le démon de réplication : exécute les travaux des clients, les opérations différées, la file de travaux et le ménage.
+    public partial class Daemon : ReplicationDaemon
+    {
+        public readonly Reglages Reglages;
+        private readonly ProgressTraitment _General = new ProgressTraitment(ULog.AppLog);
+        private readonly ParamsSet _ParamsSet = new ParamsSet();
+        private ApiClientsManager _Apis;
+        private int _NbReplicateurs;
+        private volatile bool _Arret;
+        private readonly AutoResetEvent _SignalDifferees = new AutoResetEvent(false);
+        private readonly List<Tuple<DateTime, RepQueuedWork>> _Travaux = new List<Tuple<DateTime, RepQueuedWork>>();
+        private readonly Dictionary<string, int> _TravauxEnCours = new Dictionary<string, int>();
+        private readonly object _SyncMenage = new object();
+        private Timer _Menage;
+
+        public ParamMajPolaris MiseAJourPrevue { get; private set; }
+
+        public Daemon(Reglages reglages)
+            : base(new IVNWQuery[] { new RequeteOperation(), new RequeteBeginTransaction(), new RequeteCommitTransaction(), new RequeteRollBackTransaction(), new RequeteLiveQuery(), new RequeteLaunchCron() })
+        {
+            Reglages = reglages;
+            _config = new RepConfig { ListenPort = reglages.ListenPort, ZonePath = reglages.ZonePath, TmpExePath = reglages.TmpExePath };
+            _config.RemoteConfiguration.SmtpHost = reglages.SmtpHost;
+            _config.RemoteConfiguration.SmtpPort = reglages.SmtpPort;
+            _environment = new IOLicenceKeeper(reglages.Licence, reglages.NUR);
+            TmpPath = Path.Combine(reglages.ZonePath, "tmp");
+            ULogSystem.Default.Folder = reglages.LogFolder;
+            ULogSystem.Default.NUR = _environment.NUR;
+            Crypte.DossierCles = Path.Combine(reglages.ZonePath, "nf525");
+        }
+
+        public override bool TestingMode => Reglages.Testing;
+        public override int NbReplicateurs => _NbReplicateurs;
+        public override bool IsTLR => Reglages.TLR;
+        public override bool HaveChild => _NbReplicateurs > 0;
+        public override ParamsSet ParamsSet => _ParamsSet;
+
+        // Ouvre la base, recharge cartes et compteurs, lance les tâches de fond puis écoute 127.0.0.1:ListenPort.
+        public void Start()
+        {
+            Directory.CreateDirectory(Config.ZonePath);
+            Directory.CreateDirectory(Config.TmpExePath);
+            SqlPool.Init(Reglages.Database);
+            Instructions.AppeleMoiApresRestauration();
+            using (_General.Logs.DoAndLog("Démarrage du réplicateur NUR {0}", Environment.NUR))
+            {
+                IDbConnection conn = SqlPool.GetConnection(_General);
+                try
+                {
+                    LocalOldOpsReplicationMap = RepMap.CreateFromString(SqlPool.GetInternalDataValue(_General, conn, SqlConnectionsPool.InternalDataTypes.SavedRepButtomMap));
+                    LocalReplicationMap = RepMap.BuildFromBase(_General, SqlPool, conn);
+                    ReInitializeOPIDCache(_General, conn);
+                    _LireReplicateurs(conn);
+                    RefreshDbStats(_General, conn);
+                }
+                finally
+                {
+                    SqlPool.Delock(conn);
+                }
+            }
+            _DemarreMessages();
+            new Thread(_BoucleDifferees) { IsBackground = true, Name = "Differees" }.Start();
+            new Thread(_BoucleTravaux) { IsBackground = true, Name = "Travaux" }.Start();
+            int periode = Reglages.MaintenanceMinutes * 60000;
+            _Menage = new Timer(o => Menage(), null, periode, periode);
+            _Cron = new Timer(o => Planifie(), null, 1000, 15000);
+            Listen(Reglages.ListenPort);
+            _config.ListenPort = ListeningPort;
+            _SignalDifferees.Set();
+        }
+
+        public new void Stop()
+        {
+            _Arret = true;
+            _Menage?.Dispose();
+            _Cron?.Dispose();
+            base.Stop();
+            _SignalDifferees.Set();
+            lock (_Travaux)
+                Monitor.PulseAll(_Travaux);
+            RefreshQueueStats();
+            SqlPool.CloseConnections(_General);
+        }
+
+        public RepEnvironment CreateEnvironment(int idSlot)
+        {
+            return new RepEnvironment(this, idSlot, NbReplicateurs, Config.RemoteConfiguration.NoMagasin, new Rights(), null, "");
+        }
+
+        public override RepEnvironment CreateEnvironment()
+        {
+            return CreateEnvironment(0);
+        }
+
+        // Exécute fn avec une connexion du pool.
+        public T AvecConnexion<T>(ProgressTraitment pt, Func<IDbConnection, T> fn)
+        {
+            IDbConnection conn = SqlPool.GetConnection(pt);
+            try
+            {
+                return fn(conn);
+            }
+            finally
+            {
+                SqlPool.Delock(conn);
+            }
+        }
+
+        private void _LireReplicateurs(IDbConnection conn)
+        {
+            _NbReplicateurs = Convert.ToInt32(SQLDirectReader.Scalar(_General, conn, "SELECT COUNT(*) FROM rep_replicateur WHERE quarantaine = 0"));
+        }
+
+        /*------------------------- opérations différées -------------------------*/
+
+        public override void OnNewDelayedOperations()
+        {
+            _SignalDifferees.Set();
+        }
+
+        private void _BoucleDifferees()
+        {
+            while (!_Arret)
+            {
+                _SignalDifferees.WaitOne(60000);
+                if (_Arret)
+                    return;
+                try
+                {
+                    ExecuteOperationsDifferees();
+                }
+                catch (Exception ex)
+                {
+                    ULog.AppLog.Error(ex, "Opérations différées");
+                }
+            }
+        }
+
+        // Rejoue les opérations stockées pour plus tard (flag Differed) : la ligne passe en ModifierOAetID, Operation
+        // rejoue ses instructions et la réécrit sans flag ; en erreur elle est gardée avec son erreur (StoreWithError).
+        public int ExecuteOperationsDifferees()
+        {
+            ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+            return AvecConnexion(pt, conn =>
+            {
+                int nb = 0;
+                RepEnvironment env = CreateEnvironment();
+                string condition = string.Format("(flag & {0}) <> 0 AND (flag & {1}) = 0 ORDER BY priority, oa",
+                    (int)(OperationFlag.Differed | OperationFlag.ModifierOAetID), (int)OperationFlag.Failed);
+                foreach (ulong opid in OpIdUtils.GetFromBase(pt, SqlPool, conn, condition))
+                {
+                    RepJob job = RepJob.LoadFromBase(pt, conn, opid);
+                    try
+                    {
+                        new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE operations SET flag = {0} WHERE op_id = {1}", (int)OperationFlag.ModifierOAetID, opid)).Execute(pt);
+                        job.F = OperationFlag.None;
+                        new Operation(job).TraitementOperation(pt, env, conn, RepJob.OperationWay.Inner);
+                        nb++;
+                    }
+                    catch (Exception ex)
+                    {
+                        pt.Logs.Error(ex, "Opération différée {0}", job);
+                        job.StoreWithError(pt, env, conn, ex);
+                    }
+                }
+                return nb;
+            });
+        }
+
+        /*------------------------- file de travaux -------------------------*/
+
+        public override void EnqueueWork(ContexteReplicateur ctx, RepQueuedWork Work, DateTime executionDate = default(DateTime))
+        {
+            if (!Work.OnEnqueue(ctx.ProgressTraitment, ctx.SqlConnection, this))
+                return;
+            lock (_Travaux)
+            {
+                _Stocke(Work, executionDate);
+                _Travaux.Add(Tuple.Create(executionDate, Work));
+                Monitor.PulseAll(_Travaux);
+            }
+        }
+
+        public int NbTravauxEnAttente
+        {
+            get { lock (_Travaux) return _Travaux.Count; }
+        }
+
+        // Lance chaque travail arrivé à échéance, dans la limite de MaxProcessOfThisType par type de traitement.
+        private void _BoucleTravaux()
+        {
+            lock (_Travaux)
+            {
+                while (!_Arret)
+                {
+                    DateTime maintenant = DateTime.UtcNow;
+                    var t = _Travaux.Where(w => w.Item1.ToUniversalTime() <= maintenant && _EnCours(w.Item2) < w.Item2.MaxProcessOfThisType)
+                                    .OrderBy(w => w.Item1).FirstOrDefault();
+                    if (t == null)
+                    {
+                        Monitor.Wait(_Travaux, 1000);
+                        continue;
+                    }
+                    _Travaux.Remove(t);
+                    _TravauxEnCours[t.Item2.ProcessType] = _EnCours(t.Item2) + 1;
+                    ThreadPool.QueueUserWorkItem(o => _Execute(t.Item2, t.Item1));
+                }
+            }
+        }
+
+        private int _EnCours(RepQueuedWork w)
+        {
+            int n;
+            return _TravauxEnCours.TryGetValue(w.ProcessType, out n) ? n : 0;
+        }
+
+        private void _Execute(RepQueuedWork work, DateTime date)
+        {
+            ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+            try
+            {
+                using (pt.Logs.DoAndLog("Travail «{0}»", work.GetWorkTitle()))
+                    work.Run(pt, this, date);
+            }
+            catch (Exception ex)
+            {
+                pt.Logs.Error(ex, "Travail «{0}»", work.GetWorkTitle());
+            }
+            finally
+            {
+                lock (_Travaux)
+                {
+                    _Retire(work);
+                    _TravauxEnCours[work.ProcessType]--;
+                    Monitor.PulseAll(_Travaux);
+                }
+            }
+        }
+
+        /*------------------------- ménage -------------------------*/
+
+        // Statistiques, carte locale, purge des opérations que tous les réplicateurs actifs ont reçues, balayage des quarantaines.
+        public void Menage()
+        {
+            if (!Monitor.TryEnter(_SyncMenage))
+                return;
+            ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+            try
+            {
+                AvecConnexion(pt, conn =>
+                {
+                    _Stats(pt, conn);
+                    _LireReplicateurs(conn);
+                    RepMap.CleanBarrierResult[] barriere = RepMap.CheckCleanBarrier(pt, conn);
+                    if (barriere.Length > 0)
+                        PurgeOperations(pt, conn, RepMap.MinimumOf(barriere.Select(b => b.Map)));
+                    new Balai().Balayage(pt, conn, CreateEnvironment(), SqlPool.BaseSchema);
+                    return 0;
+                });
+            }
+            catch (Exception ex)
+            {
+                pt.Logs.Error(ex, "Ménage");
+            }
+            finally
+            {
+                Monitor.Exit(_SyncMenage);
+            }
+        }
+
+        // Travail InstrCleanRep : efface les opérations sous la carte et la garde comme carte basse.
+        public NoReturns PurgeOperations(ProgressTraitment pt, IDbConnection conn, RepMap carte)
+        {
+            Operation op = new Operation();
+            op.Instructions.Add(new InstrCleanRep(carte));
+            op.JobType = JobTypes.Standard;
+            return op.TraitementOperation(pt, CreateEnvironment(), conn);
+        }
+
+        /*------------------------- signaux et notifications -------------------------*/
+
+        public override void RefreshQueueStats()
+        {
+            AvecConnexion(_General, conn => { _Stats(_General, conn); return 0; });
+        }
+
+        // Statistiques de la base et de la file ; la carte locale est gardée (LOC_MAP) pour les numéros des opérations purgées.
+        private void _Stats(ProgressTraitment pt, IDbConnection conn)
+        {
+            RefreshDbStats(pt, conn);
+            SqlPool.SetInternalDataValue(pt, conn, SqlConnectionsPool.InternalDataTypes.LocMap, LocalReplicationMap.SaveToString());
+        }
+
+        public override void SignalNewOperations(RepPriorities Priority, RepJob.OperationWay OpWay, int IdSlot)
+        {
+            Notify(_General, "NEWOPERATIONS", (int)Priority + " " + OpWay, SessionType.Toutes, Slots.FirstOrDefault(s => s.Id == IdSlot));
+        }
+
+        public override void Notify(ProgressTraitment BroadcastTraitment, string NoticeMsg, object NoticeData, SessionType MaskSend, VNWSlot Exception = null)
+        {
+            foreach (VNWSlot slot in Slots)
+            {
+                SessionType type = slot.Tag is SessionType ? (SessionType)slot.Tag : SessionType.Client;
+                if (slot == Exception || (type & MaskSend) == 0)
+                    continue;
+                try
+                {
+                    slot.SendPacket(BroadcastTraitment, VNWPacket.BuildNotice(NoticeMsg, Convert.ToString(NoticeData)));
+                }
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+                {
+                    BroadcastTraitment.Logs.Warning(ex);
+                }
+            }
+        }
+
+        public override void PushProgression(ProgressTraitment BroadcastTraitment, string InProgressTraitment, int Percent)
+        {
+            Notify(BroadcastTraitment, "PROGRESSION", InProgressTraitment + "\t" + Percent, SessionType.Client);
+        }
+
+        public override void PushProgression(ProgressTraitment BroadcastTraitment, string InProgressTraitment, string NoProfil, int Percent)
+        {
+            Notify(BroadcastTraitment, "PROGRESSION", InProgressTraitment + "\t" + Percent + "\t" + NoProfil, SessionType.Client);
+        }
+
+        public override ProgressTraitment GetGeneralTraitment()
+        {
+            return _General;
+        }
+
+        // Retient la mise à jour demandée (InstUpdatePolaris) pour la tâche qui l'installe.
+        public override void PlanUpdate(ParamMajPolaris UpdateArgs, ProgressTraitment Traitment)
+        {
+            MiseAJourPrevue = UpdateArgs;
+            Traitment.Logs.Info("Mise à jour {0} demandée le {1}", UpdateArgs.VersionWanted, UpdateArgs.DateAsked);
+        }
+
+        public override ApiClientsManager GetApiManager()
+        {
+            return _Apis ?? (_Apis = new ApiClientsManager(new WebAPI("localhost", Config.ListenPort)));
+        }
+    }
+}
