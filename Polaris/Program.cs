@@ -24,27 +24,16 @@ namespace Polaris
         public static ReglagesPoste Lire(string[] args)
         {
             ReglagesPoste r = new ReglagesPoste();
-            List<string> lignes = new List<string>();
-            foreach (string a in args)
-                if (!a.Contains("="))
-                    lignes.AddRange(File.ReadAllLines(a));
-            foreach (string a in args)
-                if (a.Contains("="))
-                    lignes.Add(a);
-            foreach (string brute in lignes)
+            foreach (KeyValuePair<string, string> kv in TemplateObjet.LignesReglages.Lire(args))
             {
-                string l = brute.Trim();
-                int eq = l.IndexOf('=');
-                if (l == "" || l.StartsWith("#") || eq < 0)
-                    continue;
-                string v = l.Substring(eq + 1).Trim();
-                switch (l.Substring(0, eq).Trim().ToLowerInvariant())
+                string v = kv.Value;
+                switch (kv.Key)
                 {
                     case "database": r.Database = v; break;
                     case "repdaemonhost": r.RepDaemonHost = v; break;
                     case "repdaemonport": r.RepDaemonPort = int.Parse(v); break;
                     case "profil": r.Profil = v; break;
-                    default: throw new ArgumentException("Réglage inconnu : " + l);
+                    default: throw new ArgumentException("Réglage inconnu : " + kv.Key);
                 }
             }
             return r;

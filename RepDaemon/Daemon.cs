@@ -40,13 +40,14 @@ namespace RepDaemon
         public ParamMajPolaris MiseAJourPrevue { get; private set; }
 
         public Daemon(Reglages reglages)
-            : base(new IVNWQuery[] { new RequeteOperation(), new RequeteBeginTransaction(), new RequeteCommitTransaction(), new RequeteRollBackTransaction(), new RequeteLiveQuery(), new RequeteLaunchCron() })
+            : base(new IVNWQuery[] { new RequeteOperation(), new RequeteBeginTransaction(), new RequeteCommitTransaction(), new RequeteRollBackTransaction(), new RequeteLiveQuery(), new RequeteLaunchCron(), new RequeteMediaGetPhoto() })
         {
             Reglages = reglages;
             _config = new RepConfig { ListenPort = reglages.ListenPort, ZonePath = reglages.ZonePath, TmpExePath = reglages.TmpExePath };
             _config.RemoteConfiguration.SmtpHost = reglages.SmtpHost;
             _config.RemoteConfiguration.SmtpPort = reglages.SmtpPort;
             _environment = new IOLicenceKeeper(reglages.Licence, reglages.NUR);
+            Env.NoReplicateur = reglages.NoReplicateur;
             TmpPath = Path.Combine(reglages.ZonePath, "tmp");
             ULogSystem.Default.Folder = reglages.LogFolder;
             ULogSystem.Default.NUR = _environment.NUR;
@@ -83,6 +84,7 @@ namespace RepDaemon
                 }
             }
             _DemarreMessages();
+            _DemarreCaches();
             new Thread(_BoucleDifferees) { IsBackground = true, Name = "Differees" }.Start();
             new Thread(_BoucleTravaux) { IsBackground = true, Name = "Travaux" }.Start();
             int periode = Reglages.MaintenanceMinutes * 60000;
@@ -360,9 +362,11 @@ namespace RepDaemon
             Traitment.Logs.Info("Mise à jour {0} demandée le {1}", UpdateArgs.VersionWanted, UpdateArgs.DateAsked);
         }
 
+        // L'API du service parent (réglage Parent «hôte:port») ; celle du démon lui-même au sommet (TLR).
         public override ApiClientsManager GetApiManager()
         {
-            return _Apis ?? (_Apis = new ApiClientsManager(new WebAPI("localhost", Config.ListenPort)));
+            string[] parent = Reglages.Parent.Split(':');
+            return _Apis ?? (_Apis = new ApiClientsManager(IsTLR ? new WebAPI("localhost", Config.ListenPort) : new WebAPI(parent[0], int.Parse(parent[1]))));
         }
     }
 }

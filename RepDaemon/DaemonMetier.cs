@@ -12,6 +12,13 @@ namespace RepDaemon
     // Ce que le démon prend des bibliothèques métier (004) : profils, droits et messages.
     public partial class Daemon
     {
+        // Caches des tables système (InitSystemCache) ; chaque travail invalide les caches des tables qu'il modifie.
+        private void _DemarreCaches()
+        {
+            SystemCaches.InitSystemCache(Caches, ParamsSet);
+            OnDbChangeDo(a => Caches.Invalidate(a.Context, a.Tables));
+        }
+
         protected override void OnInitContextEnv(ContexteReplicateur ctx, string noProfil, out IParamsValues p, out Rights r)
         {
             p = ctx.GetCacheParameters(noProfil);

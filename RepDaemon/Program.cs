@@ -22,30 +22,16 @@ namespace RepDaemon
         public string SmtpHost = new RepClient.Utilitaires.RepRemoteConfig().SmtpHost;
         public int SmtpPort = new RepClient.Utilitaires.RepRemoteConfig().SmtpPort;
         public string CampaignsUrl = Zalvaren.PolarisMailing.CampaignsClient.BaseUrl;
+        public string NoReplicateur = "";
+        public string Parent = "127.0.0.1:" + new RepClient.RepConfig().ListenPort;
 
         public static Reglages Lire(string[] args)
         {
             Reglages r = new Reglages();
-            List<string> lignes = new List<string>();
-            foreach (string a in args)
+            foreach (KeyValuePair<string, string> kv in TemplateObjet.LignesReglages.Lire(args))
             {
-                if (a.Contains("="))
-                    continue;
-                lignes.AddRange(File.ReadAllLines(a));
-            }
-            foreach (string a in args)
-            {
-                if (a.Contains("="))
-                    lignes.Add(a);
-            }
-            foreach (string brute in lignes)
-            {
-                string l = brute.Trim();
-                int eq = l.IndexOf('=');
-                if (l == "" || l.StartsWith("#") || eq < 0)
-                    continue;
-                string v = l.Substring(eq + 1).Trim();
-                switch (l.Substring(0, eq).Trim().ToLowerInvariant())
+                string v = kv.Value;
+                switch (kv.Key)
                 {
                     case "database": r.Database = v; break;
                     case "listenport": r.ListenPort = int.Parse(v); break;
@@ -60,7 +46,9 @@ namespace RepDaemon
                     case "smtphost": r.SmtpHost = v; break;
                     case "smtpport": r.SmtpPort = int.Parse(v); break;
                     case "campaignsurl": r.CampaignsUrl = v; break;
-                    default: throw new ArgumentException("Réglage inconnu : " + l);
+                    case "noreplicateur": r.NoReplicateur = v; break;
+                    case "parent": r.Parent = v; break;
+                    default: throw new ArgumentException("Réglage inconnu : " + kv.Key);
                 }
             }
             if (r.LogFolder == "")

@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using LoadResources;
+using norroZo.Utilitaire;
 using logger;
 using NetworkLayer.Comm;
 using RenviNex;
@@ -96,6 +99,26 @@ namespace RepDaemon
             LiveQuery lq = SerializableXml<LiveQuery>.LoadFromXMLWithError(Query.Data);
             LiveQuery.LiveResults res = lq.ComputeLocally(new ProgressTraitment(ULog.AppLog), ((Daemon)Slot.Daemon).CreateEnvironment(Slot.Id));
             return new RepMessage(RepMessage.CodeRéponse.TraitementOk, res.ToXml());
+        }
+    }
+
+    // MEDIAGETPHOTO, données = «no_photo taille» (PhotoSize) : la photo de la table photo à cette taille (PhotoHelper) ;
+    // réponse = son type («image/png») puis, à la ligne, le fichier en base64.
+    public class RequeteMediaGetPhoto : IVNWQuery
+    {
+        public string Command => "MEDIAGETPHOTO";
+
+        public VNWInfoResponse Execute(VNWSlot Slot, VNWPacket Query)
+        {
+            string[] a = Query.Data.Split(' ');
+            long no = long.Parse(a[0]);
+            using (ContexteReplicateur ctx = ((Daemon)Slot.Daemon).CreateContext(new ProgressTraitment(ULog.AppLog)))
+            {
+                string f = new PhotoHelper(ctx, no, (PhotoSize)Enum.Parse(typeof(PhotoSize), a[1])).GetSafePhotoFilename(ctx);
+                if (string.IsNullOrEmpty(f))
+                    throw new LException("Photo n°{0} introuvable", no);
+                return new RepMessage(RepMessage.CodeRéponse.TraitementOk, "image/" + Path.GetExtension(f).Substring(1) + "\n" + Convert.ToBase64String(File.ReadAllBytes(f)));
+            }
         }
     }
 }

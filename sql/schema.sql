@@ -1,4 +1,4 @@
--- Polaris database: the tables, indexes and functions the RepDaemon jobs read and write (plainest working form).
+-- Polaris database: the tables, indexes, views and functions the jobs read and write (plainest working form).
 -- Load into an empty database: psql -d polaris -f sql/schema.sql (idempotent).
 -- Internal numbers (no_*) are bigint: low 14 bits = NUR of the replicator that made them.
 -- A unique index whose key needs a controller names its RenviNex.ControlCle class in COMMENT ON INDEX.
@@ -59,8 +59,8 @@ CREATE TABLE IF NOT EXISTS rep_replicateur (
     port integer NOT NULL DEFAULT 7200,
     map_point text NOT NULL DEFAULT '',
     map_point_date timestamp NOT NULL DEFAULT now(),
-    no_magasin bigint,
-    no_groupe_magasins bigint,
+    no_magasin text NOT NULL DEFAULT '',
+    no_groupe_magasins text NOT NULL DEFAULT '',
     repconf text NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
@@ -76,13 +76,14 @@ CREATE TABLE IF NOT EXISTS rep_sync (
 -- Business tables the jobs touch (stores, articles, sizes, orders, barcodes)
 CREATE TABLE IF NOT EXISTS magasin (
     no_magasin bigint PRIMARY KEY,
-    code_magasin varchar(16) NOT NULL,
+    code_magasin integer NOT NULL,
     nom varchar(64) NOT NULL DEFAULT '',
     ville varchar(64) NOT NULL DEFAULT '',
     t_nomsociete varchar(64) NOT NULL DEFAULT '',
     t_symbole varchar(8) NOT NULL DEFAULT '',
     mail1 varchar(128) NOT NULL DEFAULT '',
     code_depot bigint,
+    enpvht boolean NOT NULL DEFAULT false,
     quarantaine integer NOT NULL DEFAULT 0
 );
 CREATE UNIQUE INDEX IF NOT EXISTS magasin_code ON magasin (code_magasin);
@@ -97,6 +98,10 @@ CREATE TABLE IF NOT EXISTS modele (
     no_modele bigint PRIMARY KEY,
     code_modele varchar(32) NOT NULL DEFAULT '',
     libelle varchar(64) NOT NULL DEFAULT '',
+    no_sous_famille bigint,
+    no_groupe_taxe bigint,
+    ecotaxeht numeric(12,2),
+    flag integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -104,8 +109,19 @@ CREATE TABLE IF NOT EXISTS critmod (
     no_critmod bigint PRIMARY KEY,
     no_modele bigint,
     libelle varchar(64) NOT NULL DEFAULT '',
+    no_collection bigint,
+    no_niveau1 bigint,
+    no_niveau2 bigint,
+    no_niveau3 bigint,
+    no_niveau4 bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- The four catalogue levels of a critmod (colour, material...).
+CREATE TABLE IF NOT EXISTS niveau1 (no_niveau1 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS niveau2 (no_niveau2 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS niveau3 (no_niveau3 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS niveau4 (no_niveau4 bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
 
 CREATE TABLE IF NOT EXISTS libtaille (
     no_libtaille bigint PRIMARY KEY,
@@ -123,6 +139,11 @@ CREATE TABLE IF NOT EXISTS article (
     qrev numeric(12,3) NOT NULL DEFAULT 0,
     cde numeric(12,3) NOT NULL DEFAULT 0,
     qvt numeric(12,3) NOT NULL DEFAULT 0,
+    qvs numeric(12,3) NOT NULL DEFAULT 0,
+    qlv numeric(12,3) NOT NULL DEFAULT 0,
+    pva numeric(12,2) NOT NULL DEFAULT 0,
+    pvaht numeric(12,2),
+    pamp numeric(12,4) NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -164,25 +185,143 @@ CREATE TABLE IF NOT EXISTS critcode (
 
 CREATE TABLE IF NOT EXISTS codecarte (
     no_codecarte bigint PRIMARY KEY,
-    no_code bigint NOT NULL
+    no_code bigint NOT NULL,
+    no_carte bigint
 );
 
 CREATE TABLE IF NOT EXISTS bon (
     no_bon bigint PRIMARY KEY,
     no_code bigint,
+    montant numeric(12,2) NOT NULL DEFAULT 0,
+    date_validite date,
+    n_retour integer NOT NULL DEFAULT 0,
+    date_retour date,
+    no_membre bigint,
+    no_magasin bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS vendeur (
     no_vendeur bigint PRIMARY KEY,
     no_code bigint,
-    code_vendeur varchar(16) NOT NULL DEFAULT '',
+    code_vendeur integer NOT NULL DEFAULT 0,
     nom varchar(64) NOT NULL DEFAULT '',
     prenom varchar(64) NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0
 );
 
--- Functions
+-- Sales (005 MetierDebit, Ticket.Importation, WebConnect; 006 sale instructions; 001 charts)
+-- Taxes by group: taxe1 is the TTC/HT coefficient (1.20 for 20 %).
+CREATE TABLE IF NOT EXISTS groupe_taxe (
+    no_groupe_taxe bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', taxe1 numeric(8,4) NOT NULL DEFAULT 1,
+    taxe1_1 numeric(8,4) NOT NULL DEFAULT 0, taxe1_2 numeric(8,4) NOT NULL DEFAULT 0, taxe2 numeric(8,4) NOT NULL DEFAULT 0,
+    code_tva text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+-- Sub-families (classification, read through the view vterfs).
+CREATE TABLE IF NOT EXISTS classification (
+    no_classification bigint PRIMARY KEY, t_coderef text, libelle text NOT NULL DEFAULT '', no_groupe_taxe bigint,
+    quarantaine integer NOT NULL DEFAULT 0);
+-- Sale and promotion prices of an article (or of its critmod) over a period.
+CREATE TABLE IF NOT EXISTS solde (
+    no_solde bigint PRIMARY KEY, no_article bigint, no_critmod bigint, pvs numeric(12,2) NOT NULL, promo boolean NOT NULL DEFAULT false,
+    date_debut date NOT NULL, date_fin date NOT NULL, actif boolean NOT NULL DEFAULT true, code text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0);
+
+-- Payment types: type_reg 'es', 'cc', 'ch', 'rg', 'rb' (voucher), 'cpp'/'rpp' (prepaid card use/recharge), 'ra'/'da' (deposit)...
+CREATE TABLE IF NOT EXISTS reglement (
+    no_reglement bigint PRIMARY KEY, type_reg varchar(8) NOT NULL, libelle text NOT NULL DEFAULT '', comportement integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entvte (
+    no_entvte bigint PRIMARY KEY, no_magasin bigint NOT NULL, date_vte date NOT NULL, caisse integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS ligvte (
+    no_ligvte bigint PRIMARY KEY, no_entvte bigint NOT NULL, n_debit bigint, no_vendeur bigint, no_carte bigint, no_membre bigint,
+    heure timestamp, total numeric(12,2) NOT NULL DEFAULT 0, tag text, tagmeta text, libelle varchar(50), nom_logiciel text,
+    typevente integer NOT NULL DEFAULT 0, importation boolean NOT NULL DEFAULT false, annulation boolean NOT NULL DEFAULT false, no_ligvteann bigint, no_ligvtemodif bigint,
+    signature text, quarantaine integer NOT NULL DEFAULT 0);
+CREATE INDEX IF NOT EXISTS ligvte_tagmeta ON ligvte (tagmeta);
+CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
+CREATE TABLE IF NOT EXISTS detvte (
+    no_detvte bigint PRIMARY KEY, no_ligvte bigint NOT NULL, code varchar(32), libelle text, no_article bigint, no_critmod bigint,
+    no_sous_famille bigint, no_collection bigint, no_vendeur bigint, no_cpcarte bigint, no_ligvteretour bigint,
+    qt_vte integer NOT NULL DEFAULT 0, pv numeric(12,2) NOT NULL DEFAULT 0, pvuht numeric(12,4), pvs numeric(12,2) NOT NULL DEFAULT 0,
+    pvt numeric(12,2) NOT NULL DEFAULT 0, remise numeric(12,2) NOT NULL DEFAULT 0, pvs_p numeric(12,2), pvs_a numeric(12,2), issoldeauto boolean NOT NULL DEFAULT false,
+    pvsauto numeric(12,2) NOT NULL DEFAULT 0, statut integer NOT NULL DEFAULT 0, defectueux boolean NOT NULL DEFAULT false,
+    venteenpoint boolean NOT NULL DEFAULT false, groupe_edit integer NOT NULL DEFAULT 0,
+    taxe1 numeric(8,4) NOT NULL DEFAULT 1, taxe1_1 numeric(8,4) NOT NULL DEFAULT 0, taxe1_2 numeric(8,4) NOT NULL DEFAULT 0,
+    taxe2 numeric(8,4) NOT NULL DEFAULT 0, code_tva text, pa numeric(12,4), pamp numeric(12,4) NOT NULL DEFAULT 0, heure timestamp,
+    maj integer NOT NULL DEFAULT 0, flag integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE INDEX IF NOT EXISTS detvte_ligvte ON detvte (no_ligvte);
+CREATE TABLE IF NOT EXISTS modreg (
+    no_modreg bigint PRIMARY KEY, no_ligvte bigint NOT NULL, no_reglement bigint NOT NULL, rg numeric(12,2) NOT NULL DEFAULT 0,
+    rgdevise numeric(12,2), devise text, date_valeur date, transacid text, no_bon bigint, no_cpcarte bigint,
+    quarantaine integer NOT NULL DEFAULT 0);
+CREATE INDEX IF NOT EXISTS modreg_ligvte ON modreg (no_ligvte);
+
+-- Clients: account (familleclient), members, their external keys, loyalty cards and their types, prepaid cards.
+CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY, flag integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS membre (
+    no_membre bigint PRIMARY KEY, no_familleclient bigint, nom text NOT NULL DEFAULT '', prenom text NOT NULL DEFAULT '',
+    mail text NOT NULL DEFAULT '', telephone text NOT NULL DEFAULT '', chef boolean NOT NULL DEFAULT true, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS cachemembre (no_cachemembre bigint PRIMARY KEY, no_membre bigint NOT NULL, prefix text NOT NULL DEFAULT '', cle text NOT NULL);
+CREATE INDEX IF NOT EXISTS cachemembre_cle ON cachemembre (prefix, cle);
+CREATE TABLE IF NOT EXISTS typecarte (
+    no_typecarte bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', actioncarte integer NOT NULL DEFAULT 0,
+    point_par_euro numeric(8,4) NOT NULL DEFAULT 0, seuil_point integer NOT NULL DEFAULT 0, montant_cadeau numeric(12,2),
+    nmois_pointflottant integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS carte (
+    no_carte bigint PRIMARY KEY, no_membre bigint, no_typecarte bigint, no_magasin bigint, date_emit date, date_validite date,
+    date_passage date, n_point integer NOT NULL DEFAULT 0, cptbonus integer NOT NULL DEFAULT 0, n_article integer NOT NULL DEFAULT 0,
+    n_passage integer NOT NULL DEFAULT 0, vente numeric(12,2) NOT NULL DEFAULT 0, montant_cadeaux numeric(12,2) NOT NULL DEFAULT 0,
+    total_vente numeric(12,2) NOT NULL DEFAULT 0, total_article integer NOT NULL DEFAULT 0, total_passage integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS cartepointflottant (
+    no_cartepointflottant bigint PRIMARY KEY, no_carte bigint NOT NULL, datecreation date NOT NULL, point integer NOT NULL DEFAULT 0,
+    pointconso integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS cpcarte (
+    no_cpcarte bigint PRIMARY KEY, no_code bigint NOT NULL, valeur numeric(12,2) NOT NULL DEFAULT 0, valeur_max numeric(12,2) NOT NULL DEFAULT 0,
+    no_membre bigint, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0);
+
+-- Photos (004 PhotoHelper, 006 InsertPhoto): data is the image in base64, emptied once the file is on disk (ZonePath/medias/photos).
+CREATE TABLE IF NOT EXISTS photo (no_photo bigint PRIMARY KEY, data text DEFAULT '', quarantaine integer DEFAULT 0);
+
+-- Profiles, rights, parameters and application accesses (004, Polaris login: GetCacheRights, MetierParametre)
+-- rights: "*" (all), a CSTRights mask or names separated by commas; type_prog: TokenKind (1 = GESTION, 2 = CAISSE).
+CREATE TABLE IF NOT EXISTS app_access (
+    no_app_access bigint PRIMARY KEY, title text, guid text, pin_code integer, pin_validity timestamp,
+    no_rep_replicateur bigint, launcher_mode integer DEFAULT 0, options text, suspended integer DEFAULT 0,
+    quarantaine integer DEFAULT 0, multirep boolean DEFAULT false, apps_id text, no_profil bigint,
+    shared_key text, app_secret text, rights text);
+CREATE TABLE IF NOT EXISTS params_base (nom text PRIMARY KEY, valeur text);
+CREATE TABLE IF NOT EXISTS params_magasin (no_magasin bigint, nom text, valeur text, PRIMARY KEY (no_magasin, nom));
+CREATE TABLE IF NOT EXISTS params_profil (no_profil bigint, nom text, valeur text, PRIMARY KEY (no_profil, nom));
+CREATE TABLE IF NOT EXISTS params_magasin_profil (no_magasin bigint, no_profil bigint, nom text, valeur text, PRIMARY KEY (no_magasin, no_profil, nom));
+CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY, utilisateur text, nom text, email text, rights text,
+    type_prog integer DEFAULT 0, datafilters text, quarantaine integer DEFAULT 0);
+CREATE TABLE IF NOT EXISTS groupe_profils (no_groupe_profils bigint PRIMARY KEY, nom text, rights text, quarantaine integer DEFAULT 0);
+CREATE TABLE IF NOT EXISTS groupe_profils_composition (no_groupe_profils bigint, no_profil bigint, PRIMARY KEY (no_groupe_profils, no_profil));
+
+-- 16384: the administrator profile (all rights by 004 GetCacheRights), the client's default profile.
+INSERT INTO profil (no_profil, utilisateur, nom, rights, type_prog) VALUES (16384, 'admin', 'Administrateur', '*', 1) ON CONFLICT DO NOTHING;
+
+-- Internal messages (004 MetierMsg): one row per mailbox, received or sent (envoye); attachments
+CREATE TABLE IF NOT EXISTS imessage (no_imessage bigserial PRIMARY KEY, no_profil bigint, envoye boolean DEFAULT false,
+    dossier text, lu boolean DEFAULT false, expediteur text, destinataires text, sujet text, corps text,
+    priorite integer DEFAULT 50, date_message timestamp DEFAULT now());
+CREATE TABLE IF NOT EXISTS imessage_alerte (no_profil bigint, type_info integer, PRIMARY KEY (no_profil, type_info));
+CREATE TABLE IF NOT EXISTS piece_jointe (no_piece_jointe bigserial PRIMARY KEY, nom text, taille integer, data bytea);
+CREATE TABLE IF NOT EXISTS piece_jointe_imessage (no_piece_jointe_imessage bigserial PRIMARY KEY, no_imessage bigint,
+    no_piece_jointe bigint, nom text);
+
+-- Scheduled tasks (004 CronTache, 002 CronDesigner): dates as text
+CREATE TABLE IF NOT EXISTS crontab (no_crontab bigint PRIMARY KEY, no_profil text, no_rep_replicateur text, libelle text,
+    operation text, args text DEFAULT '', options integer DEFAULT 0, minutes text, heures text, jom text, mois text,
+    annee text, jos text, send_report_to text, lastexecution text DEFAULT '', lastexecution_we text DEFAULT '',
+    nextexecution text, quarantaine integer DEFAULT 0);
+
+-- Views and functions
+CREATE OR REPLACE VIEW vterfs AS SELECT no_classification AS no_vterfs, no_classification AS no_sous_famille, no_groupe_taxe, libelle, t_coderef AS code_rfs
+    FROM classification WHERE quarantaine = 0;
+
 -- limitmax(v, m): v capped at m.
 CREATE OR REPLACE FUNCTION limitmax(anycompatible, anycompatible) RETURNS anycompatible
     AS 'SELECT CASE WHEN $1 > $2 THEN $2 ELSE $1 END' LANGUAGE sql IMMUTABLE;
@@ -192,3 +331,31 @@ CREATE OR REPLACE AGGREGATE array_accum (anycompatible) (
     stype = anycompatiblearray,
     initcond = '{}'
 );
+
+-- sdiv(a, b): safe division, 0 when the divisor is 0 or NULL (averages per day, per year of the 001 charts).
+CREATE OR REPLACE FUNCTION sdiv(numeric, numeric) RETURNS numeric
+    AS $$ SELECT CASE WHEN $2 IS NULL OR $2 = 0 THEN 0 ELSE $1 / $2 END $$
+    LANGUAGE sql IMMUTABLE;
+
+-- returnsolde(article, date, soldes, promotions, aussi les inactives, aussi celles du critmod, code ('' = tous)):
+-- the lowest sale (and/or promotion) price running on that date, 0 if none.
+CREATE OR REPLACE FUNCTION returnsolde(bigint, date, boolean, boolean, boolean, boolean, text) RETURNS numeric AS $$
+    SELECT COALESCE(MIN(s.pvs), 0) FROM solde AS s
+    WHERE s.quarantaine = 0 AND ((s.promo AND $4) OR (NOT s.promo AND $3)) AND (s.actif OR $5) AND ($7 = '' OR s.code = $7)
+      AND $2 BETWEEN s.date_debut AND s.date_fin
+      AND (s.no_article = $1 OR ($6 AND s.no_critmod = (SELECT no_critmod FROM article WHERE no_article = $1)))
+$$ LANGUAGE sql STABLE;
+-- returnprochainsolde: the price of the next one starting after that date (the price to mark ahead), 0 if none.
+CREATE OR REPLACE FUNCTION returnprochainsolde(bigint, date, boolean, boolean, boolean, boolean) RETURNS numeric AS $$
+    SELECT COALESCE((SELECT s.pvs FROM solde AS s
+    WHERE s.quarantaine = 0 AND ((s.promo AND $4) OR (NOT s.promo AND $3)) AND (s.actif OR $5) AND s.date_debut > $2
+      AND (s.no_article = $1 OR ($6 AND s.no_critmod = (SELECT no_critmod FROM article WHERE no_article = $1)))
+    ORDER BY s.date_debut, s.pvs LIMIT 1), 0)
+$$ LANGUAGE sql STABLE;
+-- returnanciensolde: the price of the last one ended before that date, 0 if none.
+CREATE OR REPLACE FUNCTION returnanciensolde(bigint, date, boolean, boolean, boolean, boolean) RETURNS numeric AS $$
+    SELECT COALESCE((SELECT s.pvs FROM solde AS s
+    WHERE s.quarantaine = 0 AND ((s.promo AND $4) OR (NOT s.promo AND $3)) AND (s.actif OR $5) AND s.date_fin < $2
+      AND (s.no_article = $1 OR ($6 AND s.no_critmod = (SELECT no_critmod FROM article WHERE no_article = $1)))
+    ORDER BY s.date_fin DESC, s.pvs LIMIT 1), 0)
+$$ LANGUAGE sql STABLE;

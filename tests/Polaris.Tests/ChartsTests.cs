@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using AnalysesParGraph.CA;
@@ -17,7 +16,7 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    // Graphiques de 001 : chaque Compute sur des ventes d'une base neuve (sql/schema.sql, ventes.sql, charts.sql),
+    // Graphiques de 001 : chaque Compute sur des ventes d'une base neuve (sql/schema.sql),
     // sans filtre (périodes par défaut) puis filtré sur le magasin 1. Il faut un affichage (DISPLAY) et PostgreSQL.
     public class ChartsTests
     {
@@ -112,11 +111,7 @@ namespace Polaris.Tests
             string cs = new NpgsqlConnectionStringBuilder(admin.ConnectionString) { Database = db }.ConnectionString;
             try
             {
-                string dir = Path.GetDirectoryName(typeof(ChartsTests).Assembly.Location);
-                while (!File.Exists(Path.Combine(dir, "sql", "charts.sql")))
-                    dir = Path.GetDirectoryName(dir);
-                foreach (string f in new[] { "schema.sql", "ventes.sql", "charts.sql" })
-                    Exec(cs, File.ReadAllText(Path.Combine(dir, "sql", f)));
+                Exec(cs, RepDaemonBase.Schema());
                 for (int i = 0; i < Ventes.Length; i++)
                     Exec(cs, string.Format(CultureInfo.InvariantCulture,
                         "INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES ({0}, {1}, '{2:yyyy-MM-dd}');" +

@@ -24,7 +24,7 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    // RepDaemon avec sql/repiu.sql et polaris.sql, et sur des ports libres de 127.0.0.1 : SMTP (aiosmtpd, boîte Maildir),
+    // RepDaemon (sql/schema.sql), et sur des ports libres de 127.0.0.1 : SMTP (aiosmtpd, boîte Maildir),
     // FTP (pyftpdlib), POP3 (pop3.py) et le remplaçant de l'API des campagnes (stubs/campaigns).
     public class CronMessagesFixture : RepDaemonBase, IDisposable
     {
@@ -35,21 +35,26 @@ namespace Polaris.Tests
 
         public CronMessagesFixture() : base(13)
         {
-            string dir = Path.GetDirectoryName(typeof(CronMessagesFixture).Assembly.Location);
-            while (!File.Exists(Path.Combine(dir, "sql", "repiu.sql")))
-                dir = Path.GetDirectoryName(dir);
-            Sql(File.ReadAllText(Path.Combine(dir, "sql", "repiu.sql")) + File.ReadAllText(Path.Combine(dir, "sql", "polaris.sql")) +
-                "UPDATE profil SET email = 'admin@polaris.test' WHERE no_profil = 16384; INSERT INTO profil (no_profil, utilisateur, nom) VALUES (32768, 'vendeur', 'Vendeur');");
-            foreach (string d in new[] { "ftp", "pop3", "depot" })
-                Directory.CreateDirectory(Path.Combine(Dossier, d));
-            string py = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
-            int smtp = Port();
-            Lance(py, $"-m aiosmtpd -n -l 127.0.0.1:{smtp} -c aiosmtpd.handlers.Mailbox {Path.Combine(Dossier, "smtp")}", smtp);
-            Lance(py, $"-m pyftpdlib -i 127.0.0.1 -p {Ftp} -w -d {Path.Combine(Dossier, "ftp")} -u u -P p", Ftp);
-            Lance(py, $"{Path.Combine(dir, "tests", "Polaris.Tests", "pop3.py")} {Pop3} {Path.Combine(Dossier, "pop3")} boite secret", Pop3);
-            Lance(py, $"{Path.Combine(dir, "stubs", "campaigns", "campaigns.py")} --port {Campagnes}", Campagnes);
-            Daemon.Config.RemoteConfiguration.SmtpPort = smtp;
-            Zalvaren.PolarisMailing.CampaignsClient.BaseUrl = $"http://127.0.0.1:{Campagnes}/";
+            try
+            {
+                string dir = Depot();
+                Sql("UPDATE profil SET email = 'admin@polaris.test' WHERE no_profil = 16384; INSERT INTO profil (no_profil, utilisateur, nom) VALUES (32768, 'vendeur', 'Vendeur');");
+                foreach (string d in new[] { "ftp", "pop3", "depot" })
+                    Directory.CreateDirectory(Path.Combine(Dossier, d));
+                string py = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
+                int smtp = Port();
+                Lance(py, $"-m aiosmtpd -n -l 127.0.0.1:{smtp} -c aiosmtpd.handlers.Mailbox {Path.Combine(Dossier, "smtp")}", smtp);
+                Lance(py, $"-m pyftpdlib -i 127.0.0.1 -p {Ftp} -w -d {Path.Combine(Dossier, "ftp")} -u u -P p", Ftp);
+                Lance(py, $"{Path.Combine(dir, "tests", "Polaris.Tests", "pop3.py")} {Pop3} {Path.Combine(Dossier, "pop3")} boite secret", Pop3);
+                Lance(py, $"{Path.Combine(dir, "stubs", "campaigns", "campaigns.py")} --port {Campagnes}", Campagnes);
+                Daemon.Config.RemoteConfiguration.SmtpPort = smtp;
+                Zalvaren.PolarisMailing.CampaignsClient.BaseUrl = $"http://127.0.0.1:{Campagnes}/";
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public static int Port()
@@ -63,7 +68,11 @@ namespace Polaris.Tests
 
         private void Lance(string exe, string args, int port)
         {
-            _Serveurs.Add(Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false }));
+            // Sorties lues et jetées : elles ne bloquent pas le serveur et ne tiennent pas celles de l'appelant.
+            Process p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            _Serveurs.Add(p);
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
             Attend(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } });
         }
 
@@ -89,10 +98,11 @@ namespace Polaris.Tests
 
         public new void Dispose()
         {
-            foreach (Process p in _Serveurs)
+            foreach (Process p in _Serveurs.Where(p => !p.HasExited))
                 p.Kill();
             base.Dispose();
-            Directory.Delete(Dossier, true);
+            if (Directory.Exists(Dossier))
+                Directory.Delete(Dossier, true);
         }
     }
 

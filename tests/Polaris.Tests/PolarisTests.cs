@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using AvForm;
@@ -11,16 +10,11 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    // Une base faite de sql/*.sql, un RepDaemon, et des profils : l'administrateur (16384) et un profil sans licence.
+    // Une base faite de sql/schema.sql, un RepDaemon, et des profils : l'administrateur (16384) et un profil sans licence.
     public class PolarisFixture : RepDaemonBase
     {
         public PolarisFixture() : base(12)
         {
-            string dir = Path.GetDirectoryName(typeof(PolarisFixture).Assembly.Location);
-            while (!Directory.Exists(Path.Combine(dir, "sql")))
-                dir = Path.GetDirectoryName(dir);
-            foreach (string f in Directory.GetFiles(Path.Combine(dir, "sql"), "*.sql").Where(f => !f.EndsWith("schema.sql")))
-                Sql(File.ReadAllText(f));
             Sql("INSERT INTO profil (no_profil, nom, rights, type_prog) VALUES (20012, 'Vendeur', 'ENVOIE_SMS', 2)");
         }
 

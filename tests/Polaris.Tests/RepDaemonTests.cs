@@ -27,16 +27,26 @@ namespace Polaris.Tests
         protected RepDaemonBase(int nur)
         {
             _Admin = new NpgsqlConnectionStringBuilder(System.Environment.GetEnvironmentVariable("POLARIS_TEST_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres") { Pooling = false };
-            string db = "polaris_rep" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            string db = "polaris_rep" + Guid.NewGuid().ToString("N").Substring(0, 12), schema = Schema();
             Exec(_Admin.ConnectionString, "CREATE DATABASE " + db);
             ConnectionString = new NpgsqlConnectionStringBuilder(_Admin.ConnectionString) { Database = db }.ConnectionString;
-            string dir = Path.GetDirectoryName(typeof(RepDaemonBase).Assembly.Location);
-            while (!File.Exists(Path.Combine(dir, "sql", "schema.sql")))
-                dir = Path.GetDirectoryName(dir);
-            Exec(ConnectionString, File.ReadAllText(Path.Combine(dir, "sql", "schema.sql")));
+            Exec(ConnectionString, schema);
             Daemon = new Daemon(Reglages(nur));
             Daemon.Start();
         }
+
+        // Le dossier du dépôt : au-dessus de la DLL des tests, sinon du dossier courant de l'appelant (artefacts hors du dépôt ;
+        // PWD, car le lanceur xunit met le dossier courant sur celui de la DLL).
+        public static string Depot()
+        {
+            foreach (string depart in new[] { Path.GetDirectoryName(typeof(RepDaemonBase).Assembly.Location), Environment.GetEnvironmentVariable("PWD"), Directory.GetCurrentDirectory() })
+                for (string dir = depart; dir != null; dir = Path.GetDirectoryName(dir))
+                    if (File.Exists(Path.Combine(dir, "sql", "schema.sql")))
+                        return dir;
+            throw new FileNotFoundException("sql/schema.sql");
+        }
+
+        public static string Schema() => File.ReadAllText(Path.Combine(Depot(), "sql", "schema.sql"));
 
         public Reglages Reglages(int nur)
         {
@@ -78,7 +88,7 @@ namespace Polaris.Tests
             return new RepJob(i) { JobType = JobTypes.Standard };
         }
 
-        public static InstructionInsert Magasin(string code, string nom, long? no = null)
+        public static InstructionInsert Magasin(int code, string nom, long? no = null)
         {
             Field[] f = { new Field("code_magasin", code), new Field("nom", nom) };
             return new InstructionInsert("magasin", no == null ? f : f.Concat(new[] { new Field("no_magasin", no.Value) }).ToArray());
@@ -112,8 +122,8 @@ namespace Polaris.Tests
         public void JobInsertUpdateDeleteAnswersNewNumbers()
         {
             long a = (101L << 14) + 5, b = (102L << 14) + 5;
-            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({a}, 'IUD-A', 'avant'), ({b}, 'IUD-B', 'à effacer')");
-            NoReturns r = F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin("IUD-C", "Nouveau"),
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({a}, 101, 'avant'), ({b}, 102, 'à effacer')");
+            NoReturns r = F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(103, "Nouveau"),
                 new InstructionUpdate("magasin", new[] { new Field("nom", "après") }, a.ToString()),
                 new InstructionDelete("magasin", b.ToString())));
 
@@ -131,16 +141,17 @@ namespace Polaris.Tests
             foreach (bool commit in new[] { true, false })
             {
                 string nom = F.Send("BEGINTRANSACTION", "True").StrErr;
-                foreach (string code in new[] { "TR1-" + commit, "TR2-" + commit })
+                int tr = commit ? 110 : 120;
+                foreach (int code in new[] { tr + 1, tr + 2 })
                 {
                     RepJob job = RepDaemonBase.NewJob(RepDaemonBase.Magasin(code, "transaction"));
                     job.NomDeTransation = nom;
                     F.Job(job);
                 }
-                Assert.Equal(0L, F.Count($"magasin WHERE code_magasin LIKE 'TR_-{commit}'"));
+                Assert.Equal(0L, F.Count($"magasin WHERE code_magasin IN ({tr + 1}, {tr + 2})"));
                 RepMessage fin = F.Send(commit ? "COMMITTRANSACTION" : "ROLLBACKTRANSACTION", nom);
                 Assert.Equal(RepMessage.CodeRéponse.TraitementOk, fin.AnswerCode);
-                Assert.Equal(commit ? 2L : 0L, F.Count($"magasin WHERE code_magasin LIKE 'TR_-{commit}'"));
+                Assert.Equal(commit ? 2L : 0L, F.Count($"magasin WHERE code_magasin IN ({tr + 1}, {tr + 2})"));
                 if (!commit)
                     Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, F.Send("COMMITTRANSACTION", nom).AnswerCode);
             }
@@ -149,12 +160,12 @@ namespace Polaris.Tests
         [Fact]
         public void DelayedJobIsStoredThenRun()
         {
-            RepJob job = RepDaemonBase.NewJob(RepDaemonBase.Magasin("DIFF", "différé"));
+            RepJob job = RepDaemonBase.NewJob(RepDaemonBase.Magasin(130, "différé"));
             job.SetDifferee();
             F.Job(job);
-            for (int i = 0; i < 100 && F.Count("magasin WHERE code_magasin = 'DIFF'") == 0; i++)
+            for (int i = 0; i < 100 && F.Count("magasin WHERE code_magasin = 130") == 0; i++)
                 Thread.Sleep(100);
-            Assert.Equal(1L, F.Count("magasin WHERE code_magasin = 'DIFF'"));
+            Assert.Equal(1L, F.Count("magasin WHERE code_magasin = 130"));
             Assert.Equal(0L, F.Count($"operations WHERE (flag & {(int)(OperationFlag.Differed | OperationFlag.ModifierOAetID)}) <> 0"));
         }
 
@@ -162,23 +173,23 @@ namespace Polaris.Tests
         public void LiveQueryAnswersRows()
         {
             long m = (201L << 14) + 5;
-            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({m}, 'LQ', 'live');" +
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({m}, 140, 'live');" +
                 "INSERT INTO libtaille (no_libtaille, libelle, ordre) VALUES (1, 'M', 2), (2, 'L', 3);" +
                 $"INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille, stock, qrev, cde) VALUES (1, {m}, 77, 1, 10, 2, 1), (2, {m}, 77, 2, 4, 0, 0)");
             using (RepStream s = new RepStream("127.0.0.1", F.Daemon.ListeningPort))
             {
                 LiveQuery.LiveResults r = new LiveQuery(LiveQuery.Queries.StockCdeCritMod, "77", m.ToString()).Query(null, s);
                 Assert.Equal(2, r.lignes.Count);
-                Assert.Equal(new[] { "LQ", "8.000", "M" }, new[] { r.lignes[0][0], r.lignes[0][4], r.lignes[0][8] });
+                Assert.Equal(new[] { "140", "8.000", "M" }, new[] { r.lignes[0][0], r.lignes[0][4], r.lignes[0][8] });
             }
         }
 
         [Fact]
         public void CleanRepPurgesOperationsBelowTheMap()
         {
-            F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin("CLEAN1", "x")));
+            F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(151, "x")));
             long bas = Convert.ToInt64(F.Sql("SELECT MAX(op_id) FROM operations"));
-            F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin("CLEAN2", "x")));
+            F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(152, "x")));
             RepMap carte = new RepMap();
             carte[RepPriorities.Normal, 5] = ((ulong)bas).ID();
             F.Job(RepDaemonBase.NewJob(new InstrCleanRep(carte)));
@@ -192,10 +203,10 @@ namespace Polaris.Tests
             RepMap rep = new RepMap();
             rep[RepPriorities.Normal, 5] = ((ulong)haut).ID();
             F.Sql($"INSERT INTO rep_replicateur (no_rep_replicateur, map_point) VALUES (1, '{rep.SaveToString()}');" +
-                $"INSERT INTO magasin (no_magasin, code_magasin, quarantaine) VALUES ({(301L << 14) + 5}, 'QUAR', 1)");
+                $"INSERT INTO magasin (no_magasin, code_magasin, quarantaine) VALUES ({(301L << 14) + 5}, 160, 1)");
             F.Daemon.Menage();
             Assert.Equal(1L, F.Count("operations"));
-            Assert.Equal(0L, F.Count("magasin WHERE code_magasin = 'QUAR'"));
+            Assert.Equal(0L, F.Count("magasin WHERE code_magasin = 160"));
             F.Sql("DELETE FROM rep_replicateur");
         }
     }
@@ -209,9 +220,9 @@ namespace Polaris.Tests
         [Fact]
         public void NumbersCarryTheNur()
         {
-            NoReturns r = F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin("NUR1", "a"), RepDaemonBase.Magasin("NUR2", "b")));
-            long n1 = Convert.ToInt64(F.Sql("SELECT no_magasin FROM magasin WHERE code_magasin = 'NUR1'"));
-            long n2 = Convert.ToInt64(F.Sql("SELECT no_magasin FROM magasin WHERE code_magasin = 'NUR2'"));
+            NoReturns r = F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(201, "a"), RepDaemonBase.Magasin(202, "b")));
+            long n1 = Convert.ToInt64(F.Sql("SELECT no_magasin FROM magasin WHERE code_magasin = 201"));
+            long n2 = Convert.ToInt64(F.Sql("SELECT no_magasin FROM magasin WHERE code_magasin = 202"));
             Assert.Equal(n1.ToString(), r.ReturnNo_Interne("magasin"));
             Assert.Equal(9L, n1 & 16383);
             Assert.Equal(n1 + 16384, n2);
@@ -224,7 +235,7 @@ namespace Polaris.Tests
             {
                 using (RepStream s = new RepStream("127.0.0.1", autre.ListeningPort))
                 {
-                    RepMessage m = s.Send(null, VNWPacket.BuildQuery("OPERATION", RepDaemonBase.NewJob(RepDaemonBase.Magasin("NUR10", "c")).ToXml()));
+                    RepMessage m = s.Send(null, VNWPacket.BuildQuery("OPERATION", RepDaemonBase.NewJob(RepDaemonBase.Magasin(210, "c")).ToXml()));
                     Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, m.AnswerCode);
                     Assert.Contains("0x01000002", m.StrErr);
                 }
@@ -238,9 +249,9 @@ namespace Polaris.Tests
         [Fact]
         public void ReplayRemapsKeysThroughMappage()
         {
-            long local = long.Parse(F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin("MAP", "local"))).ReturnNo_Interne("magasin"));
+            long local = long.Parse(F.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(220, "local"))).ReturnNo_Interne("magasin"));
             long distant = (40L << 14) + 7;
-            InstructionInsert mag = RepDaemonBase.Magasin("MAP", "distant", distant);
+            InstructionInsert mag = RepDaemonBase.Magasin(220, "distant", distant);
             InstructionInsert art = new InstructionInsert("article", new[] { new Field("no_article", (41L << 14) + 7), new Field("no_magasin", distant) });
             mag.TypeInstruction = art.TypeInstruction = TypeInstruction.ForceEdition;
             RepJob rejeu = RepDaemonBase.NewJob(mag, art);
@@ -250,7 +261,7 @@ namespace Polaris.Tests
             F.Job(rejeu);
             Assert.Equal(local, Convert.ToInt64(F.Sql($"SELECT rno_interne FROM mappage WHERE nomtable = 'magasin' AND vno_interne = {distant}")));
             Assert.Equal(local, Convert.ToInt64(F.Sql($"SELECT no_magasin FROM article WHERE no_article = {(41L << 14) + 7}")));
-            Assert.Equal(1L, F.Count("magasin WHERE code_magasin = 'MAP'"));
+            Assert.Equal(1L, F.Count("magasin WHERE code_magasin = 220"));
             Assert.Equal(1L, F.Count($"operations WHERE op_id = {rejeu.Id}"));
         }
 
@@ -258,7 +269,7 @@ namespace Polaris.Tests
         public void DeadlockIsRetried()
         {
             long a = (501L << 14) + 9, b = (502L << 14) + 9;
-            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin) VALUES ({a}, 'DL-A'), ({b}, 'DL-B')");
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin) VALUES ({a}, 231), ({b}, 232)");
             using (NpgsqlConnection c = new NpgsqlConnection(F.ConnectionString))
             {
                 c.Open();
@@ -305,11 +316,11 @@ namespace Polaris.Tests
         public void ErrorsAnswerAndLeaveNothing()
         {
             long ops = F.Count("operations");
-            RepMessage m = F.Send("OPERATION", RepDaemonBase.NewJob(RepDaemonBase.Magasin("ERR", "x"),
-                new InstructionInsert("magasin", new[] { new Field("code_magasin", "ERR"), new Field("colonne_inconnue", "1") })).ToXml());
+            RepMessage m = F.Send("OPERATION", RepDaemonBase.NewJob(RepDaemonBase.Magasin(240, "x"),
+                new InstructionInsert("magasin", new[] { new Field("code_magasin", 240), new Field("colonne_inconnue", "1") })).ToXml());
             Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, m.AnswerCode);
             Assert.True(SerializableXml<RepError>.LoadFromXMLWithError(m.StrErr).BaseError);
-            Assert.Equal(0L, F.Count("magasin WHERE code_magasin = 'ERR'"));
+            Assert.Equal(0L, F.Count("magasin WHERE code_magasin = 240"));
             Assert.Equal(ops, F.Count("operations"));
             Assert.Equal(RepMessage.CodeRéponse.CommandeInconnue, F.Send("INCONNUE", "").AnswerCode);
             Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, F.Send("OPERATION", "<pas du xml").AnswerCode);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using evroBex;
 using LoadResources;
 using ralrifen_GestionStock;
@@ -11,18 +10,12 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    // Base de RepDaemon plus sql/ventes.sql et un magasin, un article de 20 € (code 3000000000017), une carte à points.
+    // Base de RepDaemon (sql/schema.sql) et un magasin, un article de 20 € (code 3000000000017), une carte à points.
     public class VentesFixture : RepDaemonBase
     {
         public VentesFixture() : base(11)
         {
-            string dir = Path.GetDirectoryName(typeof(VentesFixture).Assembly.Location);
-            while (!File.Exists(Path.Combine(dir, "sql", "ventes.sql")))
-                dir = Path.GetDirectoryName(dir);
-            Sql(File.ReadAllText(Path.Combine(dir, "sql", "ventes.sql")));
-            // 005 compare code_magasin et code_vendeur à des nombres (schema.sql les a en texte).
-            Sql("ALTER TABLE magasin ALTER COLUMN code_magasin TYPE integer USING code_magasin::integer; ALTER TABLE vendeur ALTER COLUMN code_vendeur DROP DEFAULT, ALTER COLUMN code_vendeur TYPE integer USING code_vendeur::integer;" +
-                "INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 12, 'Ventes'); INSERT INTO vendeur (no_vendeur, code_vendeur) VALUES (1, 7);" +
+            Sql("INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES (1, 12, 'Ventes'); INSERT INTO vendeur (no_vendeur, code_vendeur) VALUES (1, 7);" +
                 "INSERT INTO groupe_taxe (no_groupe_taxe, taxe1, code_tva) VALUES (16384, 1.2, 'N'); INSERT INTO classification VALUES (100, 'SF', 'Divers', 16384, 0);" +
                 "INSERT INTO modele (no_modele, libelle, no_sous_famille, no_groupe_taxe) VALUES (1, 'Pull', 100, 16384); INSERT INTO critmod (no_critmod, no_modele, no_collection) VALUES (1, 1, 1);" +
                 "INSERT INTO libtaille (no_libtaille, libelle) VALUES (1, 'M'); INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille, pva) VALUES (10, 1, 1, 1, 20);" +

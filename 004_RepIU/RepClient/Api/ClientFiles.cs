@@ -1,11 +1,11 @@
 using System;
 using System.IO;
-using System.Net;
 using norroZo.Utilitaire;
 
 namespace RepClient.Api
 {
-    // Fichiers servis par l'API HTTP du service parent : GET /api/media/photo/{no}?size={PhotoSize}.
+    // Fichiers servis par le service parent : paquet MEDIAGETPHOTO «no taille», réponse «type du contenu» puis, à la ligne,
+    // le fichier en base64.
     public class ClientFiles
     {
         public class Response
@@ -22,29 +22,15 @@ namespace RepClient.Api
 
         public void MediaGetPhoto(Action<Response> Callback, long NoPhoto, PhotoSize Taille, RestJsonApiArgs args = null)
         {
-            Uri uri = new Uri(_WebAPI.BaseUri, "api/media/photo/" + NoPhoto + "?size=" + Taille);
-            try
+            string[] r = _WebAPI.Query("MEDIAGETPHOTO", NoPhoto + " " + Taille).Split(new[] { '\n' }, 2);
+            byte[] data = Convert.FromBase64String(r[1]);
+            if (args?.XferInfo != null)
             {
-                using (HttpWebResponse resp = (HttpWebResponse)WebRequest.Create(uri).GetResponse())
-                using (Stream s = resp.GetResponseStream())
-                {
-                    if (args?.XferInfo != null)
-                    {
-                        args.XferInfo.ContentType = resp.ContentType;
-                        args.XferInfo.ContentLength = resp.ContentLength;
-                    }
-                    Callback(new Response { ResponseStream = s });
-                }
+                args.XferInfo.ContentType = r[0];
+                args.XferInfo.ContentLength = data.Length;
             }
-            catch (WebException ex)
-            {
-                HttpWebResponse resp = ex.Response as HttpWebResponse;
-                string msg = ex.Message;
-                if (resp != null)
-                    using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
-                        msg = sr.ReadToEnd();
-                throw new ApiException(resp != null ? (int)resp.StatusCode : 0, msg, ex);
-            }
+            using (MemoryStream s = new MemoryStream(data))
+                Callback(new Response { ResponseStream = s });
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
+using System.IO;
+using System.Net.Sockets;
+using NetworkLayer.Comm;
 
 namespace RepClient.Api
 {
-    // Point d'accès à l'API HTTP d'un service de réplication (hôte et port d'écoute).
+    // Point d'accès à l'API d'un service de réplication : ses paquets (VNWPacket) sur son port d'écoute.
     public class WebAPI
     {
         public readonly string Host;
@@ -14,9 +17,22 @@ namespace RepClient.Api
             this.Port = Port;
         }
 
-        public Uri BaseUri
+        // Envoie la requête et rend les données de la réponse 250 ; un refus ou un service injoignable lève ApiException.
+        public string Query(string Commande, string Data)
         {
-            get { return new UriBuilder("http", Host, Port, "/").Uri; }
+            RepMessage m;
+            try
+            {
+                using (RepStream s = new RepStream(Host, Port))
+                    m = s.Send(null, VNWPacket.BuildQuery(Commande, Data));
+            }
+            catch (Exception ex) when (ex is IOException || ex is SocketException)
+            {
+                throw new ApiException(0, ex.Message, ex);
+            }
+            if (m.AnswerCode != RepMessage.CodeRéponse.TraitementOk)
+                throw new ApiException((int)m.AnswerCode, m.StrErr);
+            return m.StrErr;
         }
     }
 }
