@@ -11,6 +11,13 @@ namespace RepMetier
     // Objet métier : ses tables (NewClass) sont lues en SQL sur la connexion du contexte et écrites par le réplicateur.
     public abstract class CMetier
     {
+        // Une erreur de contrôle (code de ListCheckData) que le gestionnaire peut laisser passer.
+        public class CheckDataEventArgs : EventArgs
+        {
+            public int Erreur;
+            public bool ForceValidation;
+        }
+
         public bool TransactionClient = true;
         public RepPriorities RepPriorities = RepPriorities.Normale;
         private readonly TClassTable[] _Tables;

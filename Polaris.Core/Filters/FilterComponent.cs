@@ -43,6 +43,7 @@ namespace Filters
 
         public bool ControlInterphace = true;      // contrôle des saisies par l'interface (composants graphiques)
         public bool ActiveHaving = false;
+        public Extractor.Filters.QuarantineState IncludeQuarantineDatas = Extractor.Filters.QuarantineState.Include;
 
         public IEnumerable<KeyValuePair<string, Filter>> RAWFilter
         {
@@ -206,6 +207,9 @@ namespace Filters
                 }
                 List<string> conds = _Filters.Values.Select(f => f.SQLCondition(aliases)).Where(c => c != null).ToList();
                 conds.AddRange(_Components.Values.Select(c => c.SQLFilter).Where(c => c != ""));
+                Match premiere = _FromTables.Match(_Query);
+                if (IncludeQuarantineDatas == Extractor.Filters.QuarantineState.Exclude && premiere.Success)
+                    conds.Add((premiere.Groups[2].Success ? premiere.Groups[2].Value : premiere.Groups[1].Value) + ".quarantaine = 0");
                 return conds.Count == 0 ? "" : "(" + string.Join(" AND ", conds) + ")";
             }
         }

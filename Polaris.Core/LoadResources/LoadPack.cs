@@ -56,6 +56,21 @@ namespace LoadResources
         }
 
         // Image réduite pour tenir dans un carré de taille côté, proportions gardées.
+        // Icône du pack (absent ici) : pastille 32x32 de couleur tirée du nom, avec son initiale.
+        public static Image Images(string Nom)
+        {
+            Bitmap b = new Bitmap(32, 32);
+            using (Graphics g = Graphics.FromImage(b))
+            using (Brush fond = new SolidBrush(Color.FromArgb(255, 60 + (Nom.GetHashCode() & 0x7F), 90 + ((Nom.GetHashCode() >> 8) & 0x7F), 120 + ((Nom.GetHashCode() >> 16) & 0x7F))))
+            using (Font f = new Font(FontFamily.GenericSansSerif, 14, FontStyle.Bold))
+            {
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                g.FillEllipse(fond, 1, 1, 30, 30);
+                g.DrawString(Nom.Substring(0, Math.Min(1, Nom.Length)), f, Brushes.White, new RectangleF(0, 0, 32, 32), new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+            }
+            return b;
+        }
+
         public static Image RetailImg(Image image, int taille)
         {
             double r = Math.Min(1.0, Math.Min((double)taille / image.Width, (double)taille / image.Height));

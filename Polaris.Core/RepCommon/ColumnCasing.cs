@@ -1,9 +1,20 @@
 namespace RepCommon
 {
-    // Mise en forme d'une colonne de liste : valeur telle quelle ou date.
+    // Mise en forme d'une colonne de liste : valeur telle quelle, date, nombre, montant, ou mise en forme propre (Custom).
     public enum ColumnCasing
     {
         None,
-        Date
+        Date,
+        Text,
+        Integer,
+        UInteger,
+        Decimal,
+        Double,
+        Simple,
+        Monetaire,
+        Custom,
+        Normal,
+        Upper,
+        UpperFirst,
     }
 }

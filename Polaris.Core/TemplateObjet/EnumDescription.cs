@@ -19,5 +19,12 @@ namespace TemplateObjet
             DescriptionAttribute d = ReturnAttribute(typeof(DescriptionAttribute), valeur) as DescriptionAttribute;
             return d != null ? d.Description : valeur.ToString();
         }
+
+        // Texte de [Category] du membre, sinon "".
+        public static string ReturnCategory(Enum valeur)
+        {
+            CategoryAttribute c = ReturnAttribute(typeof(CategoryAttribute), valeur) as CategoryAttribute;
+            return c != null ? c.Category : "";
+        }
     }
 }

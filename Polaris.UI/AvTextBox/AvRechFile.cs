@@ -13,7 +13,8 @@ namespace AvTextBox
     {
         public enum table
         {
-            Magasin
+            Magasin,
+            Monnaie,
         }
 
         private readonly ComboBox _Liste = new ComboBox { Dock = DockStyle.Fill, DropDownStyle = ComboBoxStyle.DropDownList };
@@ -23,6 +24,22 @@ namespace AvTextBox
         public Size FormSize { get; set; }
         // Numéro écarté de la liste.
         public string IgnoreRef { get; set; } = "";
+        public int MaxLength { get; set; }
+
+        // Numéro choisi, null sans choix.
+        public long? NextGenChoix
+        {
+            get { return _Choix == "" ? (long?)null : Convert.ToInt64(_Choix); }
+            set { Choix = value == null ? "" : value.ToString(); }
+        }
+
+        // Signale (en rouge) une saisie obligatoire restée vide ; vrai si un choix est fait.
+        public bool CheckMustExist(bool Obligatoire)
+        {
+            bool ok = !Obligatoire || _Choix != "";
+            _Liste.BackColor = ok ? SystemColors.Window : Color.MistyRose;
+            return ok;
+        }
 
         public AvRechFile()
         {
@@ -56,7 +73,7 @@ namespace AvTextBox
             if (Parametre.Params.DesignMode || SGBDM.ListeConnexions.DbURL == null)
                 return;
             List<KeyValuePair<string, string>> lignes = new List<KeyValuePair<string, string>>();
-            new SQLDirectReader(SGBDM.ListeConnexions, "SELECT no_magasin, nom FROM magasin WHERE quarantaine = 0 ORDER BY nom").OnData((r, res) =>
+            new SQLDirectReader(SGBDM.ListeConnexions, TableToUse == table.Monnaie ? "SELECT no_monnaies, libelle FROM monnaies ORDER BY libelle" : "SELECT no_magasin, nom FROM magasin WHERE quarantaine = 0 ORDER BY nom").OnData((r, res) =>
             {
                 while (res.DataReader.Read())
                     lignes.Add(new KeyValuePair<string, string>(Convert.ToString(res.DataReader.GetValue(0)), res.DataReader.GetValue(0) + " - " + res.DataReader.GetValue(1)));

@@ -42,12 +42,29 @@ namespace Browse
         // Donnée passée à chaque fiche ouverte (SetBrowseContext).
         public object BrowseContext { get; set; }
 
+        // Appelé pour chaque ligne lue, le lecteur sur cette ligne (icône, style...).
+        public delegate void PprocGT(System.Data.IDataReader Reader, int l, BrowseColumnHeader[] TmpTableColAdd, BListViewItemCollection items, BListViewItem Item);
+        public PprocGT procGT;
+        public readonly ZalvarenControl.VContextMenu MBrowse = new ZalvarenControl.VContextMenu();
+        public bool FenetrePop { get; set; }
+        public bool ActiveBoldRecherche { get; set; }
+        public bool ActiveGroupeBy { get; set; }
+        public bool ColumnMove { get; set; }
+        public bool MenuSauve { get; set; }
+        public bool SauveBrowseList { get; set; }
+        public bool SauveColList { get; set; }
+        public bool SqlUseDistinct { get; set; }
+        // Styles de cellule, choisis par BListViewModule.Apparence (1 = le premier).
+        public readonly List<BStyle> StyleCase = new List<BStyle>();
+        private string[] _Noms = new string[0];
+
         public event EventHandler ListeChargee;
         public event EventHandler Selection;
 
         public Browse()
         {
             MultiSelect = true;
+            ContextMenu = MBrowse;
             DoubleClick += delegate
             {
                 Button b = _BSelect != null && _BSelect.Visible ? _BSelect : _BModifier;
@@ -153,7 +170,7 @@ namespace Browse
             foreach (BrowseColumnHeader c in ColonnesSQL)
                 select.AddRange(Champs(c.ChampSQL));
             select.AddRange(Champs(SqlAddColSelect));
-            string sql = "SELECT " + string.Join(", ", select) + " FROM " + SqlAddTable;
+            string sql = (SqlUseDistinct ? "SELECT DISTINCT " : "SELECT ") + string.Join(", ", select) + " FROM " + SqlAddTable;
             return SqlAddWhere.Trim() == "" ? sql : sql + " WHERE " + SqlAddWhere;
         }
 
@@ -174,6 +191,7 @@ namespace Browse
             {
                 new SQLDirectReader(SGBDM.ListeConnexions, sql).OnData((r, res) =>
                 {
+                    _Noms = Enumerable.Range(0, res.DataReader.FieldCount).Select(i => res.DataReader.GetName(i)).ToArray();
                     while (res.DataReader.Read())
                     {
                         r.CancelCheck();
@@ -200,6 +218,12 @@ namespace Browse
                 _Refs.Clear();
                 _Custom.Clear();
                 decimal?[] totaux = new decimal?[cols.Length];
+                System.Data.DataTable table = new System.Data.DataTable();
+                foreach (string n in _Noms)
+                    table.Columns.Add(table.Columns.Contains(n) ? null : n, typeof(object));
+                foreach (object[] v in Lignes.Where(v => procGT != null && v.Length == _Noms.Length))
+                    table.Rows.Add(v);
+                System.Data.DataTableReader lecteur = table.CreateDataReader();
                 foreach (object[] v in Lignes)
                 {
                     BListViewModule[] cellules = new BListViewModule[cols.Length];
@@ -215,6 +239,8 @@ namespace Browse
                     _Refs.Add(v[0] is DBNull ? null : v[0]);
                     _Custom.Add(v.Skip(pos).ToArray());
                     Items.Add(new BListViewItem(cellules));
+                    if (procGT != null && lecteur.Read())
+                        procGT(lecteur, Items.Count - 1, cols, Items, Items[Items.Count - 1]);
                 }
                 if (LigneTotal && totaux.Any(x => x.HasValue))
                 {
@@ -222,6 +248,29 @@ namespace Browse
                     total.BackColor = ColorFondTotal;
                     total.ForeColor = ColorTotal;
                     Items.Add(total);
+                }
+            }
+            finally
+            {
+                EndUpdate();
+            }
+            ListeChargee?.Invoke(this, EventArgs.Empty);
+        }
+
+        // Remplit la liste de lignes déjà faites, chacune avec sa référence.
+        protected void Remplit(IList<object> Refs, IList<BListViewItem> Lignes)
+        {
+            BeginUpdate();
+            try
+            {
+                Items.Clear();
+                _Refs.Clear();
+                _Custom.Clear();
+                for (int i = 0; i < Lignes.Count; i++)
+                {
+                    _Refs.Add(Refs[i]);
+                    _Custom.Add(new object[0]);
+                    Items.Add(Lignes[i]);
                 }
             }
             finally

@@ -9,6 +9,7 @@ namespace Listes
         public object donnee;
         public string Text;
         public CheckState Check = CheckState.Unchecked;
+        public int Apparence;       // style (BStyle) de la cellule
 
         public BListViewModule(object donnee)
         {

@@ -29,6 +29,12 @@ namespace Filters.Extractor
         }
     }
 
+    public static class Filters
+    {
+        // Lignes en quarantaine : gardées (Include) ou écartées (Exclude) par le filtre.
+        public enum QuarantineState { Include, Exclude }
+    }
+
     // Valeurs retenues (Include) ou écartées (Exclude) d'une catégorie.
     public class Filter
     {

@@ -54,8 +54,9 @@ namespace VReport.Graphs
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            List<string> libelles = _Series.SelectMany(s => s.Value.Donnees).Select(d => d.Libelle).Distinct().ToList();
-            List<string> axes = _Series.Select(s => s.Key).Distinct().ToList();
+            List<KeyValuePair<string, Serie>> series = _Series.Where(s => s.Value.Visible).ToList();
+            List<string> libelles = series.SelectMany(s => s.Value.Donnees).Select(d => d.Libelle).Distinct().ToList();
+            List<string> axes = series.Select(s => s.Key).Distinct().ToList();
             Rectangle zone = new Rectangle(70, 48, Width - (axes.Count > 1 ? 140 : 90), Height - 83);
             if (_Remplissage > 0 || libelles.Count == 0 || zone.Width < 20 || zone.Height < 20)
                 return;
@@ -64,28 +65,28 @@ namespace VReport.Graphs
             StringFormat centre = new StringFormat { Alignment = StringAlignment.Center };
 
             int x = zone.Left;
-            for (int i = 0; i < _Series.Count; i++)
+            for (int i = 0; i < series.Count; i++)
             {
                 using (Brush b = new SolidBrush(_Couleurs[i % _Couleurs.Length]))
                     g.FillRectangle(b, x, 12, 12, 12);
-                g.DrawString(_Series[i].Value.Nom, Font, Brushes.Black, x + 16, 11);
-                x += 36 + (int)g.MeasureString(_Series[i].Value.Nom, Font).Width;
+                g.DrawString(Legende(series[i].Value), Font, Brushes.Black, x + 16, 11);
+                x += 36 + (int)g.MeasureString(Legende(series[i].Value), Font).Width;
             }
             g.DrawRectangle(Pens.Gray, zone);
             float pas = zone.Width / (float)libelles.Count;
             for (int i = 0; i < libelles.Count; i++)
                 g.DrawString(libelles[i], Font, Brushes.Black, new RectangleF(zone.Left + pas * i, zone.Bottom + 4, pas, 2 * Font.Height), centre);
 
-            int nbBarres = _Series.Count(s => s.Value.Type == TypeGraphSerie.Bar), barre = 0;
+            int nbBarres = series.Count(s => s.Value.Type == TypeGraphSerie.Bar), barre = 0;
             for (int a = 0; a < axes.Count; a++)
             {
-                List<int> indices = Enumerable.Range(0, _Series.Count).Where(i => _Series[i].Key == axes[a]).ToList();
-                List<decimal> valeurs = indices.SelectMany(i => _Series[i].Value.Donnees).Select(d => d.Valeur).ToList();
+                List<int> indices = Enumerable.Range(0, series.Count).Where(i => series[i].Key == axes[a]).ToList();
+                List<decimal> valeurs = indices.SelectMany(i => series[i].Value.Donnees).Select(d => d.Valeur).ToList();
                 decimal echelon = Echelon((Math.Max(0, valeurs.DefaultIfEmpty().Max()) - Math.Min(0, valeurs.DefaultIfEmpty().Min())) / 5);
                 decimal min = Math.Floor(Math.Min(0, valeurs.DefaultIfEmpty().Min()) / echelon) * echelon;
                 decimal max = Math.Max(min + echelon, Math.Ceiling(Math.Max(0, valeurs.DefaultIfEmpty().Max()) / echelon) * echelon);
                 Func<decimal, float> y = v => zone.Bottom - (float)((v - min) / (max - min)) * zone.Height;
-                string format = _Series[indices[0]].Value.Format;
+                string format = series[indices[0]].Value.Format;
                 if (a < 2)
                 {
                     StringFormat cote = new StringFormat { Alignment = a == 0 ? StringAlignment.Far : StringAlignment.Near, LineAlignment = StringAlignment.Center };
@@ -101,7 +102,7 @@ namespace VReport.Graphs
                 }
                 foreach (int i in indices)
                 {
-                    Serie serie = _Series[i].Value;
+                    Serie serie = series[i].Value;
                     Color couleur = _Couleurs[i % _Couleurs.Length];
                     List<PointF> points = serie.Donnees.Select(d => new PointF(zone.Left + pas * (libelles.IndexOf(d.Libelle) + 0.5f), y(d.Valeur))).ToList();
                     using (Brush b = new SolidBrush(couleur))
@@ -126,6 +127,11 @@ namespace VReport.Graphs
                         g.DrawString(serie.Donnees[k].Valeur.ToString(serie.Format), Font, Brushes.Black, points[k].X, points[k].Y - Font.Height - 4, centre);
                 }
             }
+        }
+
+        private static string Legende(Serie Serie)
+        {
+            return Serie.Total == null ? Serie.Nom : Serie.Nom + " : " + Serie.Total.Value.ToString(Serie.Format);
         }
 
         // Pas de graduation "rond" (1, 2 ou 5 fois une puissance de 10) au moins égal à Brut.

@@ -50,7 +50,7 @@ namespace Mailing
 
             EvLoadMetier += (object sender, EventArtMetierLoad e) =>
                {
-                   e.Metier = Metier.LoadMailing(e.ContexteMetier, Convert.ToInt64(e.No_Reference));                  
+                   e.Metier = ralrifen_GestionStock.Metier.Client.MetierMailing.LoadMailing(e.ContexteMetier, Convert.ToInt64(e.No_Reference));                  
                    SetDefaultBlock(new BlockParametre.ParametreIBlock[] { BlockMailing });
                };
         }

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using LienSGBDM;
-using pGestion = piu_GestionStock;
+using pGestion = ralrifen_GestionStock;
+using piu_GestionStock = ralrifen_GestionStock;
 using DesignProgress;
 using AvControl;
 using AvForm;

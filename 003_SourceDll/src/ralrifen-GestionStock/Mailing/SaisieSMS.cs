@@ -11,7 +11,7 @@ using IOLicence;
 using LienSGBDM;
 
 using ralrifen_GestionStock.Metier.Client;
-using norroZo.Utilitaire.SendSMS;
+using static norroZo.Utilitaire.SendSMS;
 
 namespace Mailing
 {

@@ -22,6 +22,13 @@ namespace VReport.Graphs.TypeDonnees
         public readonly string Format;
         public readonly TypeGraphSerie Type;
         public readonly List<Donnee> Donnees = new List<Donnee>();
+        public bool Visible = true;     // tracée, sinon gardée hors du dessin
+        public decimal? Total;          // total affiché dans la légende
+
+        public void SetTotal(decimal Total)
+        {
+            this.Total = Total;
+        }
 
         public Serie(string Nom, string Format, TypeGraphSerie Type = TypeGraphSerie.Lineaire)
         {

@@ -2,7 +2,7 @@ using Browse;
 using Listes;
 using LoadResources;
 using LienSGBDM;
-using piu_GestionStock.Metier.Client;
+using ralrifen_GestionStock.Metier.Client;
 using RenviNex;
 using System.Windows.Forms;
 using System.Drawing;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using ZalvarenControl;
-using piu_GestionStock.Metier.Client;
+using ralrifen_GestionStock.Metier.Client;
 using AvForm;
 using AvControl;
 using TemplateRecord.Block;

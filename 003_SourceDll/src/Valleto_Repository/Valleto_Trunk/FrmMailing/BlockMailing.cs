@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using ZalvarenControl;
 using Listes;
-using piu_GestionStock.Metier.Client;
+using ralrifen_GestionStock.Metier.Client;
 using AvForm;
 using AvControl;
 using TemplateRecord.Block;

@@ -1,0 +1,3 @@
+// Namespaces that the first-commit files import (using) but whose types they do not use.
+namespace RepClient.Metiers { }
+namespace AvForm.FormFlottante { }
