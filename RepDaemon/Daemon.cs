@@ -108,9 +108,13 @@ namespace RepDaemon
             SqlPool.CloseConnections(_General);
         }
 
+        // Les paramètres du magasin (params_base, params_magasin, en cache) donnent aux instructions métier leurs comportements locaux.
         public RepEnvironment CreateEnvironment(int idSlot)
         {
-            return new RepEnvironment(this, idSlot, NbReplicateurs, Config.RemoteConfiguration.NoMagasin, new Rights(), null, "");
+            RepEnvironment env = new RepEnvironment(this, idSlot, NbReplicateurs, Config.RemoteConfiguration.NoMagasin, new Rights(), null, "");
+            ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+            IParamsValues p = AvecConnexion(pt, conn => norroZo.Parametre.MetierParametreCache.GetCacheParameters(new ContexteReplicateur(pt, env, conn)));
+            return new RepEnvironment(this, idSlot, NbReplicateurs, Config.RemoteConfiguration.NoMagasin, new Rights(), p, "");
         }
 
         public override RepEnvironment CreateEnvironment()

@@ -84,6 +84,11 @@ CREATE TABLE IF NOT EXISTS magasin (
     mail1 varchar(128) NOT NULL DEFAULT '',
     code_depot bigint,
     enpvht boolean NOT NULL DEFAULT false,
+    no_societe bigint, no_pays bigint, no_monnaies bigint, no_double_monnaie bigint, no_rev_entite bigint,
+    adresse1 text NOT NULL DEFAULT '', adresse2 text NOT NULL DEFAULT '', adresse3 text NOT NULL DEFAULT '', code_postal text NOT NULL DEFAULT '',
+    siret text NOT NULL DEFAULT '', tel1 text NOT NULL DEFAULT '', fax text NOT NULL DEFAULT '', codefederal text NOT NULL DEFAULT '',
+    codeprovinciale text NOT NULL DEFAULT '',
+    t_lastmodif timestamp NOT NULL DEFAULT now(),
     quarantaine integer NOT NULL DEFAULT 0
 );
 CREATE UNIQUE INDEX IF NOT EXISTS magasin_code ON magasin (code_magasin);
@@ -101,6 +106,7 @@ CREATE TABLE IF NOT EXISTS modele (
     no_sous_famille bigint,
     no_groupe_taxe bigint,
     ecotaxeht numeric(12,2),
+    no_grille_taille bigint,
     flag integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
@@ -114,6 +120,7 @@ CREATE TABLE IF NOT EXISTS critmod (
     no_niveau2 bigint,
     no_niveau3 bigint,
     no_niveau4 bigint,
+    pm boolean NOT NULL DEFAULT false,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -127,6 +134,7 @@ CREATE TABLE IF NOT EXISTS libtaille (
     no_libtaille bigint PRIMARY KEY,
     libelle varchar(16) NOT NULL DEFAULT '',
     ordre integer NOT NULL DEFAULT 0,
+    no_grille_taille bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -143,19 +151,26 @@ CREATE TABLE IF NOT EXISTS article (
     qlv numeric(12,3) NOT NULL DEFAULT 0,
     pva numeric(12,2) NOT NULL DEFAULT 0,
     pvaht numeric(12,2),
+    pvb numeric(12,2) NOT NULL DEFAULT 0, pvc numeric(12,2) NOT NULL DEFAULT 0, pvd numeric(12,2) NOT NULL DEFAULT 0,
+    pve numeric(12,2) NOT NULL DEFAULT 0, pvf numeric(12,2) NOT NULL DEFAULT 0,
+    pa numeric(12,4) NOT NULL DEFAULT 0, pa_hc numeric(12,4) NOT NULL DEFAULT 0,
     pamp numeric(12,4) NOT NULL DEFAULT 0,
+    no_dispotaille bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS entcde (
     no_entcde bigint PRIMARY KEY,
     no_magasin bigint,
+    no_double_monnaie bigint,
+    date_ent date,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS ligcde (
     no_ligcde bigint PRIMARY KEY,
     no_entcde bigint NOT NULL,
+    no_critmod bigint,
     date_liv date
 );
 
@@ -165,8 +180,19 @@ CREATE TABLE IF NOT EXISTS detcde (
     no_article bigint NOT NULL,
     qt_cde numeric(12,3) NOT NULL DEFAULT 0,
     qt_liv numeric(12,3) NOT NULL DEFAULT 0,
-    qt_ann numeric(12,3) NOT NULL DEFAULT 0
+    qt_ann numeric(12,3) NOT NULL DEFAULT 0,
+    pa2 numeric(12,4) NOT NULL DEFAULT 0, pa_hc2 numeric(12,4) NOT NULL DEFAULT 0, pv numeric(12,2), pv2 numeric(12,2), pvht2 numeric(12,2)
 );
+
+-- Stock movements (receipts, transfers) with their prices, read to guess the prices of a new article
+CREATE TABLE IF NOT EXISTS entmvt (no_entmvt bigint PRIMARY KEY, no_magasin bigint, no_double_monnaie bigint, date_ent date, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS ligmvt (no_ligmvt bigint PRIMARY KEY, no_entmvt bigint NOT NULL, no_critmod bigint);
+CREATE TABLE IF NOT EXISTS detmvt (
+    no_detmvt bigint PRIMARY KEY, no_ligmvt bigint NOT NULL, no_article bigint, qt numeric(12,3) NOT NULL DEFAULT 0,
+    pa2 numeric(12,4) NOT NULL DEFAULT 0, pa_hc2 numeric(12,4) NOT NULL DEFAULT 0, pv numeric(12,2), pv2 numeric(12,2), pvht2 numeric(12,2));
+
+-- Sizes a critmod is sold in
+CREATE TABLE IF NOT EXISTS dispotaille (no_dispotaille bigint PRIMARY KEY, no_critmod bigint NOT NULL, no_libtaille bigint NOT NULL, quarantaine integer NOT NULL DEFAULT 0);
 
 CREATE TABLE IF NOT EXISTS code (
     no_code bigint PRIMARY KEY,
@@ -177,10 +203,11 @@ CREATE UNIQUE INDEX IF NOT EXISTS code_code_type ON code (code, type);
 COMMENT ON INDEX code_code_type IS 'RenviNex.ControlCle.K_Ean_Type';
 
 CREATE TABLE IF NOT EXISTS critcode (
-    no_critcode bigint PRIMARY KEY,
-    no_code bigint NOT NULL,
-    no_critmod bigint,
-    no_libtaille bigint
+    no_critcode bigserial PRIMARY KEY,
+    no_code bigint NOT NULL UNIQUE REFERENCES code (no_code),
+    no_critmod bigint REFERENCES critmod (no_critmod),
+    no_libtaille bigint REFERENCES libtaille (no_libtaille),
+    no_dispotaille bigint REFERENCES dispotaille (no_dispotaille)
 );
 
 CREATE TABLE IF NOT EXISTS codecarte (
@@ -207,6 +234,7 @@ CREATE TABLE IF NOT EXISTS vendeur (
     code_vendeur integer NOT NULL DEFAULT 0,
     nom varchar(64) NOT NULL DEFAULT '',
     prenom varchar(64) NOT NULL DEFAULT '',
+    no_rev_user bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
 
@@ -229,10 +257,10 @@ CREATE TABLE IF NOT EXISTS solde (
 -- Payment types: type_reg 'es', 'cc', 'ch', 'rg', 'rb' (voucher), 'cpp'/'rpp' (prepaid card use/recharge), 'ra'/'da' (deposit)...
 CREATE TABLE IF NOT EXISTS reglement (
     no_reglement bigint PRIMARY KEY, type_reg varchar(8) NOT NULL, libelle text NOT NULL DEFAULT '', comportement integer NOT NULL DEFAULT 0,
-    quarantaine integer NOT NULL DEFAULT 0);
+    libellecourt text NOT NULL DEFAULT '', flag integer NOT NULL DEFAULT 0, no_monnaies bigint, no_rev_reglement bigint, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS entvte (
     no_entvte bigint PRIMARY KEY, no_magasin bigint NOT NULL, date_vte date NOT NULL, caisse integer NOT NULL DEFAULT 0,
-    quarantaine integer NOT NULL DEFAULT 0);
+    datecreate date NOT NULL DEFAULT current_date, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS ligvte (
     no_ligvte bigint PRIMARY KEY, no_entvte bigint NOT NULL, n_debit bigint, no_vendeur bigint, no_carte bigint, no_membre bigint,
     heure timestamp, total numeric(12,2) NOT NULL DEFAULT 0, tag text, tagmeta text, libelle varchar(50), nom_logiciel text,
@@ -249,7 +277,8 @@ CREATE TABLE IF NOT EXISTS detvte (
     venteenpoint boolean NOT NULL DEFAULT false, groupe_edit integer NOT NULL DEFAULT 0,
     taxe1 numeric(8,4) NOT NULL DEFAULT 1, taxe1_1 numeric(8,4) NOT NULL DEFAULT 0, taxe1_2 numeric(8,4) NOT NULL DEFAULT 0,
     taxe2 numeric(8,4) NOT NULL DEFAULT 0, code_tva text, pa numeric(12,4), pamp numeric(12,4) NOT NULL DEFAULT 0, heure timestamp,
-    maj integer NOT NULL DEFAULT 0, flag integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+    maj integer NOT NULL DEFAULT 0, flag integer NOT NULL DEFAULT 0, pvtttc numeric(12,2) NOT NULL DEFAULT 0, qteres integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0);
 CREATE INDEX IF NOT EXISTS detvte_ligvte ON detvte (no_ligvte);
 CREATE TABLE IF NOT EXISTS modreg (
     no_modreg bigint PRIMARY KEY, no_ligvte bigint NOT NULL, no_reglement bigint NOT NULL, rg numeric(12,2) NOT NULL DEFAULT 0,
@@ -258,10 +287,12 @@ CREATE TABLE IF NOT EXISTS modreg (
 CREATE INDEX IF NOT EXISTS modreg_ligvte ON modreg (no_ligvte);
 
 -- Clients: account (familleclient), members, their external keys, loyalty cards and their types, prepaid cards.
-CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY, flag integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY, flag integer NOT NULL DEFAULT 0, no_adresses bigint, no_magasin bigint,
+    type_compte integer NOT NULL DEFAULT 0, type_client integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS membre (
     no_membre bigint PRIMARY KEY, no_familleclient bigint, nom text NOT NULL DEFAULT '', prenom text NOT NULL DEFAULT '',
-    mail text NOT NULL DEFAULT '', telephone text NOT NULL DEFAULT '', chef boolean NOT NULL DEFAULT true, quarantaine integer NOT NULL DEFAULT 0);
+    mail text NOT NULL DEFAULT '', telephone text NOT NULL DEFAULT '', chef boolean NOT NULL DEFAULT true, code_adherent text NOT NULL DEFAULT '',
+    tel1 text NOT NULL DEFAULT '', tel2 text NOT NULL DEFAULT '', date_evt1 date, date_evt2 date, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cachemembre (no_cachemembre bigint PRIMARY KEY, no_membre bigint NOT NULL, prefix text NOT NULL DEFAULT '', cle text NOT NULL);
 CREATE INDEX IF NOT EXISTS cachemembre_cle ON cachemembre (prefix, cle);
 CREATE TABLE IF NOT EXISTS typecarte (
@@ -296,7 +327,7 @@ CREATE TABLE IF NOT EXISTS params_magasin (no_magasin bigint, nom text, valeur t
 CREATE TABLE IF NOT EXISTS params_profil (no_profil bigint, nom text, valeur text, PRIMARY KEY (no_profil, nom));
 CREATE TABLE IF NOT EXISTS params_magasin_profil (no_magasin bigint, no_profil bigint, nom text, valeur text, PRIMARY KEY (no_magasin, no_profil, nom));
 CREATE TABLE IF NOT EXISTS profil (no_profil bigint PRIMARY KEY, utilisateur text, nom text, email text, rights text,
-    type_prog integer DEFAULT 0, datafilters text, quarantaine integer DEFAULT 0);
+    type_prog integer DEFAULT 0, datafilters text, no_rev_user bigint, quarantaine integer DEFAULT 0);
 CREATE TABLE IF NOT EXISTS groupe_profils (no_groupe_profils bigint PRIMARY KEY, nom text, rights text, quarantaine integer DEFAULT 0);
 CREATE TABLE IF NOT EXISTS groupe_profils_composition (no_groupe_profils bigint, no_profil bigint, PRIMARY KEY (no_groupe_profils, no_profil));
 
@@ -317,6 +348,49 @@ CREATE TABLE IF NOT EXISTS crontab (no_crontab bigint PRIMARY KEY, no_profil tex
     operation text, args text DEFAULT '', options integer DEFAULT 0, minutes text, heures text, jom text, mois text,
     annee text, jos text, send_report_to text, lastexecution text DEFAULT '', lastexecution_we text DEFAULT '',
     nextexecution text, quarantaine integer DEFAULT 0);
+
+-- Companies, countries, currencies (stores belong to a company; NF525 snapshots read them)
+CREATE TABLE IF NOT EXISTS societe (
+    no_societe bigint PRIMARY KEY, nom text NOT NULL DEFAULT '', no_pays bigint, adresse1 text NOT NULL DEFAULT '', adresse2 text NOT NULL DEFAULT '',
+    adresse3 text NOT NULL DEFAULT '', code_postal text NOT NULL DEFAULT '', ville text NOT NULL DEFAULT '', siret text NOT NULL DEFAULT '',
+    tva_intra text NOT NULL DEFAULT '', code_naf text NOT NULL DEFAULT '', tel1 text NOT NULL DEFAULT '', fax text NOT NULL DEFAULT '',
+    mail1 text NOT NULL DEFAULT '', codefsoc text NOT NULL DEFAULT '', date_exercice date NOT NULL DEFAULT '2000-01-01',
+    formejuridique text NOT NULL DEFAULT '', capitalsocial text NOT NULL DEFAULT '', rcs text NOT NULL DEFAULT '',
+    villedugreffe text NOT NULL DEFAULT '', rm text NOT NULL DEFAULT '', no_rev_entite bigint, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY, pays text NOT NULL DEFAULT '', libelle text NOT NULL DEFAULT '', province text NOT NULL DEFAULT '',
+    indicatif text NOT NULL DEFAULT '33', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY, nom text NOT NULL DEFAULT '', libelle text NOT NULL DEFAULT '', symbole text NOT NULL DEFAULT '',
+    quarantaine integer NOT NULL DEFAULT 0);
+
+-- NF525: snapshots of stores/companies, users and payment types (md5 of identity data), signed grand tickets and grand totals
+CREATE TABLE IF NOT EXISTS rev_entite (
+    no_rev_entite bigint PRIMARY KEY, no_magasin bigint, no_societe bigint, no_pays bigint, adresse1 text, adresse2 text, adresse3 text,
+    code_postal text, ville text, siret text, tva_intra text, code_naf text, tel1 text, fax text, mail1 text, pays text, nom text,
+    raisonsociale text, code_entite text, symbole text, codefederal text, codeprovinciale text, codefsoc text, date_exercice date,
+    formejuridique text, capitalsocial text, rcs text, villedugreffe text, rm text, date_modif timestamp, md5 text);
+CREATE TABLE IF NOT EXISTS rev_user (
+    no_rev_user bigint PRIMARY KEY, no_vendeur bigint, no_profil bigint, code_user bigint, nom text, prenom text, type_user text,
+    date_modif timestamp, md5 text);
+CREATE TABLE IF NOT EXISTS rev_reglement (
+    no_rev_reglement bigint PRIMARY KEY, no_reglement bigint, libelle text, libellecourt text, type_reg text, flag integer,
+    no_monnaies bigint, libelledevise text, date_modif timestamp, md5 text);
+CREATE TABLE IF NOT EXISTS grandticket (
+    no_ligvte bigint PRIMARY KEY, montantpartaux text NOT NULL DEFAULT '', gt numeric(14,2) NOT NULL DEFAULT 0, gtp numeric(14,2) NOT NULL DEFAULT 0,
+    gtr numeric(14,2) NOT NULL DEFAULT 0, heurecloture timestamp, version integer NOT NULL DEFAULT 0, signature text, signature_dv text);
+
+-- Mailing (003): campaigns, their clients and vouchers, client addresses and contact preferences, yield view.
+CREATE TABLE IF NOT EXISTS mailing (
+    no_mailing bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', date_exp date, date_clo date, params text NOT NULL DEFAULT '',
+    maj integer NOT NULL DEFAULT 1, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS mailingmembre (
+    no_mailingmembre bigint PRIMARY KEY, no_mailing bigint NOT NULL, no_membre bigint NOT NULL, no_bon bigint);
+CREATE INDEX IF NOT EXISTS mailingmembre_mailing ON mailingmembre (no_mailing);
+-- Contact preferences: a member linked to a diffusion with refus = true does not want to be contacted.
+CREATE TABLE IF NOT EXISTS clidiffusion (no_clidiffusion bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', refus boolean NOT NULL DEFAULT false);
+CREATE TABLE IF NOT EXISTS clidiffusionlien (no_clidiffusionlien bigint PRIMARY KEY, no_membre bigint NOT NULL, no_clidiffusion bigint NOT NULL);
+CREATE TABLE IF NOT EXISTS adresses (
+    no_adresses bigint PRIMARY KEY, type_adr integer NOT NULL DEFAULT 0, adresse text NOT NULL DEFAULT '', cp text NOT NULL DEFAULT '',
+    ville text NOT NULL DEFAULT '', no_pays bigint);
 
 -- Views and functions
 CREATE OR REPLACE VIEW vterfs AS SELECT no_classification AS no_vterfs, no_classification AS no_sous_famille, no_groupe_taxe, libelle, t_coderef AS code_rfs
@@ -359,3 +433,18 @@ CREATE OR REPLACE FUNCTION returnanciensolde(bigint, date, boolean, boolean, boo
       AND (s.no_article = $1 OR ($6 AND s.no_critmod = (SELECT no_critmod FROM article WHERE no_article = $1)))
     ORDER BY s.date_fin DESC, s.pvs LIMIT 1), 0)
 $$ LANGUAGE sql STABLE;
+
+-- The campaign list's change watch (ListePublipostage reActivation on entmail.flag).
+CREATE OR REPLACE VIEW entmail AS SELECT no_mailing AS no_entmail, libelle, date_exp, date_clo, maj AS flag FROM mailing WHERE quarantaine = 0;
+-- Sales of the clients of each campaign (yield reports, joined to entvte by no_entvte).
+CREATE OR REPLACE VIEW _view_d_entmail_retours AS
+    SELECT cm.no_mailing AS no_entmail, cm.no_membre, lv.no_ligvte, lv.no_entvte, lv.total,
+           CASE WHEN b.date_retour IS NOT NULL THEN b.no_bon END AS no_bon_retour
+    FROM mailingmembre cm JOIN ligvte lv ON lv.no_membre = cm.no_membre AND lv.quarantaine = 0 LEFT JOIN bon b ON b.no_bon = cm.no_bon;
+
+-- Mobile number in international form (+indicatif) for SMS, NULL if the number is not a mobile (06/07 in France, 10 digits).
+CREATE OR REPLACE FUNCTION getValidTelForSms(text, bigint) RETURNS text LANGUAGE sql STABLE AS $$
+    SELECT CASE WHEN t ~ '^0[67][0-9]{8}$' THEN '+' || COALESCE((SELECT indicatif FROM pays WHERE no_pays = $2), '33') || substr(t, 2)
+                WHEN t ~ '^\+[0-9]{10,14}$' THEN t END
+    FROM (SELECT regexp_replace(COALESCE($1, ''), '[ .()-]', '', 'g') AS t) x
+$$;

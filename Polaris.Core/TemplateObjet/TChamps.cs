@@ -86,12 +86,10 @@ namespace TemplateObjet
             return i >= 0 ? this[i] : null;
         }
 
+        // null quand le champ manque : les appelants (Fields.ValeurChamp, InstArticle, InstructionIU) le testent.
         public T ReturnObject(string nom)
         {
-            T c = ReturnObjectIfExists(nom);
-            if (c == null)
-                throw new KeyNotFoundException("Champ «" + nom + "» absent");
-            return c;
+            return ReturnObjectIfExists(nom);
         }
 
         public T[] ToArray()

@@ -10,12 +10,11 @@ using Xunit;
 
 namespace Polaris.Tests
 {
-    // Campagnes de publipostage (003) : base de schema.sql + mailing.sql, écritures par RepDaemon.
+    // Campagnes de publipostage (003) : base de schema.sql, écritures par RepDaemon.
     public class MailingFixture : RepDaemonBase
     {
         public MailingFixture() : base(13)
         {
-            Sql(File.ReadAllText(Path.Combine(Depot(), "sql", "mailing.sql")));
             Sql("INSERT INTO membre (no_membre, nom, prenom, tel2) VALUES (1, 'Alpha', 'A', '0612345678'), (2, 'Beta', 'B', ''), (3, 'Gamma', 'C', '0712345678');"
                 + "INSERT INTO clidiffusion VALUES (1, 'Refus', true); INSERT INTO clidiffusionlien VALUES (1, 3, 1)");
         }

@@ -385,7 +385,7 @@ namespace RenviNex
 				chaine.Append($",{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(1))},");
 				chaine.Append($"{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(2))},");
 				chaine.Append($"{FormatNF525DocumentGDH(data.DataReader.GetDateTime(3))},");
-				chaine.Append($"{data.DataReader.GetString(3)},");
+				chaine.Append($"{data.DataReader.GetString(4)},");
 
 				if (RepCommon.ProcedureFormatage.VersionExtaction(data.DataReader.GetInt64(data.DataReader.GetOrdinal("version"))).Major >= 10)
 				{
@@ -463,7 +463,7 @@ namespace RenviNex
 				chaine.Append($",{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(1))},");
 				chaine.Append($"{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(2))},");
 				chaine.Append($"{FormatNF525DocumentGDH(data.DataReader.GetDateTime(3))},");
-				chaine.Append($"{data.DataReader.GetString(3)},");
+				chaine.Append($"{data.DataReader.GetString(4)},");
 
 				if (RepCommon.ProcedureFormatage.VersionExtaction(data.DataReader.GetInt64(data.DataReader.GetOrdinal("version"))).Major >= 10)
 				{

@@ -104,7 +104,7 @@ namespace RenviNex.Replication
 			
 			#endregion
 			
-			TypeInstruction = TypeInstruction.Insert;
+			TypeInstruction = TypeInstruction.Replica;
 			NoReturns.Add(Return);
 		}
 	}

@@ -37,7 +37,7 @@ namespace RenviNex.Replication
             string val = Fields.ValeurChampNull("code_depot");
             if (val != null && val != "%nil%")
             {
-                string rid = _ReturnRNoInterne("magasin", val, "no_magasin", null);
+                string rid = _ReturnRNoInterne("no_magasin", val, "magasin", null);
                 Fields.Add(new Field("code_depot", rid));
             }
             base._WriteSql(Operation,Version ,NoReturns);

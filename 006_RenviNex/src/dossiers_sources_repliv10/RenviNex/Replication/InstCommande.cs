@@ -97,7 +97,7 @@ namespace RenviNex.Replication
 			
 			_Execute();
 			
-			TypeInstruction = TypeInstruction.Insert;
+			TypeInstruction = TypeInstruction.Replica;
 			
 			if (this.Instructions.Count != 0)
 			{

@@ -130,7 +130,7 @@ namespace RenviNex.Replication
                 }
             }
 
-            TypeInstruction = TypeInstruction.Insert;
+            TypeInstruction = TypeInstruction.Replica;
             NoReturns.Add(Return);
         }
     }

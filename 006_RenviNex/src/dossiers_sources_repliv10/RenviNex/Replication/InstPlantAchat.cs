@@ -352,7 +352,7 @@ namespace RenviNex.Replication
 				_Operation._EspaceOperation._Plan = true;
 			}
 
-			TypeInstruction = TypeInstruction.Insert;
+			TypeInstruction = TypeInstruction.Replica;
 			NoReturns.Add(Return);
 		}
 
