@@ -107,6 +107,8 @@ CREATE TABLE IF NOT EXISTS modele (
     no_groupe_taxe bigint,
     ecotaxeht numeric(12,2),
     no_grille_taille bigint,
+    no_marque bigint NOT NULL DEFAULT 0, no_categorie1 bigint NOT NULL DEFAULT 0, no_categorie2 bigint NOT NULL DEFAULT 0,
+    no_categorie3 bigint NOT NULL DEFAULT 0, no_categorie4 bigint NOT NULL DEFAULT 0,
     flag integer NOT NULL DEFAULT 0,
     quarantaine integer NOT NULL DEFAULT 0
 );
@@ -238,6 +240,44 @@ CREATE TABLE IF NOT EXISTS vendeur (
     quarantaine integer NOT NULL DEFAULT 0
 );
 
+-- Catalogue tree (rayon > famille > sous_famille), collections (seasons, each ends when the next begins) and purchase plans:
+-- an active plan (maj = 2) of a collection sums the moves and orders of its filter into detplan, at its detail level (niveaudetail).
+CREATE TABLE IF NOT EXISTS famille (no_famille bigint PRIMARY KEY, no_rayon bigint NOT NULL DEFAULT 0, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY, no_famille bigint NOT NULL DEFAULT 0, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', date_debut date NOT NULL, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS entplan (
+    no_entplan bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', no_collection bigint, filtrexml text NOT NULL DEFAULT '',
+    niveaudetail integer NOT NULL DEFAULT 0, maj integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS detplan (
+    no_detplan bigint PRIMARY KEY, no_entplan bigint NOT NULL, no_magasin bigint, no_rayon bigint, no_famille bigint, no_sous_famille bigint,
+    no_marque bigint, no_categorie1 bigint, no_categorie2 bigint, no_categorie3 bigint, no_categorie4 bigint, no_niveau1 bigint, no_niveau2 bigint,
+    no_niveau3 bigint, no_niveau4 bigint, no_libtaille bigint, qteplan integer NOT NULL DEFAULT 0, paplan numeric(14,4) NOT NULL DEFAULT 0,
+    qteencours integer NOT NULL DEFAULT 0, paencours numeric(14,4) NOT NULL DEFAULT 0, qterestcde integer NOT NULL DEFAULT 0,
+    parestcde numeric(14,4) NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+
+-- Web catalogue (si_*): what each site (si_site) publishes; a critmod published on a site brings its model, brand,
+-- categories and themes (thememodele) with it.
+CREATE TABLE IF NOT EXISTS si_site (no_si_site bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS thememodele (no_thememodele bigint PRIMARY KEY, no_theme bigint NOT NULL, no_modele bigint NOT NULL);
+CREATE TABLE IF NOT EXISTS si_critmod (no_si_critmod bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_critmod bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_modele (no_si_modele bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_modele bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_marque (no_si_marque bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_marque bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_sous_famille (no_si_sous_famille bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_sous_famille bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_categorie1 (no_si_categorie1 bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_categorie1 bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_categorie2 (no_si_categorie2 bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_categorie2 bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_categorie3 (no_si_categorie3 bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_categorie3 bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_categorie4 (no_si_categorie4 bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_categorie4 bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_theme (no_si_theme bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_theme bigint NOT NULL, libelle text NOT NULL DEFAULT '',
+    description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+
 -- Sales (005 MetierDebit, Ticket.Importation, WebConnect; 006 sale instructions; 001 charts)
 -- Taxes by group: taxe1 is the TTC/HT coefficient (1.20 for 20 %).
 CREATE TABLE IF NOT EXISTS groupe_taxe (
@@ -260,12 +300,15 @@ CREATE TABLE IF NOT EXISTS reglement (
     libellecourt text NOT NULL DEFAULT '', flag integer NOT NULL DEFAULT 0, no_monnaies bigint, no_rev_reglement bigint, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS entvte (
     no_entvte bigint PRIMARY KEY, no_magasin bigint NOT NULL, date_vte date NOT NULL, caisse integer NOT NULL DEFAULT 0,
-    datecreate date NOT NULL DEFAULT current_date, quarantaine integer NOT NULL DEFAULT 0);
+    datecreate date NOT NULL DEFAULT current_date, ouverture timestamp, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS ligvte (
     no_ligvte bigint PRIMARY KEY, no_entvte bigint NOT NULL, n_debit bigint, no_vendeur bigint, no_carte bigint, no_membre bigint,
     heure timestamp, total numeric(12,2) NOT NULL DEFAULT 0, tag text, tagmeta text, libelle varchar(50), nom_logiciel text,
     typevente integer NOT NULL DEFAULT 0, importation boolean NOT NULL DEFAULT false, annulation boolean NOT NULL DEFAULT false, no_ligvteann bigint, no_ligvtemodif bigint,
-    signature text, quarantaine integer NOT NULL DEFAULT 0);
+    signature text, version bigint NOT NULL DEFAULT 0, ticket text, no_rev_entite bigint, no_rev_user bigint, no_rev_profil bigint,
+    n_ligne integer NOT NULL DEFAULT 0, modeecole boolean NOT NULL DEFAULT false, tiketmail boolean, tiketclient boolean, nomlogiciel text,
+    exterieur boolean NOT NULL DEFAULT false, no_carte_compte bigint, n_point numeric(12,2), soldepoint numeric(12,2), pvtht numeric(12,2),
+    pvtttc numeric(12,2), remisettc numeric(12,2), quarantaine integer NOT NULL DEFAULT 0);
 CREATE INDEX IF NOT EXISTS ligvte_tagmeta ON ligvte (tagmeta);
 CREATE INDEX IF NOT EXISTS ligvte_tag ON ligvte (tag);
 CREATE TABLE IF NOT EXISTS detvte (
@@ -278,13 +321,25 @@ CREATE TABLE IF NOT EXISTS detvte (
     taxe1 numeric(8,4) NOT NULL DEFAULT 1, taxe1_1 numeric(8,4) NOT NULL DEFAULT 0, taxe1_2 numeric(8,4) NOT NULL DEFAULT 0,
     taxe2 numeric(8,4) NOT NULL DEFAULT 0, code_tva text, pa numeric(12,4), pamp numeric(12,4) NOT NULL DEFAULT 0, heure timestamp,
     maj integer NOT NULL DEFAULT 0, flag integer NOT NULL DEFAULT 0, pvtttc numeric(12,2) NOT NULL DEFAULT 0, qteres integer NOT NULL DEFAULT 0,
-    quarantaine integer NOT NULL DEFAULT 0);
+    code_ligne integer NOT NULL DEFAULT 0, no_classification bigint, remiseartttc numeric(12,2) NOT NULL DEFAULT 0, pvtht numeric(12,2) NOT NULL DEFAULT 0,
+    no_libelleproduit bigint, no_rev_user bigint, quarantaine integer NOT NULL DEFAULT 0);
 CREATE INDEX IF NOT EXISTS detvte_ligvte ON detvte (no_ligvte);
 CREATE TABLE IF NOT EXISTS modreg (
     no_modreg bigint PRIMARY KEY, no_ligvte bigint NOT NULL, no_reglement bigint NOT NULL, rg numeric(12,2) NOT NULL DEFAULT 0,
     rgdevise numeric(12,2), devise text, date_valeur date, transacid text, no_bon bigint, no_cpcarte bigint,
-    quarantaine integer NOT NULL DEFAULT 0);
+    no_rev_reglement bigint, taux numeric(12,6), valeurdevise numeric(12,2), quarantaine integer NOT NULL DEFAULT 0);
 CREATE INDEX IF NOT EXISTS modreg_ligvte ON modreg (no_ligvte);
+
+-- Customer orders (si_*: web/back-office reservations): header (etat 1 = fully served, 2 = partly), lines per critmod,
+-- quantities per article; ligvtecdecli links the sale that serves an order.
+CREATE TABLE IF NOT EXISTS si_entcdecli (no_si_entcdecli bigint PRIMARY KEY, no_membre bigint, no_magasin bigint, date_cde date, etat integer NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_ligcdecli (no_si_ligcdecli bigint PRIMARY KEY, no_si_entcdecli bigint NOT NULL, no_critmod bigint, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS si_detcdecli (
+    no_si_detcdecli bigint PRIMARY KEY, no_si_ligcdecli bigint NOT NULL, no_article bigint, qte_cde integer NOT NULL DEFAULT 0,
+    qte_exp integer NOT NULL DEFAULT 0, qte_annul integer NOT NULL DEFAULT 0, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS ligvtecdecli (no_ligvtecdecli bigserial PRIMARY KEY, no_si_entcdecli bigint NOT NULL REFERENCES si_entcdecli,
+    no_ligvte bigint NOT NULL REFERENCES ligvte);
 
 -- Clients: account (familleclient), members, their external keys, loyalty cards and their types, prepaid cards.
 CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY, flag integer NOT NULL DEFAULT 0, no_adresses bigint, no_magasin bigint,
@@ -360,7 +415,7 @@ CREATE TABLE IF NOT EXISTS societe (
 CREATE TABLE IF NOT EXISTS pays (no_pays bigint PRIMARY KEY, pays text NOT NULL DEFAULT '', libelle text NOT NULL DEFAULT '', province text NOT NULL DEFAULT '',
     indicatif text NOT NULL DEFAULT '33', quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS monnaies (no_monnaies bigint PRIMARY KEY, nom text NOT NULL DEFAULT '', libelle text NOT NULL DEFAULT '', symbole text NOT NULL DEFAULT '',
-    quarantaine integer NOT NULL DEFAULT 0);
+    code_int_a text, quarantaine integer NOT NULL DEFAULT 0);
 
 -- NF525: snapshots of stores/companies, users and payment types (md5 of identity data), signed grand tickets and grand totals
 CREATE TABLE IF NOT EXISTS rev_entite (
@@ -377,6 +432,56 @@ CREATE TABLE IF NOT EXISTS rev_reglement (
 CREATE TABLE IF NOT EXISTS grandticket (
     no_ligvte bigint PRIMARY KEY, montantpartaux text NOT NULL DEFAULT '', gt numeric(14,2) NOT NULL DEFAULT 0, gtp numeric(14,2) NOT NULL DEFAULT 0,
     gtr numeric(14,2) NOT NULL DEFAULT 0, heurecloture timestamp, version integer NOT NULL DEFAULT 0, signature text, signature_dv text);
+
+CREATE TABLE IF NOT EXISTS tvavte (
+    no_tvavte bigint PRIMARY KEY, no_ligvte bigint NOT NULL, code_ligne integer NOT NULL DEFAULT 0, code_tva text, taxe1 numeric(8,4) NOT NULL DEFAULT 1,
+    pvtht numeric(12,2) NOT NULL DEFAULT 0, tva numeric(12,2) NOT NULL DEFAULT 0, pvtttc numeric(12,2) NOT NULL DEFAULT 0,
+    remisettc numeric(12,2) NOT NULL DEFAULT 0, remiseartttc numeric(12,2) NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS libelleproduit (no_libelleproduit bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', tailleenvente text, unite text);
+-- Reprints (duplicata) of tickets and invoices, invoices with their lines, taxes and payments, the sales and stock moves they invoice.
+CREATE TABLE IF NOT EXISTS duplicata (
+    no_duplicata bigint PRIMARY KEY, no_ligvte bigint, no_facture bigint, ticket text, type_impression integer, no_rev_user bigint, heure timestamp,
+    version bigint NOT NULL DEFAULT 0, motif text, signature text);
+CREATE TABLE IF NOT EXISTS facture (
+    no_facture bigint PRIMARY KEY, codefsoc text, annee integer, codefacture bigint, sens integer, type integer, t_annulation boolean NOT NULL DEFAULT false,
+    no_last_facture bigint, datecreation date, heure timestamp, dateexigibilite date, no_rev_entite bigint, no_rev_client bigint, no_rev_profil bigint,
+    no_membre bigint, ac_nom text, ac_raisonsociale text NOT NULL DEFAULT '', ac_adresse1 text, ac_adresse2 text, ac_adresse3 text, ac_code_poste text,
+    ac_ville text, ac_pays text, ac_tva_intra text, ac_siret text, ac_rcs text, montantpartaux text NOT NULL DEFAULT '',
+    ecotaxeht numeric(12,2) NOT NULL DEFAULT 0, pvtht numeric(12,2) NOT NULL DEFAULT 0, remisettc numeric(12,2), frais numeric(12,2), tva numeric(12,2),
+    pvtttc numeric(12,2) NOT NULL DEFAULT 0, acompte numeric(12,2), montantnet numeric(12,2), version bigint NOT NULL DEFAULT 0, nomlogiciel text,
+    typeversion integer, signature text);
+CREATE TABLE IF NOT EXISTS facturelien (no_facturelien bigint PRIMARY KEY, no_facture bigint NOT NULL);
+CREATE TABLE IF NOT EXISTS facturelig (
+    no_facturelig bigint PRIMARY KEY, no_facturelien bigint NOT NULL, nligne integer NOT NULL DEFAULT 0, code_modele text, niveau1 text, niveau2 text,
+    niveau3 text, niveau4 text, taille text, libelleproduit text, code text, qt_vte integer NOT NULL DEFAULT 0, unite text, pvuht numeric(12,4),
+    pvtht numeric(12,2), code_tva text, taxe1 numeric(8,4), pvuttc numeric(12,4), tva numeric(12,2), pvtttc numeric(12,2), dateliv date,
+    ecotaxe numeric(12,2), ecotaxeht numeric(12,2), remiseht numeric(12,2), remisettc numeric(12,2));
+CREATE TABLE IF NOT EXISTS tvafacture (
+    no_tvafacture bigint PRIMARY KEY, no_facture bigint NOT NULL, code_ligne integer NOT NULL DEFAULT 0, code_tva text, taxe1 numeric(8,4),
+    pvtht numeric(12,2), tva numeric(12,2), ecotaxeht numeric(12,2), remisettc numeric(12,2) NOT NULL DEFAULT 0, remiseartttc numeric(12,2) NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS facturemodreg (
+    no_facturemodreg bigint PRIMARY KEY, no_facturelien bigint NOT NULL, no_modreg bigint, type_reg text, libelle text, rg numeric(12,2));
+CREATE TABLE IF NOT EXISTS ligvtefacture (no_ligvtefacture bigint PRIMARY KEY, no_ligvte bigint NOT NULL, no_facture bigint NOT NULL);
+CREATE TABLE IF NOT EXISTS mvtmagasin (no_mvtmagasin bigint PRIMARY KEY, no_magasin bigint, datevaleur date);
+CREATE TABLE IF NOT EXISTS mvtmagasinfacture (no_mvtmagasinfacture bigint PRIMARY KEY, no_mvtmagasin bigint NOT NULL, no_facture bigint NOT NULL);
+-- Signed grand totals per day (code yyyyMMdd + NUR), per month and per fiscal year (code yyyyMM + NUR); _fac = invoices.
+CREATE TABLE IF NOT EXISTS grandtotal (
+    no_grandtotal bigint PRIMARY KEY, code_grandtotal bigint NOT NULL UNIQUE, heurecloture timestamp, version bigint NOT NULL DEFAULT 0,
+    montantpartaux text NOT NULL DEFAULT '', gt numeric(14,2) NOT NULL DEFAULT 0, gtr numeric(14,2) NOT NULL DEFAULT 0, gtp numeric(16,4) NOT NULL DEFAULT 0, signature text,
+    montantpartaux_fac text NOT NULL DEFAULT '', gt_fac numeric(14,2) NOT NULL DEFAULT 0, gtr_fac numeric(14,2) NOT NULL DEFAULT 0,
+    gtp_fac numeric(16,4) NOT NULL DEFAULT 0, signature_fac text);
+CREATE TABLE IF NOT EXISTS grandtotalperiode (
+    no_grandtotalperiode bigint PRIMARY KEY, code_grandtotalperiode bigint NOT NULL UNIQUE, heurecloture timestamp, version bigint NOT NULL DEFAULT 0,
+    montantpartaux text NOT NULL DEFAULT '', gt numeric(14,2) NOT NULL DEFAULT 0, gtr numeric(14,2) NOT NULL DEFAULT 0, gtp numeric(16,4) NOT NULL DEFAULT 0, signature text,
+    montantpartaux_fac text NOT NULL DEFAULT '', gt_fac numeric(14,2) NOT NULL DEFAULT 0, gtr_fac numeric(14,2) NOT NULL DEFAULT 0,
+    gtp_fac numeric(16,4) NOT NULL DEFAULT 0, signature_fac text);
+CREATE TABLE IF NOT EXISTS grandtotalperiodeexercice (
+    no_grandtotalperiodeexercice bigint PRIMARY KEY, code_grandtotalperiodeexercice bigint NOT NULL UNIQUE, heurecloture timestamp,
+    version bigint NOT NULL DEFAULT 0, montantpartaux text NOT NULL DEFAULT '', gt numeric(14,2) NOT NULL DEFAULT 0, gtr numeric(14,2) NOT NULL DEFAULT 0,
+    gtp numeric(16,4) NOT NULL DEFAULT 0, signature text, montantpartaux_fac text NOT NULL DEFAULT '', gt_fac numeric(14,2) NOT NULL DEFAULT 0,
+    gtr_fac numeric(14,2) NOT NULL DEFAULT 0, gtp_fac numeric(16,4) NOT NULL DEFAULT 0, signature_fac text);
+-- upper(code): the grand-total codes compared as text, as the archive (006 InsArchive) does.
+CREATE OR REPLACE FUNCTION upper(bigint) RETURNS text AS 'SELECT $1::text' LANGUAGE sql IMMUTABLE;
 
 -- Mailing (003): campaigns, their clients and vouchers, client addresses and contact preferences, yield view.
 CREATE TABLE IF NOT EXISTS mailing (

@@ -14,7 +14,7 @@ namespace TemplateObjet
         }
 
         // Texte de [Description] du membre, sinon son nom.
-        public static string ReturnDescription(Enum valeur)
+        public static string ReturnDescription(this Enum valeur)
         {
             DescriptionAttribute d = ReturnAttribute(typeof(DescriptionAttribute), valeur) as DescriptionAttribute;
             return d != null ? d.Description : valeur.ToString();

@@ -60,6 +60,14 @@ namespace Browse
 
         public event EventHandler ListeChargee;
         public event EventHandler Selection;
+        // Avant chaque lecture (les colonnes et le SQL peuvent encore changer), à la première mise à jour, à la fermeture.
+        public event EventHandler EventAvantGesliste;
+        public event EventHandler EvUpdateIUFirst;
+        public event EventHandler EvClosed;
+        // Tenu pendant le remplissage : qui change les colonnes le prend aussi.
+        public readonly object _MutexSQL = new object();
+        private Traitment _Recherche;
+        private bool _Premiere;
 
         public Browse()
         {
@@ -177,16 +185,58 @@ namespace Browse
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
+            Premiere();
             if (ActiveLecture && SqlAddTable != "" && !Parametre.Params.DesignMode)
                 BeginInvoke(new Action(GeneListe));
+        }
+
+        private void Premiere()
+        {
+            if (_Premiere || Parametre.Params.DesignMode)
+                return;
+            _Premiere = true;
+            EvUpdateIUFirst?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            if (!RecreatingHandle)
+            {
+                CancelRecherche();
+                EvClosed?.Invoke(this, EventArgs.Empty);
+            }
+            base.OnHandleDestroyed(e);
+        }
+
+        // Annule la lecture en cours : ses lignes ne seront pas affichées.
+        public void CancelRecherche()
+        {
+            Traitment t = _Recherche;
+            _Recherche = null;
+            if (t != null)
+                t.Cancel();
+        }
+
+        // Range les colonnes dans l'ordre où l'utilisateur les voit.
+        public void ResetOrdre()
+        {
+            ColumnHeader[] cols = Columns.Cast<ColumnHeader>().OrderBy(c => c.DisplayIndex).ToArray();
+            if (cols.Select((c, i) => c.Index == i).All(x => x))
+                return;
+            Columns.Clear();
+            Columns.AddRange(cols);
         }
 
         // Lit la liste en tâche de fond puis la remplit.
         public void GeneListe()
         {
+            Premiere();
+            EventAvantGesliste?.Invoke(this, EventArgs.Empty);
             string sql = GetSqlQuery();
             List<object[]> lignes = new List<object[]>();
             Traitment t = new Traitment { Title = Text };
+            CancelRecherche();
+            _Recherche = t;
             t.OnDo((Traitment Source, TemplateObjet.ProgressStats Stats) =>
             {
                 new SQLDirectReader(SGBDM.ListeConnexions, sql).OnData((r, res) =>
@@ -202,6 +252,10 @@ namespace Browse
                 }).Execute(Source);
             }).OnEnd((Traitment Source, Exception Error, ref bool Handled) =>
             {
+                if (_Recherche == Source)
+                    _Recherche = null;
+                else
+                    return;
                 if (Error == null && !IsDisposed)
                     Remplit(lignes);
             }).BeginExecute(FindForm());
@@ -212,6 +266,7 @@ namespace Browse
             BrowseColumnHeader[] cols = ColonnesSQL.ToArray();
             int[] nb = cols.Select(c => Champs(c.ChampSQL).Count).ToArray();
             BeginUpdate();
+            lock (_MutexSQL)
             try
             {
                 Items.Clear();

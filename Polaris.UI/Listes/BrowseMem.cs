@@ -19,6 +19,9 @@ namespace Listes
             ActiveLecture = false;
         }
 
+        // Une liste en mémoire se remplit de Liste, pas d'une requête.
+        public new void GeneListe() => GeneListeNonThread();
+
         public void GeneListeNonThread()
         {
             List<BListViewItem> lignes = new List<BListViewItem>();

@@ -94,7 +94,7 @@ def traiter(login, chemin, p):
         debut, fin = p.get("date_debut", "0000"), p.get("date_fin", "9999") + "T99"
         return json.dumps([t["id_travail"] for t in travaux.values() if debut <= t["date"] <= fin])
     if chemin == "obtenirAdressesInvalides.php":
-        return "".join("%s;%s;2\n" % (n["tel"], n["ptt"]) for n in travail()["invalides"])
+        return "tel;ptt;code\n" + "".join("%s;%s;2\n" % (n["tel"], n["ptt"]) for n in travail()["invalides"])
     if chemin == "changerExpediteur.php":
         exp = p.get("expediteur", "")
         if not exp or len(exp) > 11 or not exp.isalnum():

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using ICSharpCode.SharpZipLib.Zip;
 using logger;
 using RenviNex;
 using RenviNex.Replication;
@@ -13,7 +17,8 @@ namespace Polaris.Tests
 {
     public class BusinessFixture : RepDaemonBase
     {
-        public BusinessFixture() : base(11) { }
+        // Le dossier des journaux d'audit NF525 que l'archive fiscale reprend.
+        public BusinessFixture() : base(11) { Directory.CreateDirectory(Path.Combine(Daemon.Reglages.ZonePath, "audit-nf525")); }
 
         public static long No(long id) => (id << 14) + 11;
 
@@ -158,6 +163,173 @@ namespace Polaris.Tests
             // Un gencod de plus pour ce critère et cette taille : code et lien critcode.
             F.Job(RepDaemonBase.NewJob(new InstGencodMagic(Champs(new Field("no_code", BusinessFixture.No(36)), new Field("code", "3700000000015"), new Field("type", 1)), new MagicField("no_critmod", cm), lt)));
             Assert.Equal(1L, F.Count($"code JOIN critcode USING (no_code) WHERE code = '3700000000015' AND no_critmod = {cm} AND no_libtaille = {lt}"));
+        }
+
+        // Les entrées d'une archive zip, dans leur ordre, et leur réécriture.
+        private static List<KeyValuePair<string, byte[]>> Entrees(Stream flux)
+        {
+            var r = new List<KeyValuePair<string, byte[]>>();
+            using (ZipInputStream z = new ZipInputStream(flux))
+                for (ZipEntry e; (e = z.GetNextEntry()) != null;)
+                {
+                    MemoryStream m = new MemoryStream();
+                    z.CopyTo(m);
+                    r.Add(new KeyValuePair<string, byte[]>(e.Name, m.ToArray()));
+                }
+            return r;
+        }
+
+        private static byte[] Zip(IEnumerable<KeyValuePair<string, byte[]>> entrees)
+        {
+            MemoryStream m = new MemoryStream();
+            using (ZipOutputStream z = new ZipOutputStream(m))
+                foreach (var e in entrees)
+                {
+                    z.PutNextEntry(new ZipEntry(e.Key));
+                    z.Write(e.Value, 0, e.Value.Length);
+                }
+            return m.ToArray();
+        }
+
+        // Le premier octet de l'entrée nommée changé.
+        private static IEnumerable<KeyValuePair<string, byte[]>> Altere(IEnumerable<KeyValuePair<string, byte[]>> entrees, string nom) =>
+            entrees.Select(e => e.Key != nom ? e : new KeyValuePair<string, byte[]>(nom, new[] { (byte)(e.Value[0] ^ 1) }.Concat(e.Value.Skip(1)).ToArray()));
+
+        private static byte[] Sha(byte[] b) { using (HashAlgorithm h = Crypte.CreerAlgorithmeDeHash()) return h.ComputeHash(b); }
+
+        [Fact]
+        public void DailyArchiveChecksEverySignatureAndDetectsAChangedByte()
+        {
+            long t = F.Vente(50, 20m);
+            F.Sql($"UPDATE entvte SET datecreate = '2026-04-01', ouverture = '2026-04-01 08:00' WHERE no_entvte = {t}");
+            F.Job(RepDaemonBase.NewJob(new InsSignerVente("ligvte", new MagicField("no_ligvte", t)), new InsGrandTicket(new MagicField("no_ligvte", t))));
+            string zone = F.Daemon.Reglages.ZonePath, journal = Path.Combine(zone, "audit-nf525", "Polaris", "2026");
+            Directory.CreateDirectory(journal);
+            File.WriteAllText(Path.Combine(journal, "audit-nf525-20260401-NUR11.log"), "20 Archivage\n");
+
+            F.Job(RepDaemonBase.NewJob(new InsArchive(new DateTime(2026, 4, 1), "", InsArchive.TypeGeneneration.JourDate)));
+            string fichier = Path.Combine(zone, "Archives", "Journee", "Archive20260401-NUR11.zip");
+            var entrees = Entrees(File.OpenRead(fichier));
+            string[] noms = entrees.Select(e => e.Key).ToArray();
+            Assert.Contains("Documentation de l'archive.html", noms);
+            Assert.Contains("audit-nf525/Polaris/audit-nf525-20260401-NUR11.log", noms);
+            Assert.DoesNotContain("Erreur.log", noms);  // chaque signature relue est bonne
+            string ventes = Encoding.UTF8.GetString(entrees.First(e => e.Key == "AR-R13-611-J-DS-20260401-NUR11.csv").Value);
+            Assert.Contains(((string)F.Sql($"SELECT signature FROM ligvte WHERE no_ligvte = {t}")).Split('\t')[2], ventes);
+            Assert.Contains("20 Archivage fiscal de période : Période journalière 20260401 pour le NUR 11", F.Journal());
+            Assert.True(InsArchive.VerificationGrandTotalPeriode(fichier));
+            File.WriteAllBytes(fichier + ".alt", Zip(Altere(entrees, "AR-R13-611-J-DS-20260401-NUR11.csv")));
+            Assert.False(InsArchive.VerificationGrandTotalPeriode(fichier + ".alt"));
+
+            // Une archive signée fichier par fichier (signature.txt) : acceptée, puis refusée dès qu'un octet change.
+            var fichiers = new[] { "AR-R13-611.csv", "Documentation de l'archive.html" }.Select(n => entrees.First(e => e.Key.StartsWith(n.Replace(".csv", "")))).ToList();
+            var lignes = fichiers.Select(e => e.Key + "\t" + Crypte.SignerHash(Sha(e.Value))).Concat(new[] { Crypte.SignerHash(Sha(fichiers.SelectMany(e => e.Value).ToArray())) }).ToList();
+            lignes.Add(Crypte.SignerHash(Sha(Encoding.UTF8.GetBytes(string.Concat(lignes.Select(l => l + Environment.NewLine))))));
+            var signature = new KeyValuePair<string, byte[]>("signature.txt", Encoding.UTF8.GetBytes(string.Join("\n", lignes)));
+            using (SignedZipInputStream z = new SignedZipInputStream(new MemoryStream(Zip(fichiers.Concat(new[] { signature })))))
+                Assert.True(z.VerifierArchive(new ProgressTraitment()) && z.EstCeQueFichierIntegre(fichiers[0].Key));
+            using (SignedZipInputStream z = new SignedZipInputStream(new MemoryStream(Zip(Altere(fichiers, fichiers[0].Key).Concat(new[] { signature })))))
+                Assert.False(z.VerifierArchive(new ProgressTraitment()));
+        }
+        [Fact]
+        public void GrandTotalsDuplicataAndInvoiceSignedThenMonthArchive()
+        {
+            long g = BusinessFixture.No(60), du = BusinessFixture.No(62), fa = BusinessFixture.No(64), v10 = 10L << 48;
+            F.Sql("INSERT INTO grandtotal (no_grandtotal, code_grandtotal, heurecloture, version, montantpartaux, gt, gtr, gtp, montantpartaux_fac, gt_fac) VALUES " +
+                $"({g}, 2026050411, '2026-05-04 22:00', {v10}, '20.00:100.00', 100, 100, 100, '20.00:50.00', 50), ({g + 16384}, 2026050511, '2026-05-05 22:00', {v10}, '20.00:30.00', 30, 130, 130, '', 0);" +
+                $"INSERT INTO grandtotalperiode (no_grandtotalperiode, code_grandtotalperiode, heurecloture, version, montantpartaux, gt, gtr, gtp) VALUES ({g}, 20260511, '2026-05-31 23:00', {v10}, '20.00:130.00', 130, 130, 130);" +
+                $"INSERT INTO duplicata (no_duplicata, no_ligvte, type_impression, heure) VALUES ({du}, {BusinessFixture.No(50)}, 0, '2026-05-04 10:00');" +
+                $"INSERT INTO facture (no_facture, codefsoc, annee, codefacture, sens, type, datecreation, heure, montantpartaux, pvtttc) VALUES ({fa}, 'S1', 2026, 1, -1, 0, '2026-05-04', '2026-05-04 11:00', '20.00:60.00', 60)");
+            F.Job(RepDaemonBase.NewJob(new InsSignerVente("grandtotal", new MagicField("code_grandtotal", 2026050411)), new InsSignerVente("grandtotal", new MagicField("code_grandtotal", 2026050511)),
+                new InsSignerVente("grandtotalperiode", new MagicField("code_grandtotalperiode", 20260511)), new InsSignerVente("duplicata", new MagicField("no_duplicata", du)), new InsSignerVente("facture", new MagicField("no_facture", fa))));
+
+            Func<string, string[]> signature = sql => ((string)F.Sql(sql)).Split('\t');
+            string[] j1 = signature("SELECT signature FROM grandtotal WHERE code_grandtotal = 2026050411"), j2 = signature("SELECT signature FROM grandtotal WHERE code_grandtotal = 2026050511");
+            Assert.Equal(new[] { "O", j1[2] }, j2.Take(2));  // le second jour chaîné au premier
+            using (ContexteReplicateur ctx = F.Daemon.CreateContext(new ProgressTraitment()))
+            {
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalJournalierASigner(ctx, 11, new DateTime(2026, 5, 5), ""), j2[2]));
+                Assert.True(Crypte.Verifier(Signature.GetChaineGrandTotalJournalierASigner(ctx, 11, new DateTime(2026, 5, 4), "_fac"), signature("SELECT signature_fac FROM grandtotal WHERE code_grandtotal = 2026050411")[2]));
+                string periode = Signature.GetChaineGrandTotalPeriodeASigner(ctx, new DateTime(2026, 5, 1), 11, "");
+                Assert.Contains(",20260511,Ticket GTM,", periode);  // la colonne de période lue en texte
+                Assert.True(Crypte.Verifier(periode, signature("SELECT signature FROM grandtotalperiode WHERE code_grandtotalperiode = 20260511")[2]));
+                Assert.True(Crypte.Verifier(Signature.GetChaineDuplicataASigner(ctx, du), signature($"SELECT signature FROM duplicata WHERE no_duplicata = {du}")[2]));
+                Assert.True(Crypte.Verifier(Signature.GetChaineFactureASigner(ctx, fa), signature($"SELECT signature FROM facture WHERE no_facture = {fa}")[2]));
+            }
+
+            // L'archive du mois reprend et vérifie les grands totaux, le duplicata et la facture.
+            F.Job(RepDaemonBase.NewJob(new InsArchive(new DateTime(2026, 5, 4), "", InsArchive.TypeGeneneration.MoisDate)));
+            string[] noms = Entrees(File.OpenRead(Path.Combine(F.Daemon.Reglages.ZonePath, "Archives", "Mois", "Archive202605-NUR11.zip"))).Select(e => e.Key).ToArray();
+            foreach (string n in new[] { "R13-63J", "R12-63J", "R13-63M", "R1213-62", "R12-61" })
+                Assert.Contains($"AR-{n}-M-DS-202605-NUR11.csv", noms);
+            Assert.DoesNotContain("Erreur.log", noms);
+        }
+        [Fact]
+        public void StoreAndCompanySnapshotsWithTheirAudit()
+        {
+            long so = BusinessFixture.No(70), m = BusinessFixture.No(71);
+            F.Sql($"INSERT INTO pays (no_pays, pays) VALUES ({BusinessFixture.No(72)}, 'France');" +
+                $"INSERT INTO societe (no_societe, nom, no_pays, siret, tva_intra, codefsoc) VALUES ({so}, 'Polaris SA', {BusinessFixture.No(72)}, '12345678900011', 'FR00123456789', 'PS');" +
+                $"INSERT INTO magasin (no_magasin, code_magasin, nom, ville, no_societe, no_pays) VALUES ({m}, 71, 'Nord', 'Lille', {so}, {BusinessFixture.No(72)})");
+            F.Job(RepDaemonBase.NewJob(new InsRevEntite(new Field("no_magasin", m)), new InsRevEntite(new Field("no_societe", so))));
+            Assert.Equal("Nord|Polaris SA|12345678900011|France|71", F.Sql("SELECT r.nom || '|' || r.raisonsociale || '|' || r.siret || '|' || r.pays || '|' || r.code_entite " +
+                $"FROM magasin JOIN rev_entite AS r USING (no_rev_entite) WHERE magasin.no_magasin = {m}"));
+            Assert.Equal("FR00123456789", F.Sql($"SELECT r.tva_intra FROM societe JOIN rev_entite AS r USING (no_rev_entite) WHERE societe.no_societe = {so}"));
+            string journal = F.Journal();
+            Assert.Contains("410 Changement affectant le mandataire : magasin", journal);
+            Assert.Contains("410 Changement affectant le mandataire : societe", journal);
+        }
+        [Fact]
+        public void PurchasePlanSumsMovesPerStoreAndSize()
+        {
+            long c = BusinessFixture.No(80), m = BusinessFixture.No(81), cm = BusinessFixture.No(82), lt = BusinessFixture.No(83), p = BusinessFixture.No(84);
+            F.Sql($"INSERT INTO collection (no_collection, date_debut) VALUES ({c}, '2026-01-01'), ({c + 16384}, '2026-07-01');" +
+                $"INSERT INTO famille (no_famille, no_rayon) VALUES ({c}, 5); INSERT INTO sous_famille (no_sous_famille, no_famille) VALUES ({c}, {c});" +
+                $"INSERT INTO modele (no_modele, code_modele, no_sous_famille) VALUES ({cm}, 'PLAN', {c});" +
+                $"INSERT INTO critmod (no_critmod, no_modele, no_collection, no_niveau1, no_niveau2, no_niveau3, no_niveau4) VALUES ({cm}, {cm}, {c}, 0, 0, 0, 0);" +
+                $"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({m}, 81, 'Plan'); INSERT INTO libtaille (no_libtaille, libelle) VALUES ({lt}, 'S');" +
+                $"INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille) VALUES ({m}, {m}, {cm}, {lt});" +
+                $"INSERT INTO entplan (no_entplan, no_collection, niveaudetail, maj) VALUES ({p}, {c}, {(int)(ElementDeSaisie.Magasin | ElementDeSaisie.Taille)}, 2)");
+            Func<InstPlantAchat> mouvement = () => new InstPlantAchat(new[] { new Field("no_critmod", cm), new Field("no_collection", c), new Field("no_magasin", m), new Field("date", "2026-03-01 10:00:00") },
+                new List<InstPlantAchat.NiveauTaille> { new InstPlantAchat.NiveauTaille { Qte = 3, PA = 30m, No_LibTaille = lt.ToString() } }, InstPlantAchat.TypeMouvement.Mvt);
+            F.Job(RepDaemonBase.NewJob(mouvement()));
+            F.Job(RepDaemonBase.NewJob(mouvement()));
+            string ligne = $"detplan WHERE no_entplan = {p} AND no_magasin = {m} AND no_libtaille = {lt}";
+            Assert.Equal(6, F.Sql("SELECT qteencours FROM " + ligne));
+            Assert.Equal(60m, F.Sql("SELECT paencours FROM " + ligne));
+
+            // IUDetPlan : la ligne de mêmes numéros est mise à jour, une autre est créée.
+            F.Job(RepDaemonBase.NewJob(new IUDetPlan(new[] { new Field("no_entplan", p), new Field("no_magasin", m), new Field("no_libtaille", lt), new Field("qteplan", 10) }),
+                new IUDetPlan(new[] { new Field("no_entplan", p), new Field("no_magasin", BusinessFixture.No(1)), new Field("no_libtaille", lt), new Field("qteplan", 4) })));
+            Assert.Equal(10, F.Sql("SELECT qteplan FROM " + ligne));
+            Assert.Equal(2L, F.Count($"detplan WHERE no_entplan = {p}"));
+        }
+        [Fact]
+        public void SaleServesACustomerOrder()
+        {
+            long e = BusinessFixture.No(90), a = BusinessFixture.No(91), l = BusinessFixture.No(92);
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({e}, 90, 'Cde'); INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille) VALUES ({a}, {e}, 77, 5);" +
+                $"INSERT INTO si_entcdecli (no_si_entcdecli) VALUES ({e}); INSERT INTO si_ligcdecli (no_si_ligcdecli, no_si_entcdecli, no_critmod) VALUES ({e}, {e}, 77);" +
+                $"INSERT INTO si_detcdecli (no_si_detcdecli, no_si_ligcdecli, no_article, qte_cde) VALUES ({e}, {e}, {a}, 3);" +
+                $"INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES ({l}, {e}, current_date); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES ({l}, {l});" +
+                $"INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte) VALUES ({l}, {l}, {a}, 77, 2)");
+            F.Job(RepDaemonBase.NewJob(new InstMajCdeCliMagic(e.ToString(), l.ToString())));
+            Assert.Equal(1L, F.Count($"ligvtecdecli WHERE no_si_entcdecli = {e} AND no_ligvte = {l}"));
+            Assert.Equal(2, F.Sql($"SELECT qteres FROM detvte WHERE no_detvte = {l}"));
+            Assert.Equal(2, F.Sql($"SELECT qte_exp FROM si_detcdecli WHERE no_si_detcdecli = {e}"));
+            Assert.Equal((int)TRAITEMENT_CDES.VALIDEE_MANQUE, F.Sql($"SELECT etat FROM si_entcdecli WHERE no_si_entcdecli = {e}"));  // un article reste à servir
+        }
+        [Fact]
+        public void PublishingACritmodBringsItsCatalogueToTheSite()
+        {
+            long site = BusinessFixture.No(100), mo = BusinessFixture.No(101);
+            F.Sql($"INSERT INTO si_site (no_si_site) VALUES ({site}); INSERT INTO modele (no_modele, code_modele, no_sous_famille, no_marque, no_categorie1) VALUES ({mo}, 'WEB', 6, 7, 8);" +
+                $"INSERT INTO critmod (no_critmod, no_modele) VALUES ({mo}, {mo}); INSERT INTO thememodele VALUES ({mo}, 9, {mo});" +
+                $"INSERT INTO si_marque (no_si_marque, no_si_site, no_marque) VALUES ({mo}, {site}, 7)");
+            F.Job(RepDaemonBase.NewJob(new InstPublishCritmod("si_critmod", new[] { new Field("no_critmod", mo), new Field("no_si_site", site) })));
+            Assert.Equal(1L, F.Count($"si_critmod WHERE no_si_site = {site} AND no_critmod = {mo}"));
+            foreach (string t in new[] { $"modele WHERE no_modele = {mo}", "marque WHERE no_marque = 7", "categorie1 WHERE no_categorie1 = 8", "theme WHERE no_theme = 9" })
+                Assert.Equal(1L, F.Count($"si_{t} AND no_si_site = {site}"));  // la marque déjà publiée n'est pas doublée
         }
     }
 }

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Filters;
 using LienSGBDM;
+using Mailing;
 using Npgsql;
 using Polaris;
 using ralrifen_GestionStock.Metier.Client;
@@ -60,6 +64,78 @@ namespace Polaris.Tests
                 Assert.Equal("Printemps", relu.GetMailingLibelle());
                 Assert.Single(relu.GetMailingFilters());
                 Assert.Equal("b.montant", MetierMailing.ChampSQL.Return(MetierMailing.ChampExport.MontantBon));
+            }
+        }
+
+        private MetierMailing Campagne(ContexteFrontEnd ctx, string Nom, DateTime Exp)
+        {
+            MetierMailing m = new MetierMailing();
+            m.SetMailingLibelle(Nom);
+            m.SetMailingDateExp(Exp);
+            m.GetMailingParams().Methods = new[] { MetierMailing.TypeEnvoi.CSV };
+            m.GetMailingParams().AllClient = true;
+            m.Sauvegarde(ctx, true);
+            return m;
+        }
+
+        [Fact]
+        public void Resultats_par_jour_puis_cloture()
+        {
+            Program.Connecte(F.Poste());
+            DateTime j = DateTime.Today.AddDays(-3);
+            F.Sql("INSERT INTO magasin (no_magasin, code_magasin, t_symbole) VALUES (900, 90, '€');"
+                + $"INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (901, 900, '{j:yyyy-MM-dd}'), (902, 900, '{j.AddDays(1):yyyy-MM-dd}');"
+                + "INSERT INTO ligvte (no_ligvte, no_entvte, no_membre) VALUES (911, 901, 1), (912, 901, NULL), (913, 902, 1);"
+                + "INSERT INTO detvte (no_detvte, no_ligvte, qt_vte, pv, pvs, pvt, pamp) VALUES (921, 911, 2, 10, 10, 20, 4), (922, 912, 1, 5, 5, 5, 1), (923, 913, 1, 8, 6, 6, 2)");
+            using (ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment()))
+            {
+                MetierMailing m = Campagne(ctx, "Résultats", j);
+                m.GetInfoMailing(ctx, true);
+                List<MetierMailing.InfoMailingJour> jours = m.GetInfoMailingJour();
+                Assert.Equal(new[] { j, j.AddDays(1) }, jours.Select(x => x.DateVte));
+                // le client 1 est dans la campagne, la vente sans client ne compte que dans le total du magasin
+                Assert.Equal(new[] { 20m, 6m }, jours.Select(x => x.Ca));
+                Assert.Equal(new[] { 25m, 6m }, jours.Select(x => x.TCa));
+                Assert.Equal(new[] { 0m, 6m }, jours.Select(x => x.MontantSolde));
+                Assert.Equal(12m, jours[0].Marge);
+                Assert.Equal("€", jours[0].Symbole);
+                m.Clouture(ctx, j.AddDays(1));
+                long no = m.GetMailingNoMailing().Value;
+                Assert.Equal(j.AddDays(1), F.Sql("SELECT date_clo FROM mailing WHERE no_mailing = " + no));
+                MetierMailing relu = MetierMailing.LoadMailing(ctx, no);
+                Assert.Equal(j.AddDays(1), relu.GetMailingDateClo());
+                relu.GetInfoMailing(ctx, true);
+                Assert.Equal(2, relu.GetInfoMailingJour().Count);
+            }
+        }
+
+        // Export : les champs cochés (mémorisés dans les préférences) deviennent les colonnes du CSV.
+        [Fact]
+        public void Export_des_champs_choisis_en_CSV()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                return;
+            Program.Connecte(F.Poste());
+            using (ContexteFrontEnd ctx = new ContexteFrontEnd(new ProgressTraitment()))
+            using (SaisieExport s = new SaisieExport())
+            {
+                MetierMailing m = Campagne(ctx, "Export", DateTime.Today);
+                BindingFlags bf = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(SaisieExport).GetField("_MetierMailing", bf).SetValue(s, m);
+                Browse.Browse b = (Browse.Browse)typeof(SaisieExport).GetField("browse1", bf).GetValue(s);
+                Parametre.CurrentUser.ConfortParams.SetParam("ExportationMailing", "OptionExportation", SerializableXml<List<MetierMailing.ChampExport>>.ToXml(
+                    new List<MetierMailing.ChampExport> { MetierMailing.ChampExport.NoMembre, MetierMailing.ChampExport.NomPrenom }));
+                typeof(SaisieExport).GetMethod("browse1_EvUpdateIUFirst", bf).Invoke(s, new object[] { b, EventArgs.Empty });
+                typeof(SaisieExport).GetMethod("browse1_EventAvantGesliste", bf).Invoke(s, new object[] { b, EventArgs.Empty });
+                Assert.EndsWith("WHERE cm.no_mailing = " + m.GetMailingNoMailing(), b.GetSqlQuery());
+                List<object[]> lignes = new List<object[]>();
+                ctx.SQLReader(b.GetSqlQuery() + " ORDER BY 1", r => { object[] v = new object[r.DataReader.FieldCount]; r.DataReader.GetValues(v); lignes.Add(v); });
+                b.Remplit(lignes);
+                string csv = Path.GetTempFileName();
+                b.ExportToCSV(csv);
+                string[] l = File.ReadAllLines(csv);
+                File.Delete(csv);
+                Assert.Equal(new[] { "\"N° client\";\"Nom et prénom\"", "\"1\";\"Alpha A\"", "\"2\";\"Beta B\"" }, l);
             }
         }
     }

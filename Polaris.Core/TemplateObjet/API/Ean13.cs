@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace TemplateObjet.API
 {
@@ -17,6 +18,17 @@ namespace TemplateObjet.API
                 somme += i % 2 == 0 ? 3 * c : c;
             }
             return code + ((10 - somme % 10) % 10);
+        }
+
+        // Code barres à lire : EAN-13 en 1-6-6 chiffres, EAN-8 en 4-4, les autres tels quels.
+        public static string FormatEan(string code)
+        {
+            code = (code ?? "").Trim();
+            if (code.Length == 13 && code.All(char.IsDigit))
+                return code.Substring(0, 1) + " " + code.Substring(1, 6) + " " + code.Substring(7);
+            if (code.Length == 8 && code.All(char.IsDigit))
+                return code.Substring(0, 4) + " " + code.Substring(4);
+            return code;
         }
     }
 }

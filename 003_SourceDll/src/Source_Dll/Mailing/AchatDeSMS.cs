@@ -65,6 +65,7 @@ namespace Mailing
                         vLabelCredit.Text = LoadPack.StringFormat("Crédit SMS prémium : {0} points", credit);
                     else
                         vLabelCredit.Text = LoadPack.StringFormat("Crédit SMS prémium : {0} point", credit);
+                    Credit = credit;
                 }, (DesignProgress.Traitment t, Exception ee) =>
                 {
                     vLabelCredit.Text = LoadPack.Translate("Erreur de communication avec le serveur");

@@ -24,6 +24,8 @@ namespace norroZo.Utilitaire
 		{
 			[Description("Nouveau")]
 			Nouveau = 0,
+			[Description("Nouveau")] AttenteParametrage = Nouveau,
+			[Description("Nouveau")] En_attente = Nouveau,
 
 			[Description("Planifié")]
 			Planifie = 1,
@@ -33,6 +35,7 @@ namespace norroZo.Utilitaire
 
 			[Description("En cours")]
 			Encours = 3,
+			[Description("En cours")] En_cours = Encours,
 
 			[Description("Terminé")]
 			Termine = 4,
@@ -45,6 +48,7 @@ namespace norroZo.Utilitaire
 
 			[Description("Attente")]
 			Attente = 7,
+			[Description("Attente")] AttenteValidation = Attente,
 		}
 
 		/// <summary>

@@ -211,7 +211,7 @@ namespace ralrifen_GestionStock.Metier.Client
             public bool AllClient;
             public bool ExludeClient = true;
             public List<MailingFilter> Filters = new List<MailingFilter>();
-            public InfoBon Bons;
+            public InfoBon Bons = new InfoBon();
             public string SmsMessage = "";
             public TypeEnvoi[] Methods = new TypeEnvoi[0];
         }

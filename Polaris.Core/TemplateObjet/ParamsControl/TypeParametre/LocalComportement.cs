@@ -20,6 +20,8 @@ namespace TemplateObjet.ParamsControl.TypeParametre
         public string TaxeDefault = "";
         public int JourDebutSemaine = (int)DayOfWeek.Monday;   // 0 = dimanche, comme EXTRACT(dow)
         public int AlertDurationSec = 5;                       // durée d'affichage des alertes
+        public string EvtClient1 = "Evènement 1";             // noms des deux dates d'évènement des clients (membre.date_evt1/2)
+        public string EvtClient2 = "Evènement 2";
     }
 
     [Serializable]

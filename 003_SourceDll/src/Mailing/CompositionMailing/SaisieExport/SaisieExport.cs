@@ -203,7 +203,7 @@ namespace Mailing
         private String TransformBarres(IParamsValues UserParams, IDonneeTransform IDonneeTransform, Object[] Reader)
         {
           
-            return API.Ean13.FormatEan((String)Reader[0]);
+            return TemplateObjet.API.Ean13.FormatEan((String)Reader[0]);
         }
 
         private void _CliqueAll(BListViewItem Item, bool Check)

@@ -101,12 +101,12 @@ namespace Mailing
                 + "ÅåΔ_ΦΓΛΩΠΨΣΘΞ"
                 + "`ÆæßÉ"
                 + "!\"#¤%&'()*"
-                + "=,-./"
+                + "+,-./"
                 + "0123456789"
                 + ":;<=>?"
                 + "¡ABCDEFGHIJK"
                 + "LMNOPQRSTUVWXYZ"
-                + "ÄÖÑÜ`¿abcdefghij"
+                + "ÄÖÑÜ§¿abcdefghij"
                 + "klmnopqrstuvwxyz"
                 + "äöñüà ";
 

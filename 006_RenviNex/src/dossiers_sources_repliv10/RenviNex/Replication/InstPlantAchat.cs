@@ -171,7 +171,7 @@ namespace RenviNex.Replication
 						_InfoPlan InfoPlan = new _InfoPlan();
 						InfoPlan.No_EntPlan = DataPlan.GetString(0);
 						Filtre.XMLFilter = DataPlan.GetString(1);
-						InfoPlan.SQLFiltrer = Filtre.SQLFilter;
+						InfoPlan.SQLFiltrer = Filtre.SQLFilter == "" ? "true" : Filtre.SQLFilter;
 						InfoPlan.NiveauDetail = (ElementDeSaisie)DataPlan.GetInt32(2);
 						InfoPlan.No_Collection = DataPlan.GetString(3);
 

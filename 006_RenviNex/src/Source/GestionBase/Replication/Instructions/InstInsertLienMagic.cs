@@ -116,7 +116,7 @@ namespace RenviNex.Replication
 			_ChampControl.Clear();
 			foreach (DescriptionRelation relations in ITable.RelationMontante)
 			{
-				_ChampControl.Add(new Cle(ITable.Champs[relations.Index[0]].Nom, relations.ForeignTable));
+				_ChampControl.Add(new Cle(new[] { ITable.Champs[relations.Index[0]].Nom, relations.ForeignTable }));
 			}
 		}
 	}
