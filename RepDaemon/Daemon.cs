@@ -51,6 +51,7 @@ namespace RepDaemon
             TmpPath = Path.Combine(reglages.ZonePath, "tmp");
             ULogSystem.Default.Folder = reglages.LogFolder;
             ULogSystem.Default.NUR = _environment.NUR;
+            ULogSystem.Default.AuditFolder = Directory.CreateDirectory(Path.Combine(reglages.ZonePath, "audit-nf525", "RepDaemon")).FullName;
             Crypte.DossierCles = Path.Combine(reglages.ZonePath, "nf525");
         }
 
@@ -166,7 +167,7 @@ namespace RepDaemon
             }
         }
 
-        // Rejoue les opérations stockées pour plus tard (flag Differed) : la ligne passe en ModifierOAetID, Operation
+        // Rejoue les opérations stockées pour plus tard (flag Differed, ou ExportCreation des travaux différés d'une instruction) : la ligne passe en ModifierOAetID, Operation
         // rejoue ses instructions et la réécrit sans flag ; en erreur elle est gardée avec son erreur (StoreWithError).
         public int ExecuteOperationsDifferees()
         {
@@ -176,7 +177,7 @@ namespace RepDaemon
                 int nb = 0;
                 RepEnvironment env = CreateEnvironment();
                 string condition = string.Format("(flag & {0}) <> 0 AND (flag & {1}) = 0 ORDER BY priority, oa",
-                    (int)(OperationFlag.Differed | OperationFlag.ModifierOAetID), (int)OperationFlag.Failed);
+                    (int)(OperationFlag.Differed | OperationFlag.ExportCreation | OperationFlag.ModifierOAetID), (int)OperationFlag.Failed);
                 foreach (ulong opid in OpIdUtils.GetFromBase(pt, SqlPool, conn, condition))
                 {
                     RepJob job = RepJob.LoadFromBase(pt, conn, opid);

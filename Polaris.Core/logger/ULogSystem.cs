@@ -32,6 +32,7 @@ namespace logger
         private readonly object _Sync = new object();
 
         public string Folder;
+        public string AuditFolder;  // journaux NF525 : <AuditFolder>/<journal>/audit-nf525-yyyyMMdd-NUR<n>.log (lus par l'archive fiscale)
         public int NUR;
         public bool Console = true;
         public bool DebugMode;
@@ -60,6 +61,9 @@ namespace logger
                 {
                     Directory.CreateDirectory(Folder);
                     File.AppendAllText(FileName(now, NUR), ligne + "\n", Encoding.UTF8);
+                    if (level == LogLevel.Audit && AuditFolder != null)
+                        File.AppendAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(AuditFolder, log.Name)).FullName,
+                            string.Format("audit-nf525-{0:yyyyMMdd}-NUR{1}.log", now, NUR)), ligne + "\n", Encoding.UTF8);
                 }
                 catch (Exception e)
                 {

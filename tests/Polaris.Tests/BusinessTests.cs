@@ -17,8 +17,7 @@ namespace Polaris.Tests
 {
     public class BusinessFixture : RepDaemonBase
     {
-        // Le dossier des journaux d'audit NF525 que l'archive fiscale reprend.
-        public BusinessFixture() : base(11) { Directory.CreateDirectory(Path.Combine(Daemon.Reglages.ZonePath, "audit-nf525")); }
+        public BusinessFixture() : base(11) { }
 
         public static long No(long id) => (id << 14) + 11;
 
@@ -217,6 +216,8 @@ namespace Polaris.Tests
             string ventes = Encoding.UTF8.GetString(entrees.First(e => e.Key == "AR-R13-611-J-DS-20260401-NUR11.csv").Value);
             Assert.Contains(((string)F.Sql($"SELECT signature FROM ligvte WHERE no_ligvte = {t}")).Split('\t')[2], ventes);
             Assert.Contains("20 Archivage fiscal de période : Période journalière 20260401 pour le NUR 11", F.Journal());
+            Assert.Contains("20 Archivage fiscal de période", string.Concat(Directory.GetFiles(Path.Combine(zone, "audit-nf525", "RepDaemon"),  // le journal d'audit du jour
+                $"audit-nf525-{DateTime.UtcNow:yyyyMMdd}-NUR11.log", SearchOption.AllDirectories).Select(f => File.ReadAllText(f))));
             Assert.True(InsArchive.VerificationGrandTotalPeriode(fichier));
             File.WriteAllBytes(fichier + ".alt", Zip(Altere(entrees, "AR-R13-611-J-DS-20260401-NUR11.csv")));
             Assert.False(InsArchive.VerificationGrandTotalPeriode(fichier + ".alt"));
@@ -298,11 +299,31 @@ namespace Polaris.Tests
             Assert.Equal(6, F.Sql("SELECT qteencours FROM " + ligne));
             Assert.Equal(60m, F.Sql("SELECT paencours FROM " + ligne));
 
+            // GenPlan en temps réel : le mouvement est différé (flag ExportCreation) puis rejoué par le démon.
+            F.Sql("INSERT INTO params_base VALUES ('LocalComportement', '<LocalComportement><PlanAchatTempReel>true</PlanAchatTempReel></LocalComportement>')");
+            F.Daemon.Caches.Get<norroZo.Parametre.MetierParametreCacheKey, norroZo.Parametre.MetierParametre>().Invalidate(null);
+            InstPlantAchat mvt = mouvement();
+            F.Job(RepDaemonBase.NewJob(new GenPlan(mvt.Fields, mvt.NTailles, mvt.TMvt)));
+            for (int i = 0; i < 100 && F.Count("operations WHERE flag & 14 <> 0 AND flag & 1 = 0") > 0; i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(9, F.Sql("SELECT qteencours FROM " + ligne));
+
             // IUDetPlan : la ligne de mêmes numéros est mise à jour, une autre est créée.
             F.Job(RepDaemonBase.NewJob(new IUDetPlan(new[] { new Field("no_entplan", p), new Field("no_magasin", m), new Field("no_libtaille", lt), new Field("qteplan", 10) }),
                 new IUDetPlan(new[] { new Field("no_entplan", p), new Field("no_magasin", BusinessFixture.No(1)), new Field("no_libtaille", lt), new Field("qteplan", 4) })));
             Assert.Equal(10, F.Sql("SELECT qteplan FROM " + ligne));
             Assert.Equal(2L, F.Count($"detplan WHERE no_entplan = {p}"));
+        }
+        [Fact]
+        public void DuplicatingACritmodCreatesTheMissingArticles()
+        {
+            long cm = BusinessFixture.No(110), m = BusinessFixture.No(111), lt = BusinessFixture.No(112);
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({m}, 110, 'Dup'), ({m + 16384}, 111, 'Dup2'); INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille) VALUES ({lt}, 'M', {lt});" +
+                $"INSERT INTO modele (no_modele, no_grille_taille) VALUES ({cm}, {lt}); INSERT INTO critmod (no_critmod, no_modele) VALUES ({cm}, {cm});" +
+                $"INSERT INTO monnaies (no_monnaies, nom) VALUES ({cm}, 'EUR') ON CONFLICT DO NOTHING; UPDATE magasin SET no_monnaies = {cm} WHERE no_monnaies IS NULL; INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille) VALUES ({cm}, {m}, {cm}, {lt});" +
+                "INSERT INTO params_base VALUES ('LocalComportement', '<LocalComportement><GenerationAllArticle>true</GenerationAllArticle></LocalComportement>') ON CONFLICT (nom) DO UPDATE SET valeur = EXCLUDED.valeur");
+            F.Daemon.Caches.Get<norroZo.Parametre.MetierParametreCacheKey, norroZo.Parametre.MetierParametre>().Invalidate(null);
+            F.Job(RepDaemonBase.NewJob(new DupliqueArticle(cm.ToString())));
+            Assert.Equal(F.Count("magasin"), F.Count($"article WHERE no_critmod = {cm} AND no_libtaille = {lt}"));
         }
         [Fact]
         public void SaleServesACustomerOrder()

@@ -252,9 +252,9 @@ namespace RenviNex.Replication.Utilities
 
                 Query.Append("(priority = ");
                 Query.Append((Int32)Prio);
-                Query.Append(" AND (");
+                Query.Append(" AND (false");
 
-                Boolean FirstNur = true;
+                Boolean FirstNur = false;
                 foreach (KeyValuePair<Int32, UInt64> Nur in _P_NUR_IDs[(Int32)Prio])
                 {
                     if (FirstNur)
