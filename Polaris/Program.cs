@@ -33,6 +33,7 @@ namespace Polaris
                     case "repdaemonhost": r.RepDaemonHost = v; break;
                     case "repdaemonport": r.RepDaemonPort = int.Parse(v); break;
                     case "profil": r.Profil = v; break;
+                    case "commapiurl": norroZo.Utilitaire.SendSMS.CommApiUrl = v; break;
                     default: throw new ArgumentException("Réglage inconnu : " + kv.Key);
                 }
             }

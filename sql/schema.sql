@@ -293,6 +293,16 @@ CREATE TABLE IF NOT EXISTS solde (
     no_solde bigint PRIMARY KEY, no_article bigint, no_critmod bigint, pvs numeric(12,2) NOT NULL, promo boolean NOT NULL DEFAULT false,
     date_debut date NOT NULL, date_fin date NOT NULL, actif boolean NOT NULL DEFAULT true, code text NOT NULL DEFAULT '',
     quarantaine integer NOT NULL DEFAULT 0);
+-- A markdown season (soldeentete), its stores (soldemagasin) and each article's markdowns there: p1..p6 % and sale prices pvs1..pvs6.
+CREATE TABLE IF NOT EXISTS soldeentete (no_soldeentete bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS soldemagasin (
+    no_soldemagasin bigint PRIMARY KEY, no_soldeentete bigint NOT NULL, no_magasin bigint NOT NULL, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS soldeprix (
+    no_soldeprix bigint PRIMARY KEY, no_soldemagasin bigint NOT NULL, no_article bigint NOT NULL,
+    p1 numeric(12,2) NOT NULL DEFAULT 0, pvs1 numeric(12,2) NOT NULL DEFAULT 0, p2 numeric(12,2) NOT NULL DEFAULT 0, pvs2 numeric(12,2) NOT NULL DEFAULT 0,
+    p3 numeric(12,2) NOT NULL DEFAULT 0, pvs3 numeric(12,2) NOT NULL DEFAULT 0, p4 numeric(12,2) NOT NULL DEFAULT 0, pvs4 numeric(12,2) NOT NULL DEFAULT 0,
+    p5 numeric(12,2) NOT NULL DEFAULT 0, pvs5 numeric(12,2) NOT NULL DEFAULT 0, p6 numeric(12,2) NOT NULL DEFAULT 0, pvs6 numeric(12,2) NOT NULL DEFAULT 0,
+    quarantaine integer NOT NULL DEFAULT 0, UNIQUE (no_soldemagasin, no_article));
 
 -- Payment types: type_reg 'es', 'cc', 'ch', 'rg', 'rb' (voucher), 'cpp'/'rpp' (prepaid card use/recharge), 'ra'/'da' (deposit)...
 CREATE TABLE IF NOT EXISTS reglement (

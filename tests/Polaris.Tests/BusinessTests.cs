@@ -326,6 +326,24 @@ namespace Polaris.Tests
             Assert.Equal(F.Count("magasin"), F.Count($"article WHERE no_critmod = {cm} AND no_libtaille = {lt}"));
         }
         [Fact]
+        public void NewArticleGetsTheSalePricesOfItsCritmodOnceDeferred()
+        {
+            // Le critère a ses soldes dans m pour la saison s ; son article créé dans m2 (même saison) les reçoit en différé, pas celui de m3 (hors saison).
+            long s = BusinessFixture.No(120), m = BusinessFixture.No(121), m2 = BusinessFixture.No(122), m3 = BusinessFixture.No(123), cm = BusinessFixture.No(124), lt = BusinessFixture.No(125);
+            F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom, no_monnaies) VALUES ({m}, 121, 'S1', 1), ({m2}, 122, 'S2', 1), ({m3}, 123, 'S3', 1);" +
+                $"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille) VALUES ({lt}, 'L', {lt}); INSERT INTO modele (no_modele, no_grille_taille) VALUES ({cm}, {lt});" +
+                $"INSERT INTO critmod (no_critmod, no_modele) VALUES ({cm}, {cm});" +
+                $"INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille, pva, pa_hc) VALUES ({cm}, {m}, {cm}, {lt}, 40, 25);" +
+                $"INSERT INTO soldeentete (no_soldeentete) VALUES ({s}); INSERT INTO soldemagasin (no_soldemagasin, no_soldeentete, no_magasin) VALUES ({m}, {s}, {m}), ({m2}, {s}, {m2});" +
+                $"INSERT INTO soldeprix (no_soldeprix, no_soldemagasin, no_article, p1, pvs1, p2, pvs2) VALUES ({s}, {m}, {cm}, 30, 28, 50, 20)");
+            F.Job(RepDaemonBase.NewJob(new InstArticle(cm.ToString(), m2.ToString(), lt.ToString()), new InstArticleSansPrix(cm.ToString(), m3.ToString(), lt.ToString())));
+            for (int i = 0; i < 100 && F.Count("operations WHERE flag & 14 <> 0 AND flag & 1 = 0") > 0; i++) System.Threading.Thread.Sleep(100);
+            string prix = $"soldeprix JOIN article USING (no_article) WHERE no_critmod = {cm} AND no_magasin = ";
+            Assert.Equal("30.00 28.00 50.00 20.00 40.00", F.Sql($"SELECT concat_ws(' ', p1, pvs1, p2, pvs2, pva) FROM {prix}{m2} AND no_soldemagasin = {m2}"));
+            Assert.Equal(1L, F.Count($"article WHERE no_critmod = {cm} AND no_magasin = {m3}"));
+            Assert.Equal(0L, F.Count(prix + m3));
+        }
+        [Fact]
         public void SaleServesACustomerOrder()
         {
             long e = BusinessFixture.No(90), a = BusinessFixture.No(91), l = BusinessFixture.No(92);

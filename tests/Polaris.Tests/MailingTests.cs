@@ -138,5 +138,33 @@ namespace Polaris.Tests
                 Assert.Equal(new[] { "\"N° client\";\"Nom et prénom\"", "\"1\";\"Alpha A\"", "\"2\";\"Beta B\"" }, l);
             }
         }
+
+        // Historique : courbes et barres par jour, par semaine au-delà de 30 jours.
+        [Fact]
+        public void Historique_trace_les_series_par_jour_et_par_semaine()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                return;
+            Program.Connecte(F.Poste());
+            DateTime j = new DateTime(2026, 3, 2);
+            foreach (int ecart in new[] { 1, 40 })
+                using (System.Windows.Forms.Form fm = new System.Windows.Forms.Form { Size = new System.Drawing.Size(800, 500) })
+                using (HistoriqueMailing h = new HistoriqueMailing { Dock = System.Windows.Forms.DockStyle.Fill })
+                {
+                    fm.Controls.Add(h);
+                    fm.Show();
+                    List<MetierMailing.InfoMailingJour> jours = new[] { j, j.AddDays(ecart) }.Select(d => new MetierMailing.InfoMailingJour { DateVte = d, No_Monnaies = 1, Symbole = "€", Qte = 2, Ca = 20, Marge = 12, TCa = 25, TMarge = 15 }).ToList();
+                    typeof(HistoriqueMailing).GetMethod("CalculGraphe", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(h, new object[] { new List<MetierMailing.InfoMailing>(), jours });
+                    GraphStat.Statistique st = (GraphStat.Statistique)typeof(HistoriqueMailing).GetField("statistique1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h);
+                    Assert.Equal(4, st.Stat.Series.Count);
+                    Assert.Equal(ecart == 1 ? new[] { 20m, 20m } : new[] { 20m, 0m, 0m, 0m, 0m, 20m }, st.Stat.Series[0].Value.Donnees.Select(d => d.Valeur));
+                    Assert.Equal(24m, st.Stat.Series[2].Value.Total);
+                    using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(st.Stat.Width, st.Stat.Height))
+                    {
+                        st.Stat.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
+                        bmp.Save("/tmp/mailing3/histo" + ecart + ".png");
+                    }
+                }
+        }
     }
 }

@@ -57,8 +57,9 @@ namespace VReport.Graphs
             List<KeyValuePair<string, Serie>> series = _Series.Where(s => s.Value.Visible).ToList();
             List<string> libelles = series.SelectMany(s => s.Value.Donnees).Select(d => d.Libelle).Distinct().ToList();
             List<string> axes = series.Select(s => s.Key).Distinct().ToList();
-            Rectangle zone = new Rectangle(70, 48, Width - (axes.Count > 1 ? 140 : 90), Height - 83);
-            if (_Remplissage > 0 || libelles.Count == 0 || zone.Width < 20 || zone.Height < 20)
+            int haut = Math.Min(48, Height / 3), bas = Math.Min(35, Height / 4);    // marges réduites sur un petit graphique
+            Rectangle zone = new Rectangle(70, haut, Width - (axes.Count > 1 ? 140 : 90), Height - haut - bas);
+            if (_Remplissage > 0 || libelles.Count == 0 || zone.Width < 20 || zone.Height < 10)
                 return;
             Graphics g = e.Graphics;
             g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -68,8 +69,8 @@ namespace VReport.Graphs
             for (int i = 0; i < series.Count; i++)
             {
                 using (Brush b = new SolidBrush(_Couleurs[i % _Couleurs.Length]))
-                    g.FillRectangle(b, x, 12, 12, 12);
-                g.DrawString(Legende(series[i].Value), Font, Brushes.Black, x + 16, 11);
+                    g.FillRectangle(b, x, haut / 4, 12, 12);
+                g.DrawString(Legende(series[i].Value), Font, Brushes.Black, x + 16, haut / 4 - 1);
                 x += 36 + (int)g.MeasureString(Legende(series[i].Value), Font).Width;
             }
             g.DrawRectangle(Pens.Gray, zone);
