@@ -357,7 +357,7 @@ CREATE TABLE IF NOT EXISTS familleclient (no_familleclient bigint PRIMARY KEY, f
 CREATE TABLE IF NOT EXISTS membre (
     no_membre bigint PRIMARY KEY, no_familleclient bigint, nom text NOT NULL DEFAULT '', prenom text NOT NULL DEFAULT '',
     mail text NOT NULL DEFAULT '', telephone text NOT NULL DEFAULT '', chef boolean NOT NULL DEFAULT true, code_adherent text NOT NULL DEFAULT '',
-    tel1 text NOT NULL DEFAULT '', tel2 text NOT NULL DEFAULT '', date_evt1 date, date_evt2 date, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0);
+    tel1 text NOT NULL DEFAULT '', tel2 text NOT NULL DEFAULT '', date_naissance date, date_evt1 date, date_evt2 date, no_magasin bigint, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cachemembre (no_cachemembre bigint PRIMARY KEY, no_membre bigint NOT NULL, prefix text NOT NULL DEFAULT '', cle text NOT NULL);
 CREATE INDEX IF NOT EXISTS cachemembre_cle ON cachemembre (prefix, cle);
 CREATE TABLE IF NOT EXISTS typecarte (

@@ -26,7 +26,8 @@ namespace CronDesigner
         {
             { typeof(CronArgsBon), typeof(ArgsBonsConf) },
             { typeof(CronArgsBrouillard), typeof(ArgsBrouillardConf) },
-            { typeof(CronArgsCtrlRep), typeof(ArgsCtrlRepConf) }
+            { typeof(CronArgsCtrlRep), typeof(ArgsCtrlRepConf) },
+            { typeof(ralrifen_GestionStock.Utilitaire.SMSAutoOptions), typeof(Mailing.AutoSMS) }
         };
 
         private class Service

@@ -203,5 +203,30 @@ namespace Polaris.Tests
                 Assert.Equal("Joyeux anniversaire", r.GetMailingParams().SmsMessage);
             }
         }
+
+        [Fact]
+        public void Tache_AutoSMS_editee_par_AutoSMS_cree_la_campagne_anniversaire_du_jour()
+        {
+            PlugIns.PluginCronTache type = PlugIns.PluginManager.DefaultManager.SearchCronTaskByEntryName("piu-Ventes|" + typeof(CronTacheAutoSMS).FullName);
+            Assert.Equal(typeof(AutoSMS), CronDesigner.CronTabRecord.EditeurDe(type));
+            Program.Connecte(F.Poste());
+            if (Ecran)
+                using (CronDesigner.CronTabRecord fiche = new CronDesigner.CronTabRecord())
+                {
+                    fiche.SetPreRecordedParams(type, "");
+                    Assert.Single(fiche.Controls.Find("vCheckAutoSMS", true));
+                }
+            F.Sql("INSERT INTO membre (no_membre, nom, date_naissance) VALUES (40, 'Delta', '" + DateTime.Today.AddYears(-30).ToString("yyyy-MM-dd") + "'), (41, 'Epsilon', '" + DateTime.Today.AddYears(-30).AddDays(1).ToString("yyyy-MM-dd") + "') ON CONFLICT DO NOTHING");
+            SMSAutoOptions o = new SMSAutoOptions { TypeFiltre = 1 };
+            o.GetMailingParams().AllClient = true;
+            o.GetMailingParams().Methods = new[] { MetierMailing.TypeEnvoi.TelPortable };
+            CronTacheAutoSMS t = new CronTacheAutoSMS { Libelle = "Anniv", PluginEntryName = "piu-Ventes|" + typeof(CronTacheAutoSMS).FullName, Config = o.ToXml() };
+            using (RenviNex.ContexteReplicateur ctx = F.Daemon.CreateContext(new ProgressTraitment(), "16384"))
+            {
+                Assert.Contains("0x02000095", t.Run(ctx, "test")); // sans licence, Control refuse
+                t.CreeCampagne(ctx, DateTime.Today);
+            }
+            Assert.Equal("40", Convert.ToString(F.Sql("SELECT string_agg(cm.no_membre::text, ',') FROM mailing JOIN mailingmembre cm USING(no_mailing) WHERE libelle = 'Anniv " + DateTime.Today.ToString("yyyy-MM-dd") + "'")));
+        }
     }
 }

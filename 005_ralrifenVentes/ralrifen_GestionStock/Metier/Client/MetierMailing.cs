@@ -214,6 +214,7 @@ namespace ralrifen_GestionStock.Metier.Client
             public InfoBon Bons = new InfoBon();
             public string SmsMessage = "";
             public TypeEnvoi[] Methods = new TypeEnvoi[0];
+            public string Condition = ""; // condition SQL sur membre m ajoutée aux filtres (date du jour d'une campagne SMS auto)
         }
 
         public class InfoMailing
@@ -297,6 +298,8 @@ namespace ralrifen_GestionStock.Metier.Client
                 where = f.Include ? "(" + where + " OR " + cond + ")" : "(" + where + " AND NOT " + cond + ")";
             }
             where = "m.quarantaine = 0 AND " + where;
+            if (!string.IsNullOrEmpty(_Params.Condition))
+                where += " AND " + _Params.Condition;
             if (_Params.ExludeClient)
                 where += " AND NOT EXISTS (SELECT 1 FROM clidiffusionlien x JOIN clidiffusion y USING(no_clidiffusion) WHERE x.no_membre = m.no_membre AND y.refus)";
             return where;
