@@ -24,13 +24,8 @@ namespace ralrifen_GestionStock.Utilitaire
         public MetierMailing CreeCampagne(ContexteMetier ctx, DateTime Jour)
         {
             MetierMailing m = new MetierMailing();
-            MetierMailing.MailingParams p = m.GetMailingParams(), o = _Configuration.GetMailingParams();
-            p.AllClient = o.AllClient;
-            p.ExludeClient = o.ExludeClient;
-            p.Filters = o.Filters;
-            p.Bons = o.Bons;
-            p.SmsMessage = o.SmsMessage;
-            p.Methods = o.Methods;
+            MetierMailing.MailingParams p = m.GetMailingParams();
+            p.Copie(_Configuration.GetMailingParams());
             int t = _Configuration.TypeFiltre;
             p.Condition = t > 0 && t < _Dates.Length ? string.Format(_Dates[t], StringSQL.FormatSQLDate(Jour), Jour) : "";
             m.SetMailingLibelle((Libelle == "" ? "SMS auto" : Libelle) + " " + Jour.ToString("yyyy-MM-dd"));

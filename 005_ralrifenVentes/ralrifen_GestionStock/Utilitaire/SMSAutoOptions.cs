@@ -22,16 +22,7 @@ namespace ralrifen_GestionStock.Utilitaire
         public MetierMailing.MailingParams Params
         {
             get { return _Mailing.GetMailingParams(); }
-            set
-            {
-                MetierMailing.MailingParams p = _Mailing.GetMailingParams();
-                p.AllClient = value.AllClient;
-                p.ExludeClient = value.ExludeClient;
-                p.Filters = value.Filters;
-                p.Bons = value.Bons;
-                p.SmsMessage = value.SmsMessage;
-                p.Methods = value.Methods;
-            }
+            set { _Mailing.GetMailingParams().Copie(value); }
         }
 
         public MetierMailing.MailingParams GetMailingParams() => Params;

@@ -215,6 +215,17 @@ namespace ralrifen_GestionStock.Metier.Client
             public string SmsMessage = "";
             public TypeEnvoi[] Methods = new TypeEnvoi[0];
             public string Condition = ""; // condition SQL sur membre m ajoutée aux filtres (date du jour d'une campagne SMS auto)
+
+            // Reprend les choix de campagne d'autres paramètres (clients, filtres, bons, texte, méthodes).
+            public void Copie(MailingParams Source)
+            {
+                AllClient = Source.AllClient;
+                ExludeClient = Source.ExludeClient;
+                Filters = Source.Filters;
+                Bons = Source.Bons;
+                SmsMessage = Source.SmsMessage;
+                Methods = Source.Methods;
+            }
         }
 
         public class InfoMailing
