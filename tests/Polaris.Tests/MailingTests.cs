@@ -160,10 +160,7 @@ namespace Polaris.Tests
                     Assert.Equal(ecart == 1 ? new[] { 20m, 20m } : new[] { 20m, 0m, 0m, 0m, 0m, 20m }, st.Stat.Series[0].Value.Donnees.Select(d => d.Valeur));
                     Assert.Equal(24m, st.Stat.Series[2].Value.Total);
                     using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(st.Stat.Width, st.Stat.Height))
-                    {
                         st.Stat.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
-                        bmp.Save("/tmp/mailing3/histo" + ecart + ".png");
-                    }
                 }
         }
     }
