@@ -43,8 +43,15 @@ namespace ralrifen_Clients
             ins.Add(new InstructionInsert("membre", new Field[] { new MagicField("no_membre", "", mem), new MagicField("no_familleclient", "", fam), new Field("nom", Nom ?? ""),
                 new Field("prenom", Prenom ?? ""), new Field("mail", Mail ?? ""), new Field("telephone", Telephone ?? ""), new Field("chef", true) }));
             if (CreerCarte)
-                ins.Add(new InstructionInsert("carte", new Field[] { new MagicField("no_carte", "", MagicNumber.CreateMagic()), new MagicField("no_membre", "", mem),
+            {
+                // la carte a son code (type Carte), calculé comme les codes du réplicateur (AutoCodeBarres, EAN-13 : préfixe, NUR, compteur, clé)
+                MagicNumber car = MagicNumber.CreateMagic(), cod = MagicNumber.CreateMagic();
+                ins.Add(new InstructionInsert("carte", new Field[] { new MagicField("no_carte", "", car), new MagicField("no_membre", "", mem),
                     new Field("no_typecarte", NoTypeCarte), new Field("no_magasin", NoMagasin), new Field("date_emit", DateTime.Today) }));
+                ins.Add(new InstructionInsert("code", new Field[] { new MagicField("no_code", "", cod), new Field("code", ""), new Field("type", (int)RepCommon.TTypeDeCode.Carte) },
+                    new AutoCodeBarres("21<id>______<key>", RepCommon.TTypeDeCode.Carte)));
+                ins.Add(new InstructionInsert("codecarte", new Field[] { new MagicField("no_codecarte", "", MagicNumber.CreateMagic()), new MagicField("no_code", "", cod), new MagicField("no_carte", "", car) }));
+            }
             foreach (string cle in (Cles ?? new string[0]).Where(c => !string.IsNullOrWhiteSpace(c)).Distinct())
                 ins.Add(new InstructionInsert("cachemembre", new Field[] { new MagicField("no_cachemembre", "", MagicNumber.CreateMagic()), new MagicField("no_membre", "", mem),
                     new Field("prefix", Prefix ?? ""), new Field("cle", cle.Trim()) }));

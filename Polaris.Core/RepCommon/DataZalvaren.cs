@@ -6,7 +6,8 @@ using Npgsql;
 namespace RepCommon
 {
     // Lecteur tolérant posé sur un IDataReader : chaque Get* convertit la valeur de la colonne quel que soit son type
-    // (GetString d'un bigint, d'une date ou d'un NULL, GetInt32 d'un bigint...) ; un NULL lu en nombre vaut 0.
+    // (GetString d'un bigint, d'une date ou d'un NULL, GetInt32 d'un bigint...) ; un NULL lu en nombre vaut 0,
+    // en date DateTime.MaxValue (une fin sans borne : la collection la plus récente n'a pas de suivante).
     public class DataZalvaren : IDataReader
     {
         private readonly IDataReader _Reader;
@@ -47,7 +48,7 @@ namespace RepCommon
         public float GetFloat(int i) => _Get(i, Convert.ToSingle);
         public bool GetBoolean(int i) => _Get(i, Convert.ToBoolean);
         public char GetChar(int i) => _Get(i, Convert.ToChar);
-        public DateTime GetDateTime(int i) => _Get(i, Convert.ToDateTime);
+        public DateTime GetDateTime(int i) => _Reader.IsDBNull(i) ? DateTime.MaxValue : _Get(i, Convert.ToDateTime);
         public Guid GetGuid(int i) => _Reader.GetGuid(i);
 
         public object GetValue(int i) => _Reader.GetValue(i);

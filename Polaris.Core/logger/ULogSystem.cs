@@ -32,7 +32,8 @@ namespace logger
         private readonly object _Sync = new object();
 
         public string Folder;
-        public string AuditFolder;  // journaux NF525 : <AuditFolder>/<journal>/audit-nf525-yyyyMMdd-NUR<n>.log (lus par l'archive fiscale)
+        public string AuditFolder;  // journaux NF525 : <AuditFolder>/<yyyy>/audit-nf525-yyyyMMdd-NUR<n>.log (lus par l'archive fiscale),
+                                    // un fichier par jour pour tous les journaux du programme (chaque ligne porte le nom du sien) : un seul nom par jour dans l'archive
         public int NUR;
         public bool Console = true;
         public bool DebugMode;
@@ -62,7 +63,7 @@ namespace logger
                     Directory.CreateDirectory(Folder);
                     File.AppendAllText(FileName(now, NUR), ligne + "\n", Encoding.UTF8);
                     if (level == LogLevel.Audit && AuditFolder != null)
-                        File.AppendAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(AuditFolder, log.Name)).FullName,
+                        File.AppendAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(AuditFolder, now.Year.ToString())).FullName,
                             string.Format("audit-nf525-{0:yyyyMMdd}-NUR{1}.log", now, NUR)), ligne + "\n", Encoding.UTF8);
                 }
                 catch (Exception e)

@@ -218,6 +218,9 @@ namespace Polaris.Tests
             Assert.Contains("20 Archivage fiscal de période : Période journalière 20260401 pour le NUR 11", F.Journal());
             Assert.Contains("20 Archivage fiscal de période", string.Concat(Directory.GetFiles(Path.Combine(zone, "audit-nf525", "RepDaemon"),  // le journal d'audit du jour
                 $"audit-nf525-{DateTime.UtcNow:yyyyMMdd}-NUR11.log", SearchOption.AllDirectories).Select(f => File.ReadAllText(f))));
+            // l'archive du jour de ces journaux (App, Archivages) : une seule entrée par nom de fichier
+            F.Job(RepDaemonBase.NewJob(new InsArchive(DateTime.UtcNow.Date, "", InsArchive.TypeGeneneration.JourDate)));
+            Assert.Single(Entrees(File.OpenRead(Path.Combine(zone, "Archives", "Journee", $"Archive{DateTime.UtcNow:yyyyMMdd}-NUR11.zip"))), e => e.Key.StartsWith("audit-nf525/RepDaemon/"));
             Assert.True(InsArchive.VerificationGrandTotalPeriode(fichier));
             File.WriteAllBytes(fichier + ".alt", Zip(Altere(entrees, "AR-R13-611-J-DS-20260401-NUR11.csv")));
             Assert.False(InsArchive.VerificationGrandTotalPeriode(fichier + ".alt"));
@@ -290,7 +293,7 @@ namespace Polaris.Tests
                 $"INSERT INTO critmod (no_critmod, no_modele, no_collection, no_niveau1, no_niveau2, no_niveau3, no_niveau4) VALUES ({cm}, {cm}, {c}, 0, 0, 0, 0);" +
                 $"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({m}, 81, 'Plan'); INSERT INTO libtaille (no_libtaille, libelle) VALUES ({lt}, 'S');" +
                 $"INSERT INTO article (no_article, no_magasin, no_critmod, no_libtaille) VALUES ({m}, {m}, {cm}, {lt});" +
-                $"INSERT INTO entplan (no_entplan, no_collection, niveaudetail, maj) VALUES ({p}, {c}, {(int)(ElementDeSaisie.Magasin | ElementDeSaisie.Taille)}, 2)");
+                $"INSERT INTO entplan (no_entplan, no_collection, niveaudetail, maj) VALUES ({p}, {c}, {(int)(ElementDeSaisie.Magasin | ElementDeSaisie.Taille)}, 2), ({p + 16384}, {c + 16384}, 0, 2)");
             Func<InstPlantAchat> mouvement = () => new InstPlantAchat(new[] { new Field("no_critmod", cm), new Field("no_collection", c), new Field("no_magasin", m), new Field("date", "2026-03-01 10:00:00") },
                 new List<InstPlantAchat.NiveauTaille> { new InstPlantAchat.NiveauTaille { Qte = 3, PA = 30m, No_LibTaille = lt.ToString() } }, InstPlantAchat.TypeMouvement.Mvt);
             F.Job(RepDaemonBase.NewJob(mouvement()));
@@ -298,6 +301,10 @@ namespace Polaris.Tests
             string ligne = $"detplan WHERE no_entplan = {p} AND no_magasin = {m} AND no_libtaille = {lt}";
             Assert.Equal(6, F.Sql("SELECT qteencours FROM " + ligne));
             Assert.Equal(60m, F.Sql("SELECT paencours FROM " + ligne));
+            // la collection la plus récente (sans suivante) n'a pas de fin : son plan reçoit le mouvement du 2026-09-01
+            F.Job(RepDaemonBase.NewJob(new InstPlantAchat(new[] { new Field("no_critmod", cm), new Field("no_collection", c + 16384), new Field("no_magasin", m), new Field("date", "2026-09-01 10:00:00") },
+                mouvement().NTailles, InstPlantAchat.TypeMouvement.Mvt)));
+            Assert.Equal(1L, F.Count($"detplan WHERE no_entplan = {p + 16384}"));
 
             // GenPlan en temps réel : le mouvement est différé (flag ExportCreation) puis rejoué par le démon.
             F.Sql("INSERT INTO params_base VALUES ('LocalComportement', '<LocalComportement><PlanAchatTempReel>true</PlanAchatTempReel></LocalComportement>')");

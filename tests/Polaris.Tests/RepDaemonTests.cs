@@ -181,6 +181,7 @@ namespace Polaris.Tests
                 LiveQuery.LiveResults r = new LiveQuery(LiveQuery.Queries.StockCdeCritMod, "77", m.ToString()).Query(null, s);
                 Assert.Equal(2, r.lignes.Count);
                 Assert.Equal(new[] { "140", "8.000", "M" }, new[] { r.lignes[0][0], r.lignes[0][4], r.lignes[0][8] });
+                Assert.Single(new LiveQuery(LiveQuery.Queries.StockTailleMagasin, m.ToString(), "2").Query(null, s).lignes);  // magasin {0}, article {1}
             }
         }
 

@@ -104,7 +104,7 @@ namespace Polaris.Tests
             var cfg = new WebConnectConfig { NoMagasin = 1, CodeCaisse = 2, CodeCaissier = 7 };
             Func<string, MetierDebit.WebConnectVenteUpdateable> vente = code => new MetierDebit.WebConnectVenteUpdateable
             {
-                RefExt = "A1", DateVente = new DateTime(2025, 10, 1),
+                RefExt = "A1", DateVente = new DateTime(2025, 10, 1), Client = new ralrifen_Clients.MetierClient.WebConnectClientMinimal { RefExt = "C1", Nom = "Web" },
                 Details = { new MetierDebit.WebConnectDetailVente { SKU = "3000000000017", MontantTTC = 20 } },
                 Reglements = { new MetierDebit.WebConnectReglement { Code = code, Montant = 20 } },
             };
@@ -118,6 +118,7 @@ namespace Polaris.Tests
             }
             Assert.Equal(1L, F.Count("ligvte WHERE tag = 'WC-A1' AND total = 20"));
             Assert.Equal(1L, F.Count("modreg JOIN ligvte USING(no_ligvte) WHERE tag = 'WC-A1' AND rg = 20"));
+            Assert.Equal(1L, F.Count("ligvte AS l JOIN carte AS c USING(no_carte) WHERE l.tag = 'WC-A1' AND l.no_membre = c.no_membre"));  // sur la carte du client créé
         }
     }
 }

@@ -108,8 +108,8 @@ namespace RenviNex.Utilitaires
 
         public enum Queries
         {
-            [SqlQuery("SELECT * FROM article WHERE no_magasin = '{0}' AND no_article = '{0}'")]
-            [Description("Stock pour la taille {0} et le magasin {0}")]
+            [SqlQuery("SELECT * FROM article WHERE no_magasin = '{0}' AND no_article = '{1}'")]
+            [Description("Stock pour la taille {1} et le magasin {0}")]
             StockTailleMagasin,
 
             [Description("Achats du membre {0}")]
