@@ -102,6 +102,7 @@ CREATE TABLE IF NOT EXISTS magasin_groupe (
 CREATE TABLE IF NOT EXISTS modele (
     no_modele bigint PRIMARY KEY,
     code_modele varchar(32) NOT NULL DEFAULT '',
+    coderef text,
     libelle varchar(64) NOT NULL DEFAULT '',
     no_sous_famille bigint,
     no_groupe_taxe bigint,
@@ -117,6 +118,7 @@ CREATE TABLE IF NOT EXISTS critmod (
     no_critmod bigint PRIMARY KEY,
     no_modele bigint,
     libelle varchar(64) NOT NULL DEFAULT '',
+    coderef text,
     no_collection bigint,
     no_niveau1 bigint,
     no_niveau2 bigint,
@@ -243,7 +245,8 @@ CREATE TABLE IF NOT EXISTS vendeur (
 -- Catalogue tree (rayon > famille > sous_famille), collections (seasons, each ends when the next begins) and purchase plans:
 -- an active plan (maj = 2) of a collection sums the moves and orders of its filter into detplan, at its detail level (niveaudetail).
 CREATE TABLE IF NOT EXISTS famille (no_famille bigint PRIMARY KEY, no_rayon bigint NOT NULL DEFAULT 0, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
-CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY, no_famille bigint NOT NULL DEFAULT 0, libelle text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS sous_famille (no_sous_famille bigint PRIMARY KEY, no_famille bigint NOT NULL DEFAULT 0, libelle text NOT NULL DEFAULT '', code_rfs text, quarantaine integer NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS marque (no_marque bigint PRIMARY KEY, nom text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS collection (no_collection bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', date_debut date NOT NULL, quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS entplan (
     no_entplan bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', no_collection bigint, filtrexml text NOT NULL DEFAULT '',
@@ -277,6 +280,15 @@ CREATE TABLE IF NOT EXISTS si_categorie4 (no_si_categorie4 bigint PRIMARY KEY, n
     description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS si_theme (no_si_theme bigint PRIMARY KEY, no_si_site bigint NOT NULL, no_theme bigint NOT NULL, libelle text NOT NULL DEFAULT '',
     description text NOT NULL DEFAULT '', quarantaine integer NOT NULL DEFAULT 0);
+-- One row per site and published item: the insert-or-update instructions find the existing row by these keys.
+CREATE UNIQUE INDEX IF NOT EXISTS si_critmod_site ON si_critmod (no_si_site, no_critmod);
+CREATE UNIQUE INDEX IF NOT EXISTS si_modele_site ON si_modele (no_si_site, no_modele);
+CREATE UNIQUE INDEX IF NOT EXISTS si_marque_site ON si_marque (no_si_site, no_marque);
+CREATE UNIQUE INDEX IF NOT EXISTS si_categorie1_site ON si_categorie1 (no_si_site, no_categorie1);
+CREATE UNIQUE INDEX IF NOT EXISTS si_categorie2_site ON si_categorie2 (no_si_site, no_categorie2);
+CREATE UNIQUE INDEX IF NOT EXISTS si_categorie3_site ON si_categorie3 (no_si_site, no_categorie3);
+CREATE UNIQUE INDEX IF NOT EXISTS si_categorie4_site ON si_categorie4 (no_si_site, no_categorie4);
+CREATE UNIQUE INDEX IF NOT EXISTS si_theme_site ON si_theme (no_si_site, no_theme);
 
 -- Sales (005 MetierDebit, Ticket.Importation, WebConnect; 006 sale instructions; 001 charts)
 -- Taxes by group: taxe1 is the TTC/HT coefficient (1.20 for 20 %).
@@ -336,7 +348,7 @@ CREATE TABLE IF NOT EXISTS detvte (
 CREATE INDEX IF NOT EXISTS detvte_ligvte ON detvte (no_ligvte);
 CREATE TABLE IF NOT EXISTS modreg (
     no_modreg bigint PRIMARY KEY, no_ligvte bigint NOT NULL, no_reglement bigint NOT NULL, rg numeric(12,2) NOT NULL DEFAULT 0,
-    rgdevise numeric(12,2), devise text, date_valeur date, transacid text, no_bon bigint, no_cpcarte bigint,
+    rgdevise numeric(12,2), devise text, date_dif date, transacid text, no_bon bigint, no_cpcarte bigint,
     no_rev_reglement bigint, taux numeric(12,6), valeurdevise numeric(12,2), quarantaine integer NOT NULL DEFAULT 0);
 CREATE INDEX IF NOT EXISTS modreg_ligvte ON modreg (no_ligvte);
 
@@ -369,6 +381,7 @@ CREATE TABLE IF NOT EXISTS carte (
     date_passage date, n_point integer NOT NULL DEFAULT 0, cptbonus integer NOT NULL DEFAULT 0, n_article integer NOT NULL DEFAULT 0,
     n_passage integer NOT NULL DEFAULT 0, vente numeric(12,2) NOT NULL DEFAULT 0, montant_cadeaux numeric(12,2) NOT NULL DEFAULT 0,
     total_vente numeric(12,2) NOT NULL DEFAULT 0, total_article integer NOT NULL DEFAULT 0, total_passage integer NOT NULL DEFAULT 0,
+    t_lastmodif timestamp NOT NULL DEFAULT now(),
     quarantaine integer NOT NULL DEFAULT 0);
 CREATE TABLE IF NOT EXISTS cartepointflottant (
     no_cartepointflottant bigint PRIMARY KEY, no_carte bigint NOT NULL, datecreation date NOT NULL, point integer NOT NULL DEFAULT 0,
@@ -504,7 +517,7 @@ CREATE INDEX IF NOT EXISTS mailingmembre_mailing ON mailingmembre (no_mailing);
 CREATE TABLE IF NOT EXISTS clidiffusion (no_clidiffusion bigint PRIMARY KEY, libelle text NOT NULL DEFAULT '', refus boolean NOT NULL DEFAULT false);
 CREATE TABLE IF NOT EXISTS clidiffusionlien (no_clidiffusionlien bigint PRIMARY KEY, no_membre bigint NOT NULL, no_clidiffusion bigint NOT NULL);
 CREATE TABLE IF NOT EXISTS adresses (
-    no_adresses bigint PRIMARY KEY, type_adr integer NOT NULL DEFAULT 0, adresse text NOT NULL DEFAULT '', cp text NOT NULL DEFAULT '',
+    no_adresses bigint PRIMARY KEY, type_adr integer NOT NULL DEFAULT 0, adresse text NOT NULL DEFAULT '', code_postal text NOT NULL DEFAULT '',
     ville text NOT NULL DEFAULT '', no_pays bigint);
 
 -- Views and functions

@@ -15,7 +15,7 @@ namespace Clients.Etiquette
         {
             base.OnShown(e);
             List<string> etiquettes = new List<string>();
-            new RepGestionSQL.SQLDirectReader(LienSGBDM.SGBDM.ListeConnexions, "SELECT trim(m.prenom || ' ' || m.nom), COALESCE(ad.adresse, ''), trim(COALESCE(ad.cp, '') || ' ' || COALESCE(ad.ville, '')) "
+            new RepGestionSQL.SQLDirectReader(LienSGBDM.SGBDM.ListeConnexions, "SELECT trim(m.prenom || ' ' || m.nom), COALESCE(ad.adresse, ''), trim(COALESCE(ad.code_postal, '') || ' ' || COALESCE(ad.ville, '')) "
                 + "FROM mailingmembre cm JOIN membre m ON m.no_membre = cm.no_membre LEFT JOIN familleclient fc ON fc.no_familleclient = m.no_familleclient "
                 + "LEFT JOIN adresses ad ON ad.no_adresses = fc.no_adresses WHERE cm.no_mailing = " + long.Parse(No_EntMail) + " ORDER BY m.nom, m.prenom").OnData((r, res) =>
             {

@@ -24,7 +24,7 @@ namespace MReportDesigner.UI.Manager
             string where = "r.no_entmail IN (" + (mailings.Count == 0 ? "NULL" : string.Join(",", mailings)) + ")";
             if (f.ContainsKey("Date.Mouvement") && f["Date.Mouvement"].Count > 0)
                 where += " AND entvte.date_vte BETWEEN '" + f["Date.Mouvement"].First().Replace("'", "") + "' AND '" + f["Date.Mouvement"].Last().Replace("'", "") + "'";
-            string cle = parCP ? "ma.libelle, COALESCE(ad.cp, '')" : "ma.libelle";
+            string cle = parCP ? "ma.libelle, COALESCE(ad.code_postal, '')" : "ma.libelle";
             string sql = "SELECT " + cle + ", COUNT(DISTINCT r.no_membre), COUNT(DISTINCT r.no_ligvte), COALESCE(SUM(r.total), 0), COUNT(DISTINCT r.no_bon_retour) "
                 + "FROM _view_d_entmail_retours r JOIN entvte ON entvte.no_entvte = r.no_entvte JOIN mailing ma ON ma.no_mailing = r.no_entmail "
                 + (parCP ? "LEFT JOIN membre m ON m.no_membre = r.no_membre LEFT JOIN familleclient fc ON fc.no_familleclient = m.no_familleclient LEFT JOIN adresses ad ON ad.no_adresses = fc.no_adresses " : "")

@@ -365,7 +365,8 @@ namespace Polaris.Tests
             F.Sql($"INSERT INTO si_site (no_si_site) VALUES ({site}); INSERT INTO modele (no_modele, code_modele, no_sous_famille, no_marque, no_categorie1) VALUES ({mo}, 'WEB', 6, 7, 8);" +
                 $"INSERT INTO critmod (no_critmod, no_modele) VALUES ({mo}, {mo}); INSERT INTO thememodele VALUES ({mo}, 9, {mo});" +
                 $"INSERT INTO si_marque (no_si_marque, no_si_site, no_marque) VALUES ({mo}, {site}, 7)");
-            F.Job(RepDaemonBase.NewJob(new InstPublishCritmod("si_critmod", new[] { new Field("no_critmod", mo), new Field("no_si_site", site) })));
+            for (int i = 0; i < 2; i++)  // publié deux fois : une seule ligne
+                F.Job(RepDaemonBase.NewJob(new InstPublishCritmod("si_critmod", new[] { new Field("no_critmod", mo), new Field("no_si_site", site) })));
             Assert.Equal(1L, F.Count($"si_critmod WHERE no_si_site = {site} AND no_critmod = {mo}"));
             foreach (string t in new[] { $"modele WHERE no_modele = {mo}", "marque WHERE no_marque = 7", "categorie1 WHERE no_categorie1 = 8", "theme WHERE no_theme = 9" })
                 Assert.Equal(1L, F.Count($"si_{t} AND no_si_site = {site}"));  // la marque déjà publiée n'est pas doublée

@@ -181,6 +181,16 @@ namespace Polaris.Tests
                 LiveQuery.LiveResults r = new LiveQuery(LiveQuery.Queries.StockCdeCritMod, "77", m.ToString()).Query(null, s);
                 Assert.Equal(2, r.lignes.Count);
                 Assert.Equal(new[] { "140", "8.000", "M" }, new[] { r.lignes[0][0], r.lignes[0][4], r.lignes[0][8] });
+
+                // Achats et comptes de la carte 9 : l'article 1 (marque 'Marq') vendu 20, payé 20 en espèces.
+                F.Sql("INSERT INTO marque VALUES (3, 'Marq'); INSERT INTO modele (no_modele, no_marque) VALUES (77, 3); INSERT INTO critmod (no_critmod, no_modele) VALUES (77, 77);" +
+                    $"INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (1, {m}, current_date); INSERT INTO ligvte (no_ligvte, no_entvte, no_carte) VALUES (1, 1, 9);" +
+                    "INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte, pvt) VALUES (1, 1, 1, 77, 1, 20); INSERT INTO reglement (no_reglement, type_reg) VALUES (1, 'es');" +
+                    "INSERT INTO modreg (no_modreg, no_ligvte, no_reglement, rg) VALUES (1, 1, 1, 20)");
+                foreach (LiveQuery.Queries q in new[] { LiveQuery.Queries.AchatsMembre, LiveQuery.Queries.AchatsFamilleClient })
+                    Assert.Equal(new[] { "1", "20.00", "Marq" }, new LiveQuery(q, "9").Query(null, s).lignes.Select(l => new[] { l[1], l[4], l[24] }).Single());
+                foreach (LiveQuery.Queries q in new[] { LiveQuery.Queries.ComptesMembre, LiveQuery.Queries.ComptesFamilleClient })
+                    Assert.Equal(new[] { "es", "20.00" }, new LiveQuery(q, "9").Query(null, s).lignes.Select(l => new[] { l[1], l[3] }).Single());
             }
         }
 

@@ -81,7 +81,9 @@ namespace Polaris.Tests
         [Fact]
         public void ImportationUneSeuleFois()
         {
-            var t = new MetierDebit.Ticket { TagMeta = "META-1", DateValeur = new DateTime(2025, 9, 1), CodeMagasin = 12, Caisse = 3 };
+            F.Sql("INSERT INTO membre (no_membre, nom) VALUES (2, 'Importé'); INSERT INTO carte (no_carte, no_membre, no_typecarte, no_magasin) VALUES (2, 2, 1, 1);" +
+                "INSERT INTO cachemembre VALUES (1, 2, 'META', 'K2')");
+            var t = new MetierDebit.Ticket { TagMeta = "META-1", DateValeur = new DateTime(2025, 9, 1), CodeMagasin = 12, Caisse = 3, Cles = { "K2" } };
             t.Details.Add(new MetierDebit.Ticket.Detail { CodeBarre = "3000000000017", Qte = 1, PVT = 18, Taxe = 1.2m });
             t.Reglements.Add(new MetierDebit.Ticket.Reglement { Type = "es", Rg = 18 });
             var mc = new MetaCentral.MetaComportement { NoCaisse = 1 };
@@ -93,7 +95,7 @@ namespace Polaris.Tests
                 MetierDebit.Ticket.Importation(ctx, mc, t);
                 MetierDebit.Ticket.Importation(ctx, mc, t);
             }
-            Assert.Equal(1L, F.Count("ligvte WHERE tagmeta = 'META-1' AND total = 18"));
+            Assert.Equal(1L, F.Count("ligvte WHERE tagmeta = 'META-1' AND total = 18 AND no_carte = 2"));
             Assert.Equal(1L, F.Count("detvte JOIN ligvte USING(no_ligvte) WHERE tagmeta = 'META-1'"));
             Assert.Equal(0L, F.Count("ligvte WHERE tagmeta = 'META-0'"));
         }

@@ -135,7 +135,7 @@ namespace ralrifen_GestionStock.Metier.Client
                     case ChampExport.MagasinAffecte: return "mag.nom";
                     case ChampExport.NoTypeAdr: return "a.type_adr";
                     case ChampExport.Adresse: return "a.adresse";
-                    case ChampExport.CodePostal: return "a.cp";
+                    case ChampExport.CodePostal: return "a.code_postal";
                     case ChampExport.Ville: return "a.ville";
                     case ChampExport.Pays: return "p.libelle";
                     case ChampExport.NoCarte: return "c.no_carte";
