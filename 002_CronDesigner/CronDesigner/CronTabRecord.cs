@@ -47,6 +47,7 @@ namespace CronDesigner
         private ICronConfControl _Editeur;
         private string _Args = "";
         private string _NoProfil = Parametre.CurrentUser.No_Profil;
+        private readonly DateTime _Ouverture = DateTime.Now; // dates d'exécution écrites par la fiche : fixes, une fiche inchangée redonne les mêmes instructions
 
         public CronTabRecord()
         {
@@ -204,12 +205,12 @@ namespace CronDesigner
 
         protected override Instruction InstructionAdd()
         {
-            return Tache().InstructionSave();
+            return Tache().InstructionSave(_Ouverture);
         }
 
         protected override Instruction InstructionUpdate(string reference)
         {
-            return Tache().InstructionSave();
+            return Tache().InstructionSave(_Ouverture);
         }
 
         // Comme CronTache.Run pour DeleteAfterExecution : la ligne est effacée (crontab n'a pas de quarantaine).

@@ -27,7 +27,8 @@ namespace AvForm
                 bulle.Dispose();
             };
             Control.Focus();
-            bulle.Show(string.Format("Erreur 0x{0:X8}", Code), Control, 0, Control.Height, 4000);
+            if (Control.TopLevelControl != null) // hors fenêtre (page d'assistant cachée), le contrôle est marqué sans bulle
+                bulle.Show(string.Format("Erreur 0x{0:X8}", Code), Control, 0, Control.Height, 4000);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using AvForm;
 using CronDesigner;
 using CronDesigner.CronTabConfControls;
 using IOLicence;
@@ -69,6 +70,17 @@ namespace Polaris.Tests
             CronArgsBon relu = SerializableXml<CronArgsBon>.LoadFromXML(Convert.ToString(F.Sql("SELECT args FROM crontab WHERE no_crontab = '" + no + "'")));
             Assert.Equal(new object[] { 3, "bons.pdf", "16384", "12" }, new object[] { relu.Jours, relu.ReportOptions.Filename,
                 F.Sql("SELECT no_profil FROM crontab WHERE no_crontab = '" + no + "'"), F.Sql("SELECT no_rep_replicateur FROM crontab WHERE no_crontab = '" + no + "'") });
+            // rouverte et fermée sans changement, une seconde plus tard : rien à confirmer
+            CronTabRecord ouverte = new CronTabRecord();
+            using (VForm w = ouverte.CreateRecordWindow(null))
+            {
+                ouverte.LoadData(no);
+                for (DateTime fin = DateTime.Now.AddSeconds(15); !w.Visible && DateTime.Now < fin; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                Assert.True(w.Visible);
+                System.Threading.Thread.Sleep(1000);
+                Assert.False(ouverte.ContainHasBeenModified());
+            }
         }
 
         [Fact]

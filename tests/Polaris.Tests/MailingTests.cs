@@ -56,6 +56,14 @@ namespace Polaris.Tests
                 // 2 retiré par le filtre, 3 ne veut pas être contacté
                 Assert.Equal(1, F.Count("mailingmembre WHERE no_mailing = " + no));
                 Assert.Equal(1L, F.Sql("SELECT no_membre FROM mailingmembre WHERE no_mailing = " + no));
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                    using (GenerationBon g = new GenerationBon()) // page des bons hors fenêtre : bon coché à 0 signalé, sans exception
+                    {
+                        g.SetMailingParams(m);
+                        m.GetMailingParams().Bons = new MetierMailing.InfoBon();
+                        ((System.Windows.Forms.CheckBox)g.Controls.Find("vCheckGBon", true)[0]).Checked = true;
+                        Assert.False(g.CheckData());
+                    }
                 m.GetMailingParams().Bons = new MetierMailing.InfoBon { GenerationBon = true, Type = MetierMailing.TypeDeBon.FIXE, Montant = 7.5m, NJour = 30 };
                 m.Sauvegarde(ctx, true);
                 m.CalculBons(ctx);

@@ -138,7 +138,13 @@ namespace Polaris.Tests
                 saisie.SmsMessage = "Soldes -20% ce week-end";
                 Assert.Equal("Soldes -20% ce week-end", campagne.GetMailingParams().SmsMessage);
             }
-            SendSMS.Travail t = sms.SetEnvoiPublicPostage(ctx, "Soldes", campagne.GetMailingParams().SmsMessage, new System.Text.StringBuilder("0612345678;\n0698765432;\n"), false);
+            // la campagne enregistrée (tous les clients) part vers les portables valides : 1 et 42
+            F.Sql("INSERT INTO membre (no_membre, nom, prenom, tel2) VALUES (42, 'Zeta', 'Z', '0698765432') ON CONFLICT DO NOTHING");
+            MetierMailing m = new MetierMailing();
+            m.SetMailingLibelle("Soldes");
+            m.GetMailingParams().AllClient = true;
+            m.Sauvegarde(ctx, false);
+            SendSMS.Travail t = m.SetEnvoiPublicPostage(ctx, campagne.GetMailingParams().SmsMessage, false);
 
             Func<DemandeEnvoie> demande = () =>
             {
@@ -149,7 +155,7 @@ namespace Polaris.Tests
                 return d;
             };
             DemandeEnvoie d1 = demande();
-            Assert.Contains("2 point(s)", Ctl<Control>(d1, "vLabel1").Text);
+            Assert.Contains("2 point(s) SMS prémium(s) pour 2 client(s)", Ctl<Control>(d1, "vLabel1").Text);
             Clic(d1, "vButtonTemplate2", () => _Boites.Count > 0);
             Assert.Equal(new[] { "Stop" }, _Boites);
             Assert.Equal(SendSMS.StatutTravail.Nouveau, sms.SetObtenirTravail(ctx, t.id_travail).statut);

@@ -240,7 +240,7 @@ namespace norroZo.Utilitaire
         /// génération d'une sql REPLACE INTO ... pour cette tâche
         /// </summary>
         /// <returns></returns>
-        public Instruction InstructionSave()
+        public Instruction InstructionSave(DateTime? Maintenant = null)
         {
             Field[] Champs = new Field[]
             {
@@ -257,8 +257,8 @@ namespace norroZo.Utilitaire
                 new RefXMLField("args", Config),
                 new Field("options", Convert.ToString((int)this.Flags)),
                 new Field("send_report_to", this.SendReportTo),
-                new Field("nextexecution", StringSQL.FormatSQLUDateTime(GetNextExecution(DateTime.Now))),
-                new Field("lastexecution", StringSQL.FormatSQLUDateTime(DateTime.Now)),
+                new Field("nextexecution", StringSQL.FormatSQLUDateTime(GetNextExecution(Maintenant ?? DateTime.Now))),
+                new Field("lastexecution", StringSQL.FormatSQLUDateTime(Maintenant ?? DateTime.Now)),
             };
 
             if (NoTache=="")

@@ -508,7 +508,9 @@ namespace ralrifen_GestionStock.Metier.Client
                     .Replace("#ValiditeBon#", d.IsDBNull(4) ? "" : d.GetDateTime(4).ToString("d"));
                 dest.Append(d.GetString(0)).Append(';').Append(t.Replace("\r", "").Replace("\n", " ").Replace(";", ",")).Append('\n');
             });
-            return _SendSMS.SetEnvoiPublicPostage(ctx, GetMailingLibelle(), Texte, dest, EnvoiAuto);
+            SendSMS.Travail travail = _SendSMS.SetEnvoiPublicPostage(ctx, GetMailingLibelle(), Texte, dest, EnvoiAuto);
+            travail.Nb_Membre = dest.ToString().Count(c => c == '\n'); // un destinataire par ligne, pour la confirmation
+            return travail;
         }
 
         void IMetierFiltreMailing.Sauvegarde(ContexteMetier ctx, bool Controle) => Sauvegarde(ctx, Controle);
