@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using IOLicence;
 using logger;
@@ -32,6 +33,8 @@ namespace RepDaemon
         private int _NbReplicateurs;
         private volatile bool _Arret;
         private readonly AutoResetEvent _SignalDifferees = new AutoResetEvent(false);
+        private readonly AutoResetEvent _SignalParent = new AutoResetEvent(false);
+        private readonly object _SyncParent = new object();
         private readonly List<Tuple<DateTime, RepQueuedWork>> _Travaux = new List<Tuple<DateTime, RepQueuedWork>>();
         private readonly Dictionary<string, int> _TravauxEnCours = new Dictionary<string, int>();
         private readonly object _SyncMenage = new object();
@@ -40,7 +43,7 @@ namespace RepDaemon
         public ParamMajPolaris MiseAJourPrevue { get; private set; }
 
         public Daemon(Reglages reglages)
-            : base(new IVNWQuery[] { new RequeteOperation(), new RequeteBeginTransaction(), new RequeteCommitTransaction(), new RequeteRollBackTransaction(), new RequeteLiveQuery(), new RequeteLaunchCron(), new RequeteMediaGetPhoto() })
+            : base(new IVNWQuery[] { new RequeteOperation(), new RequeteBeginTransaction(), new RequeteCommitTransaction(), new RequeteRollBackTransaction(), new RequeteLiveQuery(), new RequeteLaunchCron(), new RequeteMediaGetPhoto(), new RequeteReplication() })
         {
             Reglages = reglages;
             _config = new RepConfig { ListenPort = reglages.ListenPort, ZonePath = reglages.ZonePath, TmpExePath = reglages.TmpExePath };
@@ -88,6 +91,8 @@ namespace RepDaemon
             _DemarreCaches();
             new Thread(_BoucleDifferees) { IsBackground = true, Name = "Differees" }.Start();
             new Thread(_BoucleTravaux) { IsBackground = true, Name = "Travaux" }.Start();
+            if (!IsTLR)
+                new Thread(_BoucleParent) { IsBackground = true, Name = "Parent" }.Start();
             int periode = Reglages.MaintenanceMinutes * 60000;
             _Menage = new Timer(o => Menage(), null, periode, periode);
             _Cron = new Timer(o => Planifie(), null, 1000, 15000);
@@ -103,6 +108,7 @@ namespace RepDaemon
             _Cron?.Dispose();
             base.Stop();
             _SignalDifferees.Set();
+            _SignalParent.Set();
             lock (_Travaux)
                 Monitor.PulseAll(_Travaux);
             RefreshQueueStats();
@@ -137,9 +143,10 @@ namespace RepDaemon
             }
         }
 
+        // Ses fils : les réplicateurs actifs autres que sa propre ligne (NoReplicateur, celle d'un fils dans sa base donne ses filtres).
         private void _LireReplicateurs(IDbConnection conn)
         {
-            _NbReplicateurs = Convert.ToInt32(SQLDirectReader.Scalar(_General, conn, "SELECT COUNT(*) FROM rep_replicateur WHERE quarantaine = 0"));
+            _NbReplicateurs = Convert.ToInt32(SQLDirectReader.Scalar(_General, conn, string.Format("SELECT COUNT(*) FROM rep_replicateur WHERE quarantaine = 0 AND no_rep_replicateur::text <> '{0}'", Env.NoReplicateur)));
         }
 
         /*------------------------- opérations différées -------------------------*/
@@ -195,6 +202,89 @@ namespace RepDaemon
                     }
                 }
                 return nb;
+            });
+        }
+
+        /*------------------------- réplication avec le parent -------------------------*/
+
+        // Fils (TLR=false) : échange avec le parent à chaque nouveau travail et chaque minute.
+        private void _BoucleParent()
+        {
+            while (!_Arret)
+            {
+                _SignalParent.WaitOne(60000);
+                if (_Arret)
+                    return;
+                try
+                {
+                    EchangeAvecParent();
+                }
+                catch (Exception ex)
+                {
+                    ULog.AppLog.Error(ex, "Réplication avec le parent");
+                }
+            }
+        }
+
+        // Paquet REPLICATION au parent (réglage Parent) : sa ligne de rep_replicateur (NoReplicateur) et son NUR, sa carte, puis ses travaux
+        // qui gardent leurs instructions, dans l'ordre ; reçus par le parent, _UpdateBase décide s'ils les gardent encore. En retour, les
+        // travaux du parent au-dessus de sa carte : stockés (StoreFromParent) puis exécutés dans l'ordre (OuterFromParent), la ligne passée en
+        // NeSauvegardePasCommeDerniere (déjà comptée, hors des opérations différées). Rend leur nombre.
+        public int EchangeAvecParent()
+        {
+            lock (_SyncParent)
+            {
+                ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+                return AvecConnexion(pt, conn =>
+                {
+                    RepEnvironment env = CreateEnvironment();
+                    string carte = LocalReplicationMap.SaveToString();
+                    RepJob[] montee = OpIdUtils.GetFromBase(pt, SqlPool, conn, "flag = 0 AND instruction <> '' ORDER BY priority, oa").Select(id => RepJob.LoadFromBase(pt, conn, id)).ToArray();
+                    string reponse = GetApiManager().WebAPI.Query("REPLICATION", string.Join("\n", new[] { Env.NoReplicateur + " " + Environment.NUR, carte }.Concat(montee.Select(j => j.ToXml()))));
+                    foreach (RepJob job in montee)
+                        job._UpdateBase(pt, env, conn, RepJob.OperationWay.OuterFromParent, false);
+                    RepJob[] descente = reponse.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(SerializableXml<RepJob>.LoadFromXMLWithError).ToArray();
+                    using (ContexteReplicateur ctx = new ContexteReplicateur(pt, env, conn))
+                        foreach (RepJob job in descente)
+                            job.StoreFromParent(ctx);
+                    foreach (RepJob job in descente)
+                    {
+                        try
+                        {
+                            new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE operations SET flag = {0} WHERE op_id = {1}", (int)OperationFlag.NeSauvegardePasCommeDerniere, job.Id)).Execute(pt);
+                            job.F = OperationFlag.None;
+                            new Operation(job).TraitementOperation(pt, env, conn, RepJob.OperationWay.OuterFromParent);
+                        }
+                        catch (Exception ex)
+                        {
+                            pt.Logs.Error(ex, "Opération du parent {0}", job);
+                            job.StoreWithError(pt, env, conn, ex);
+                        }
+                    }
+                    return descente.Length;
+                });
+            }
+        }
+
+        // Parent : exécute les travaux du fils (OuterFromChild ; ses numéros passent par mappage comme au rejeu), garde sa carte dans sa ligne
+        // de rep_replicateur (map_point, map_point_date) et rend, un RepJob XML par ligne, ses travaux au-dessus de cette carte hors ceux du fils.
+        public string ReplicationDuFils(int idSlot, long noReplicateur, int nur, RepMap carte, IEnumerable<RepJob> travaux)
+        {
+            ProgressTraitment pt = new ProgressTraitment(ULog.AppLog);
+            return AvecConnexion(pt, conn =>
+            {
+                RepEnvironment env = CreateEnvironment(idSlot);
+                foreach (RepJob job in travaux)
+                    new Operation(job).TraitementOperation(pt, env, conn, RepJob.OperationWay.OuterFromChild);
+                new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE rep_replicateur SET map_point = '{0}', map_point_date = now() WHERE no_rep_replicateur = {1}", carte.SaveToString(), noReplicateur)).Execute(pt);
+                List<string> descente = new List<string>();
+                for (int p = 0; p < NbPrioritiesHandled; p++)
+                {
+                    StringBuilder condition = new StringBuilder(string.Format("priority = {0} AND (op_id & 16383) <> {1} AND ", p, nur));
+                    if (LocalReplicationMap.GenerateWhereConditionForPriority(carte, condition, (RepPriorities)p))
+                        descente.AddRange(OpIdUtils.GetFromBase(pt, SqlPool, conn, condition.Append(" ORDER BY oa").ToString()).Select(id => RepJob.LoadFromBase(pt, conn, id).ToXml()));
+                }
+                return string.Join("\n", descente);
             });
         }
 
@@ -322,8 +412,11 @@ namespace RepDaemon
             SqlPool.SetInternalDataValue(pt, conn, SqlConnectionsPool.InternalDataTypes.LocMap, LocalReplicationMap.SaveToString());
         }
 
+        // Un fils remonte ses nouveaux travaux (pas ceux qui viennent du parent).
         public override void SignalNewOperations(RepPriorities Priority, RepJob.OperationWay OpWay, int IdSlot)
         {
+            if (!IsTLR && OpWay != RepJob.OperationWay.OuterFromParent)
+                _SignalParent.Set();
             Notify(_General, "NEWOPERATIONS", (int)Priority + " " + OpWay, SessionType.Toutes, Slots.FirstOrDefault(s => s.Id == IdSlot));
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using LoadResources;
 using norroZo.Utilitaire;
 using logger;
 using NetworkLayer.Comm;
 using RenviNex;
 using RenviNex.Replication;
+using RenviNex.Replication.Utilities;
 using RenviNex.Utilitaires;
 using RepClient;
 using TemplateObjet;
@@ -119,6 +121,22 @@ namespace RepDaemon
                     throw new LException("Photo n°{0} introuvable", no);
                 return new RepMessage(RepMessage.CodeRéponse.TraitementOk, "image/" + Path.GetExtension(f).Substring(1) + "\n" + Convert.ToBase64String(File.ReadAllBytes(f)));
             }
+        }
+    }
+
+    // REPLICATION, d'un démon fils : données = «no_rep_replicateur NUR» du fils, à la ligne sa carte (RepMap), puis un RepJob XML par ligne
+    // (ses travaux à remonter) ; réponse = les travaux du parent qui lui manquent, un RepJob XML par ligne (Daemon.ReplicationDuFils).
+    public class RequeteReplication : IVNWQuery
+    {
+        public string Command => "REPLICATION";
+
+        public VNWInfoResponse Execute(VNWSlot Slot, VNWPacket Query)
+        {
+            string[] lignes = Query.Data.Split('\n');
+            string[] fils = lignes[0].Split(' ');
+            string res = ((Daemon)Slot.Daemon).ReplicationDuFils(Slot.Id, long.Parse(fils[0]), int.Parse(fils[1]), RepMap.CreateFromString(lignes[1]),
+                lignes.Skip(2).Select(SerializableXml<RepJob>.LoadFromXMLWithError));
+            return new RepMessage(RepMessage.CodeRéponse.TraitementOk, res);
         }
     }
 }

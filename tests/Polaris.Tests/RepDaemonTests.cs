@@ -17,21 +17,21 @@ using Xunit;
 namespace Polaris.Tests
 {
     // Une base neuve faite de sql/schema.sql et un RepDaemon en mémoire sur un port libre de 127.0.0.1.
-    public abstract class RepDaemonBase : IDisposable
+    public class RepDaemonBase : IDisposable
     {
         public readonly string ConnectionString;
         public readonly Daemon Daemon;
         private readonly NpgsqlConnectionStringBuilder _Admin;
         private readonly string _Zone = Path.Combine(Path.GetTempPath(), "polaris-test-" + Guid.NewGuid().ToString("N"));
 
-        protected RepDaemonBase(int nur)
+        public RepDaemonBase(int nur, string sql = "", params string[] reglages)
         {
             _Admin = new NpgsqlConnectionStringBuilder(System.Environment.GetEnvironmentVariable("POLARIS_TEST_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Password=postgres") { Pooling = false };
             string db = "polaris_rep" + Guid.NewGuid().ToString("N").Substring(0, 12), schema = Schema();
             Exec(_Admin.ConnectionString, "CREATE DATABASE " + db);
             ConnectionString = new NpgsqlConnectionStringBuilder(_Admin.ConnectionString) { Database = db }.ConnectionString;
-            Exec(ConnectionString, schema);
-            Daemon = new Daemon(Reglages(nur));
+            Exec(ConnectionString, schema + sql);
+            Daemon = new Daemon(Reglages(nur, reglages));
             Daemon.Start();
         }
 
@@ -48,10 +48,10 @@ namespace Polaris.Tests
 
         public static string Schema() => File.ReadAllText(Path.Combine(Depot(), "sql", "schema.sql"));
 
-        public Reglages Reglages(int nur)
+        public Reglages Reglages(int nur, params string[] autres)
         {
             return RepDaemon.Reglages.Lire(new[] { $"Database=postgresql://{_Admin.Username}:{_Admin.Password}@{_Admin.Host}:{_Admin.Port}/{new NpgsqlConnectionStringBuilder(ConnectionString).Database}",
-                "ListenPort=0", "ZonePath=" + _Zone, "TmpExePath=" + Path.Combine(_Zone, "exe"), "NUR=" + nur, "MaintenanceMinutes=600" });
+                "ListenPort=0", "ZonePath=" + _Zone, "TmpExePath=" + Path.Combine(_Zone, "exe"), "NUR=" + nur, "MaintenanceMinutes=600" }.Concat(autres).ToArray());
         }
 
         public static object Exec(string cs, string sql)
@@ -324,6 +324,35 @@ namespace Polaris.Tests
             Assert.Equal(ops, F.Count("operations"));
             Assert.Equal(RepMessage.CodeRéponse.CommandeInconnue, F.Send("INCONNUE", "").AnswerCode);
             Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, F.Send("OPERATION", "<pas du xml").AnswerCode);
+        }
+    }
+
+    // Un démon fils (TLR=false, Parent) et son parent, chacun sa base (job 2) : les travaux montent et descendent, la carte du fils
+    // arrive dans sa ligne de rep_replicateur et borne le ménage du parent.
+    public class RepDaemonParentTests
+    {
+        [Fact]
+        public void ChildAndParentExchangeJobsAndMap()
+        {
+            using (RepDaemonBase parent = new RepDaemonBase(1, "INSERT INTO rep_replicateur (no_rep_replicateur) VALUES (2)"))
+            using (RepDaemonBase fils = new RepDaemonBase(2, $"INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (2, '{new RepClient.Utilitaires.RepRemoteConfig().ToXml()}')",
+                "TLR=false", "Parent=127.0.0.1:" + parent.Daemon.ListeningPort, "NoReplicateur=2"))
+            {
+                long mag = long.Parse(parent.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(1, "Parent"))).ReturnNo_Interne("magasin"));
+                fils.Daemon.EchangeAvecParent();
+                Assert.Equal("Parent", fils.Sql($"SELECT nom FROM magasin WHERE no_magasin = {mag}"));
+
+                long art = long.Parse(fils.Job(RepDaemonBase.NewJob(new InstructionInsert("article", new[] { new Field("no_magasin", mag) }))).ReturnNo_Interne("article"));
+                fils.Daemon.EchangeAvecParent();
+                Assert.Equal(mag, Convert.ToInt64(parent.Sql($"SELECT no_magasin FROM article WHERE no_article = {art}")));
+                Assert.Equal(new[] { 1L, 2L }, new[] { mag & 16383, art & 16383 });
+                Assert.Equal(0L, fils.Count("operations WHERE instruction <> ''"));
+
+                Assert.Equal(fils.Daemon.LocalReplicationMap.SaveToString(), parent.Sql("SELECT map_point FROM rep_replicateur"));
+                Assert.Equal(2L, parent.Count("operations"));
+                parent.Daemon.Menage();
+                Assert.Equal(1L, parent.Count("operations"));
+            }
         }
     }
 }
