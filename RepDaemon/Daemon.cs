@@ -186,23 +186,29 @@ namespace RepDaemon
                 string condition = string.Format("(flag & {0}) <> 0 AND (flag & {1}) = 0 ORDER BY priority, oa",
                     (int)(OperationFlag.Differed | OperationFlag.ExportCreation | OperationFlag.ModifierOAetID), (int)OperationFlag.Failed);
                 foreach (ulong opid in OpIdUtils.GetFromBase(pt, SqlPool, conn, condition))
-                {
-                    RepJob job = RepJob.LoadFromBase(pt, conn, opid);
-                    try
-                    {
-                        new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE operations SET flag = {0} WHERE op_id = {1}", (int)OperationFlag.ModifierOAetID, opid)).Execute(pt);
-                        job.F = OperationFlag.None;
-                        new Operation(job).TraitementOperation(pt, env, conn, RepJob.OperationWay.Inner);
+                    if (_Rejoue(pt, env, conn, RepJob.LoadFromBase(pt, conn, opid), OperationFlag.ModifierOAetID, RepJob.OperationWay.Inner, "Opération différée {0}"))
                         nb++;
-                    }
-                    catch (Exception ex)
-                    {
-                        pt.Logs.Error(ex, "Opération différée {0}", job);
-                        job.StoreWithError(pt, env, conn, ex);
-                    }
-                }
                 return nb;
             });
+        }
+
+        // Rejoue un travail stocké : sa ligne passe au flag donné, Operation exécute ses instructions et la réécrit sans flag ;
+        // en erreur elle est gardée avec son erreur (StoreWithError).
+        private bool _Rejoue(ProgressTraitment pt, RepEnvironment env, IDbConnection conn, RepJob job, OperationFlag flag, RepJob.OperationWay way, string titre)
+        {
+            try
+            {
+                new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE operations SET flag = {0} WHERE op_id = {1}", (int)flag, job.Id)).Execute(pt);
+                job.F = OperationFlag.None;
+                new Operation(job).TraitementOperation(pt, env, conn, way);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                pt.Logs.Error(ex, titre, job);
+                job.StoreWithError(pt, env, conn, ex);
+                return false;
+            }
         }
 
         /*------------------------- réplication avec le parent -------------------------*/
@@ -248,19 +254,7 @@ namespace RepDaemon
                         foreach (RepJob job in descente)
                             job.StoreFromParent(ctx);
                     foreach (RepJob job in descente)
-                    {
-                        try
-                        {
-                            new SQLDirectReader(conn, TypeQuery.NonQuery, string.Format("UPDATE operations SET flag = {0} WHERE op_id = {1}", (int)OperationFlag.NeSauvegardePasCommeDerniere, job.Id)).Execute(pt);
-                            job.F = OperationFlag.None;
-                            new Operation(job).TraitementOperation(pt, env, conn, RepJob.OperationWay.OuterFromParent);
-                        }
-                        catch (Exception ex)
-                        {
-                            pt.Logs.Error(ex, "Opération du parent {0}", job);
-                            job.StoreWithError(pt, env, conn, ex);
-                        }
-                    }
+                        _Rejoue(pt, env, conn, job, OperationFlag.NeSauvegardePasCommeDerniere, RepJob.OperationWay.OuterFromParent, "Opération du parent {0}");
                     return descente.Length;
                 });
             }
