@@ -345,9 +345,11 @@ namespace Polaris.Tests
         [Fact]
         public void ChildAndParentExchangeJobsAndMap()
         {
-            using (RepDaemonBase parent = new RepDaemonBase(1, "INSERT INTO rep_replicateur (no_rep_replicateur) VALUES (2)"))
-            using (RepDaemonBase fils = new RepDaemonBase(2, $"INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (2, '{new RepClient.Utilitaires.RepRemoteConfig().ToXml()}')",
-                "TLR=false", "Parent=127.0.0.1:" + parent.Daemon.ListeningPort, "NoReplicateur=2"))
+            // Le journal (ULogSystem.Default) est celui du dernier démon créé, le fils : le parent s'arrête avant lui.
+            RepDaemonBase parent = new RepDaemonBase(1, "INSERT INTO rep_replicateur (no_rep_replicateur) VALUES (2)");
+            RepDaemonBase fils = new RepDaemonBase(2, $"INSERT INTO rep_replicateur (no_rep_replicateur, repconf) VALUES (2, '{new RepClient.Utilitaires.RepRemoteConfig().ToXml()}')",
+                "TLR=false", "Parent=127.0.0.1:" + parent.Daemon.ListeningPort, "NoReplicateur=2");
+            try
             {
                 long mag = long.Parse(parent.Job(RepDaemonBase.NewJob(RepDaemonBase.Magasin(1, "Parent"))).ReturnNo_Interne("magasin"));
                 fils.Daemon.EchangeAvecParent();
@@ -363,6 +365,11 @@ namespace Polaris.Tests
                 Assert.Equal(2L, parent.Count("operations"));
                 parent.Daemon.Menage();
                 Assert.Equal(1L, parent.Count("operations"));
+            }
+            finally
+            {
+                parent.Dispose();
+                fils.Dispose();
             }
         }
     }
