@@ -366,7 +366,7 @@ namespace RepDaemon
                 {
                     _Stats(pt, conn);
                     _LireReplicateurs(conn);
-                    RepMap.CleanBarrierResult[] barriere = RepMap.CheckCleanBarrier(pt, conn);
+                    RepMap.CleanBarrierResult[] barriere = RepMap.CheckCleanBarrier(pt, conn).Where(b => b.NoRepReplicateur != Env.NoReplicateur).ToArray();  // sa propre ligne n'est pas un fils
                     if (barriere.Length > 0)
                         PurgeOperations(pt, conn, RepMap.MinimumOf(barriere.Select(b => b.Map)));
                     new Balai().Balayage(pt, conn, CreateEnvironment(), SqlPool.BaseSchema);

@@ -360,6 +360,8 @@ namespace Polaris.Tests
                 Assert.Equal(mag, Convert.ToInt64(parent.Sql($"SELECT no_magasin FROM article WHERE no_article = {art}")));
                 Assert.Equal(new[] { 1L, 2L }, new[] { mag & 16383, art & 16383 });
                 Assert.Equal(0L, fils.Count("operations WHERE instruction <> ''"));
+                fils.Daemon.Menage();
+                Assert.Equal(2L, fils.Count("operations"));  // sa propre ligne de rep_replicateur n'est pas un fils : pas de ménage à remonter
 
                 Assert.Equal(fils.Daemon.LocalReplicationMap.SaveToString(), parent.Sql("SELECT map_point FROM rep_replicateur"));
                 Assert.Equal(2L, parent.Count("operations"));
