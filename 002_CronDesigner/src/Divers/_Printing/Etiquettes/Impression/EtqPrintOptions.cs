@@ -145,7 +145,7 @@ namespace CronDesigner.LocalControls
 					_Params.PlancheOptions |= RepCommon.PlancheEtiquettesOptions.SaultPage;
 				}
 				_Params.PlancheOptions &= ~RepCommon.PlancheEtiquettesOptions.NoPageNumber;
-				if (vCheckBoxPagination.Checked)
+				if (!vCheckBoxPagination.Checked)
 				{
 					_Params.PlancheOptions |= RepCommon.PlancheEtiquettesOptions.NoPageNumber;
 				}
@@ -166,7 +166,7 @@ namespace CronDesigner.LocalControls
 				vCheckBoxNCB.Checked = (_Params.PlancheOptions & RepCommon.PlancheEtiquettesOptions.NoCodeBarre) == RepCommon.PlancheEtiquettesOptions.NoCodeBarre;
 				vCheckBoxSecondPrix.Checked = (_Params.PlancheOptions & RepCommon.PlancheEtiquettesOptions.No2ndPrice) == RepCommon.PlancheEtiquettesOptions.No2ndPrice;
 				vCheckBoxSP.Checked = (_Params.PlancheOptions & RepCommon.PlancheEtiquettesOptions.SaultPage) == RepCommon.PlancheEtiquettesOptions.SaultPage;
-				vCheckBoxPagination.Checked = (_Params.PlancheOptions & RepCommon.PlancheEtiquettesOptions.NoPageNumber) == RepCommon.PlancheEtiquettesOptions.NoPageNumber;
+				vCheckBoxPagination.Checked = (_Params.PlancheOptions & RepCommon.PlancheEtiquettesOptions.NoPageNumber) != RepCommon.PlancheEtiquettesOptions.NoPageNumber;
 				ControlListTriEtiq.Order = _Params.GetFields();
 				vTextBox1.Lines = TemplateObjet.API.FormatString.TransformIntoLines(_Params.PrepaMsg);
 				if (_Params.SendPrepaToSpecificMag != null)
@@ -216,7 +216,7 @@ namespace CronDesigner.LocalControls
 			mParams.SetValue("etq_conf_no2ndprice", vCheckBoxSecondPrix.Checked);
 			mParams.SetValue("etq_conf_imoney", vCheckBoxSwapMoney.Checked);
 			mParams.SetValue("etq_conf_nocb", vCheckBoxNCB.Checked);
-			mParams.SetValue("etq_conf_nopage", vCheckBoxPagination.Checked);
+			mParams.SetValue("etq_conf_nopage", !vCheckBoxPagination.Checked);
 			mParams.SetValue("etq_conf_autosolde", vCheckBoxSoldePromo.Checked);
 			mParams.SetValue("etq_conf_sort", myParams.StringTri);
 			mParams.SetValue("etq_conf_etqint", myParams.StringIntercalaire);
