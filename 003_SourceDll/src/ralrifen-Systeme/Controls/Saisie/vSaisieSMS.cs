@@ -28,9 +28,6 @@ namespace Mailing
             if (vComboBoxBalise.SelectedItem != null)
             {
                 vButtonInsertBalise.Enabled = true;
-                var selected = (ComboChampExportItem)vComboBoxBalise.SelectedItem;
-                vTextBoxSMS.Focus();
-                System.Windows.Forms.SendKeys.SendWait(selected.GetBalise());
             }
             else
             {
