@@ -636,6 +636,7 @@ namespace norroZo.Utilitaire
 								default: { address.CodeDeRetour = CodeDeRetour.Inconnue; break; }
 							}
 							AdresseInvalides.Add( address );
+							reponse = ( Convert.ToInt32( reponse ) + 1 ).ToString();
 						}
 					}
 				}
