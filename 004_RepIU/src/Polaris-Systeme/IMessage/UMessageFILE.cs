@@ -39,7 +39,7 @@ namespace norroZo.IMail {
                                 throw new UMessagePermanentException(LoadResources.LoadPack.StringFormat("Le nom de fichier {0} n'est pas valide pour le dossier {1}", file.Name, path));
                             }
                             string serverPath = ctx.Daemon.Config.ZonePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + file.DataFilename;
-                            File.Copy(serverPath, targetPath);
+                            File.Copy(serverPath, targetPath, true);
                         }
                     }
                 } catch (Exception E) {
