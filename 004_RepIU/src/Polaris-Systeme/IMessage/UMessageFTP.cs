@@ -37,6 +37,7 @@ namespace norroZo.IMail {
                             ctx.Logs.DoStep("uploading");
                             foreach (UMessageAttachment attach in msg.Attachements) {
                                 string filename = attach.Name;
+                                if (Array.IndexOf(filename.Replace("\\", "/").Split('/'), "..") >= 0) throw new InvalidOperationException(string.Format("Nom de fichier invalide : {0}", filename));
                                 ctx.ProgressTraitment.CancelCheck();
                                 using (ctx.Logs.DoAndLog("Envoi FTP {1} sur {0} pour {2}", vurl.ToSecureString(), attach.Name, msg.SenderName)) {
                                     try {
