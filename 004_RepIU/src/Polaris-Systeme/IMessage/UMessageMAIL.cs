@@ -50,7 +50,7 @@ namespace norroZo.IMail {
                         matches = _MailAnalyzerParenthesis.Matches(recipient);
                         if (matches.Count > 0) {
                             foreach (Match match in matches) {
-                                return match.Groups["mail"].Value.ToLower();
+                                return match.Groups["mail"].Value.Trim().ToLower();
                             }
                         }
                     }
@@ -103,6 +103,7 @@ namespace norroZo.IMail {
                     if (msg.From == null) throw new Exception(LoadResources.LoadPack.Translate("Aucune adresse d'expédition définie pour le système !?"));
                 }
                 int retry = 3;
+                while (true) {
                 try {
                     EventWaitHandle waiter = new EventWaitHandle(false, EventResetMode.AutoReset);
                     SmtpClient smtpClient = new SmtpClient(remoteConfig.SmtpHost, remoteConfig.SmtpPort);
@@ -131,6 +132,7 @@ namespace norroZo.IMail {
                         }
                     }
                     if (err != null) throw err;
+                    break;
                 } catch(System.IO.IOException E) {
                     if(retry > 0) {
                         traitment.Logs.Warning(E, "Erreur de communication avec la passerelle mail, réessai");
@@ -148,6 +150,7 @@ namespace norroZo.IMail {
                             throw new Exception(LoadResources.LoadPack.StringFormat("La passerelle mail {0}:{1} ne répond pas", remoteConfig.SmtpHost, remoteConfig.SmtpPort));
                     }
                     throw;
+                }
                 }
             }
         }
