@@ -56,9 +56,9 @@ namespace norroZo.IMail {
             case "+33":
                 return phoneNumber.StartsWith("6") || phoneNumber.StartsWith("7");
             case "+32":
-                return phoneNumber.StartsWith("6") || phoneNumber.StartsWith("7");
+                return phoneNumber.StartsWith("4");
             case "+41":
-                return phoneNumber.StartsWith("336") || phoneNumber.StartsWith("337");
+                return phoneNumber.StartsWith("7");
             default:
                 return false;
             }
