@@ -872,7 +872,8 @@ namespace norroZo.Utilitaire
                         if (ResultsFiles != null)
                         {
                             for (int i = 0; i < ResultsFiles.Length; i++)
-                                mail.AddAttachment(UMessageAttachment.CreateFromFile(ResultsFiles[i], ResultsFinalNames[i], null, false), "", default(UMessageAttachmentZipMethod), null);
+                                if (ResultsFiles[i] != "")
+                                    mail.AddAttachment(UMessageAttachment.CreateFromFile(ResultsFiles[i], ResultsFinalNames[i], null, false), "", default(UMessageAttachmentZipMethod), null);
                         }
 
                         mail.Send(ctx, null);
@@ -1138,7 +1139,7 @@ namespace norroZo.Utilitaire
 
                 // on surcharge si il faut la génération d'un journal moderne enregistré sur le server central
                 if (ModernLog && Journal != null)
-                    OutArgs.IsError = Journal.HasErrors || Journal.HasWarning;
+                    OutArgs.IsError = OutArgs.IsError || Journal.HasErrors || Journal.HasWarning;
 
                 if (this.SendReportTo != null && this.SendReportTo != "")
                 {
