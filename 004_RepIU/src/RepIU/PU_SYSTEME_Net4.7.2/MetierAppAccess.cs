@@ -189,7 +189,11 @@ namespace norroZo.Core
                 if (filterType != null && app.Type != filterType)
                     continue;
 
-                if (app.Need != null)
+                if (app.Need == null)
+                {
+                    avlApps.Add(app);
+                }
+                else
                 {
                     // compatible requirement
                     bool ok = true;
@@ -383,7 +387,7 @@ namespace norroZo.Core
 
         public string[] GetAppAccessAppsId()
         {
-            return ((string)_App["apps_id"] ?? "").Split(',');
+            return ((string)_App["apps_id"] ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public long GetAppAccessNoProfil()
