@@ -326,7 +326,7 @@ namespace evroBex
         {
             MetierCPCarte cp = MetierCPCarte.LoadFromCode(ctx, Code);
             decimal montant = Montant ?? (cp == null ? 0 : cp.ValeurMax - cp.Valeur);
-            if (cp == null || montant <= 0)
+            if (cp == null || montant <= 0 || montant > cp.ValeurMax - cp.Valeur)
                 return null;
             return _LienCPCarte(AddModReg("rpp", -montant), cp);
         }
