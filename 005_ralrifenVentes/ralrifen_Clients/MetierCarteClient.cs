@@ -134,7 +134,7 @@ namespace ralrifen_Clients
         // Membres du compte (famille) de la carte et points flottants libres depuis le début de la période à la date de vente.
         public void LoadMetaCarte(ContexteMetier ctx, DateTime DateVte)
         {
-            _NoMembres = _NoFamille == null ? new List<long> { _NoMembre.Value }
+            _NoMembres = _NoFamille == null ? (_NoMembre == null ? new List<long>() : new List<long> { _NoMembre.Value })
                 : ctx.SqlQueryListInt64("SELECT no_membre FROM membre WHERE quarantaine = 0 AND no_familleclient = " + _NoFamille);
             DateTime debut = new DateTime(DateVte.Year, DateVte.Month, 1).AddMonths(-GetOptionCarte().NMoisPointFlottant);
             _PointFlottant[DateVte.Date] = Convert.ToInt32(ctx.SQLReader($"SELECT COALESCE(SUM(point - pointconso), 0) FROM cartepointflottant WHERE quarantaine = 0 AND no_carte = {_NoCarte} AND datecreation >= '{StringSQL.FormatSQLDate(debut)}'"));
