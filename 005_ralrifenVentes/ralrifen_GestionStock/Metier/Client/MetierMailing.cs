@@ -398,8 +398,10 @@ namespace ralrifen_GestionStock.Metier.Client
             DateTime? validite = b.GetTypeDateGenerate() == TypeDeDateDeValidite.SANS_LIMITE ? (DateTime?)null
                 : b.GetTypeDateGenerate() == TypeDeDateDeValidite.DATE_FIXE ? b.DateValid.Date : GetMailingDateExp().AddDays(b.NJour);
             ctx.SQLReader("SELECT cm.no_mailingmembre, cm.no_membre, (SELECT COALESCE(SUM(lv.total), 0) FROM ligvte lv JOIN entvte ev USING(no_entvte) "
+                + "JOIN magasin mg ON mg.no_magasin = ev.no_magasin "
                 + "WHERE lv.no_membre = cm.no_membre AND lv.quarantaine = 0 AND ev.date_vte BETWEEN '" + StringSQL.FormatSQLDate(b.DateDebut) + "' AND '"
-                + StringSQL.FormatSQLDate(b.DateFin) + "') FROM mailingmembre cm WHERE cm.no_bon IS NULL AND cm.no_mailing = " + GetMailingNoMailing(), r =>
+                + StringSQL.FormatSQLDate(b.DateFin) + "'" + (b.NoMonnaies == null ? "" : " AND mg.no_monnaies = " + b.NoMonnaies.Value)
+                + ") FROM mailingmembre cm WHERE cm.no_bon IS NULL AND cm.no_mailing = " + GetMailingNoMailing(), r =>
             {
                 long no = r.DataReader.GetInt64(1);
                 MagicField code = new MagicField("no_code"), bon = new MagicField("no_bon");
