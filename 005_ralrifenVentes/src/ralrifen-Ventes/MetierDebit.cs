@@ -78,7 +78,7 @@ namespace evroBex
 				listCarte.Add(MetierCarteClient.LoadFromCarteClient(ContexteMetier, (long)No_Carte));
 			}
 
-			if (listCarte.Count > 0)
+			if (listCarte != null && listCarte.Count > 0)
 			{
 				_LectureBonEtCarteCP(ContexteMetier, listCarte[0], _MetierJourneeVente.GetEntVteDateVte());
 			}
@@ -460,7 +460,7 @@ namespace evroBex
 				Ligne.PVS = 0;
 			}
 
-			DetVte["code"] = Code.Trim();
+			DetVte["code"] = Code?.Trim();
 			DetVte["pvs_p"] = PvT;
 			DetVte["pvs_a"] = PvC;
 			if (Pv != null)
