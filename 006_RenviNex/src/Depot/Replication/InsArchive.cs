@@ -918,7 +918,7 @@ re.raisonsociale, re.nom, re.adresse1, re.adresse2, re.adresse3, re.code_postal,
                             sb.Append("\t");
                             sb.Append(Signature.FormatNF525Version(data.DataReader.GetInt64(++indice))); // version 
                             sb.Append("\t");
-                            sb.AppendFormat(data.DataReader.GetString(++indice)); // motif
+                            sb.Append(data.DataReader.GetString(++indice)); // motif
                             sb.Append("\t");
 
                             sb.Replace(',', ';');
