@@ -234,7 +234,7 @@ namespace RenviNex.Replication
                     return false;
                 }
 
-                dbCommand.CommandText = string.Format("SELECT count(*) FROM {0} WHERE {1} = '{2}'", _Table, _ChampInterne, no_interne.Trim().ToLower());
+                dbCommand.CommandText = string.Format("SELECT count(*) FROM {0} WHERE {1} = '{2}'", _Table, _ChampInterne, no_interne.Trim().ToLower().Replace("'", "''"));
                 return Convert.ToInt64(dbCommand.ExecuteScalar()) == 1L;
             }
             catch (Exception ex)
@@ -273,26 +273,28 @@ namespace RenviNex.Replication
                 return;
             }
             string cmd = "";
+            string vNo = VNoInterne?.Replace("'", "''");
+            string rNo = RNoInterne?.Replace("'", "''");
             try
             {
                 IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
                 this._Operation._OperationProgressTraitment.Logs.Debug("Mappage du numéro {0} vers le numéro {1} de la table {2}", (object)VNoInterne, (object)RNoInterne, (object)table);
-                cmd = string.Format("SELECT count(*) FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)table, (object)VNoInterne);
+                cmd = string.Format("SELECT count(*) FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)table, (object)vNo);
                 dbCommand.CommandText = cmd;
                 if (Convert.ToInt64(dbCommand.ExecuteScalar()) == 0L)
                 {
-                    cmd = string.Format("INSERT INTO mappage (nomtable, vno_interne, rno_interne) VALUES('{0}', '{1}', '{2}')", (object)table, (object)VNoInterne, (object)RNoInterne);
+                    cmd = string.Format("INSERT INTO mappage (nomtable, vno_interne, rno_interne) VALUES('{0}', '{1}', '{2}')", (object)table, (object)vNo, (object)rNo);
                     this._Execute(cmd);
                     lock (Instruction.ObjSync)
                     {
                         string key = $"{table}-{NUR}-{_Operation._Environment.Daemon.Licence.LicenceID}";
-                        if (!Instruction._DicMapping.ContainsKey(key))
+                        if (Instruction._DicMapping != null && !Instruction._DicMapping.ContainsKey(key))
                         {
                             Instruction._DicMapping.Add(key, true);
                         }
                     }
                 }
-                cmd = string.Format("UPDATE mappage SET rno_interne = '{0}' WHERE nomtable = '{1}'AND vno_interne = '{2}'", (object)RNoInterne, (object)table, (object)VNoInterne);
+                cmd = string.Format("UPDATE mappage SET rno_interne = '{0}' WHERE nomtable = '{1}'AND vno_interne = '{2}'", (object)rNo, (object)table, (object)vNo);
                 dbCommand.CommandText = cmd;
                 if (dbCommand.ExecuteNonQuery() == 0)
                 {
@@ -322,7 +324,7 @@ namespace RenviNex.Replication
             }
 
             string key = $"{PTable}-{NUR}-{this._Operation._Environment.Daemon.Licence.LicenceID}";
-            return !Instruction._DicMapping.ContainsKey(key) || Table[0] == '_';
+            return !Instruction._DicMapping.ContainsKey(key) || PTable.StartsWith("_", StringComparison.Ordinal);
         }
         public virtual string _ReturnRNoInterne(string champ, string VNoInterne, string Table, HashSet<string> hNo = null)
         {
@@ -335,7 +337,7 @@ namespace RenviNex.Replication
                 if (!(VNoInterne == "null") && !(VNoInterne == "%nil%"))
                 {
                     IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
-                    dbCommand.CommandText = string.Format("SELECT rno_interne FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)Table, (object)VNoInterne);
+                    dbCommand.CommandText = string.Format("SELECT rno_interne FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)Table, (object)VNoInterne?.Replace("'", "''"));
                     try
                     {
                         object obj = dbCommand.ExecuteScalar();
@@ -439,9 +441,14 @@ namespace RenviNex.Replication
 
         private string RetourMapping(Dictionary<string, string> dicMappage, string No)
         {
-            if (dicMappage.ContainsKey(No))
+            HashSet<string> hNo = new HashSet<string>();
+            while (dicMappage.ContainsKey(No))
             {
-                return this.RetourMapping(dicMappage, dicMappage[No]);
+                if (!hNo.Add(No))
+                {
+                    throw new UEG_Exception((uint)16777390, No);
+                }
+                No = dicMappage[No];
             }
 
             return No;
@@ -543,7 +550,7 @@ namespace RenviNex.Replication
                     if (descriptionRelation.Name.Length < 4 || descriptionRelation.Name.Substring(0, 4).ToLower() != "view")
                     {
                         InfoTable infoTable2 = this._Operation._Environment.Daemon.SqlPool.BaseSchema.ReturnObject(descriptionRelation.ForeignTable);
-                        string str = string.Format("UPDATE {0} SET {1} = '{2}' WHERE {1} = '{3}'", descriptionRelation.ForeignTable, infoTable2.Champs[descriptionRelation.ForeignIndex[0]].Nom, NewNo, OldNo);
+                        string str = string.Format("UPDATE {0} SET {1} = '{2}' WHERE {1} = '{3}'", descriptionRelation.ForeignTable, infoTable2.Champs[descriptionRelation.ForeignIndex[0]].Nom, NewNo?.Replace("'", "''"), OldNo?.Replace("'", "''"));
                         stringList.Add(str);
                     }
                 }
