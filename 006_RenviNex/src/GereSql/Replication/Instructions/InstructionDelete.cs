@@ -29,7 +29,7 @@ namespace RenviNex.Replication
 
         public override bool CompareTo(Instruction Instr) => AutoObject.StaticCompareTo(this, Instr) == 0;
 
-        protected internal override string _SqlQuery() => string.Format("DELETE FROM {0} WHERE {1} = '{2}'", this._Table, this._ChampInterne, this._Numero);
+        protected internal override string _SqlQuery() => string.Format("DELETE FROM {0} WHERE {1} = '{2}'", this._Table, this._ChampInterne, this._Numero?.Replace("'", "''"));
 
         protected internal override void _WriteSql(
           Operation Operation,
