@@ -106,14 +106,14 @@ namespace RenviNex
 		{
 			Replication.Instructions InstructionCollection = new Replication.Instructions();
 			InstructionCollection.Add(Instruction);
-			return SendToReplicateur(InstructionCollection, RepPriorities, RepCommon.Constantes.JobTypes.Standard, No_Magasins, Differee);
+			return SendToReplicateur(InstructionCollection, RepPriorities, JobTypes, No_Magasins, Differee);
 		}
 
 		public RenviNex.Replication.NoReturns SendToReplicateur(int Max, RenviNex.Replication.Instructions Instructions, RepCommon.Constantes.RepPriorities RepPriorities = RepCommon.Constantes.RepPriorities.Normale, RepCommon.Constantes.JobTypes JobTypes = RepCommon.Constantes.JobTypes.Standard, string[] No_Magasins = null, bool Differee = false)
 		{
 			if (Instructions.Count <= Max)
 			{
-				return SendToReplicateur(Instructions, RepPriorities, RepCommon.Constantes.JobTypes.Standard, No_Magasins, Differee);
+				return SendToReplicateur(Instructions, RepPriorities, JobTypes, No_Magasins, Differee);
 			}
 
 			try
@@ -129,7 +129,7 @@ namespace RenviNex
 
 					if (InstructionsToRep.Count >= Max)
 					{
-                        Returns.Add(SendToReplicateur(InstructionsToRep, RepPriorities, RepCommon.Constantes.JobTypes.Standard, No_Magasins, Differee));
+                        Returns.Add(SendToReplicateur(InstructionsToRep, RepPriorities, JobTypes, No_Magasins, Differee));
 
                         InstructionsToRep = new Replication.Instructions();
 					}
@@ -137,7 +137,7 @@ namespace RenviNex
 
 				if (InstructionsToRep.Count > 0)
                 {
-                    Returns.Add(SendToReplicateur(InstructionsToRep, RepPriorities, RepCommon.Constantes.JobTypes.Standard, No_Magasins, Differee));
+                    Returns.Add(SendToReplicateur(InstructionsToRep, RepPriorities, JobTypes, No_Magasins, Differee));
 
                     InstructionsToRep = new Replication.Instructions();
 				}
