@@ -279,7 +279,6 @@ namespace RenviNex.Replication
                                 context.Logs.Warning("Le programme a trouvé la même taille : {0}", data.DataReader.GetString(1));
 
                                 no_libtaille = data.DataReader.GetString(0);
-                                key = string.Format("{0}-{1}", no_critmod, no_libtaille);
                                 _Operation._EspaceOperation._DicCritGrille.Add(key, no_libtaille);
 
                                 noterreur = true;
@@ -338,7 +337,6 @@ LEFT JOIN libtaille as ltm USING(no_grille_taille)
 WHERE c.no_critmod = {0}  and ltm.ordre = {1}", SqlLiteral(no_critmod), postailleIdeal), delegate (SQLReaderResult data)
                                 {
                                     no_libtaille = data.DataReader.GetString(0);
-                                    key = string.Format("{0}-{1}", no_critmod, no_libtaille);
                                     _Operation._EspaceOperation._DicCritGrille.Add(key, no_libtaille);
 
                                     noterreur = true;
