@@ -214,7 +214,10 @@ namespace RenviNex.Replication
                 {
                     string[] _Parametre = new string[this._SQLReference.Length];
                     for (int i = 0; i < this._SQLReference.Length; i++)
-                        _Parametre[i] = InstructionInsert.Fields.ReturnObject(this._SQLReference[i]).Value;
+                    {
+                        string _Valeur = InstructionInsert.Fields.ReturnObject(this._SQLReference[i]).Value;
+                        _Parametre[i] = _Valeur == null ? null : _Valeur.Replace("'", "''");
+                    }
                     _SQLTMP = String.Format(this._SQLAutoCalcul, _Parametre);
                 }
                 else
