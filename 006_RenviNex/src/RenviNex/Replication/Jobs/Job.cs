@@ -313,7 +313,7 @@ namespace RenviNex.Replication
                             Id = ctx.Daemon.GetNewOPID(ctx.ProgressTraitment, ctx.SqlConnection);
                         }
 
-                        F = OperationFlag.Prepared;
+                        F = OperationFlag.None;
                         this._InsertBase(ctx.ProgressTraitment, ctx.RepEnvironment, ctx.SqlConnection, OperationWay.OuterFromParent, StatsToUpdate, false);
                     }
                     finally
