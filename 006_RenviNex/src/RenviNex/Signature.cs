@@ -48,6 +48,8 @@ namespace RenviNex
 			bool test = false;
 			contextemetier.SQLReader($"SELECT sum(rg) FROM modreg WHERE no_ligvte = {No_LigVte} and rg > 0", delegate (RepGestionSQL.SQLReaderResult data)
 			{
+				if (data.DataReader.IsDBNull(0))
+					return;
 				chaine.Append($"{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(0))},");
 				test = true;
 			});
@@ -55,6 +57,8 @@ namespace RenviNex
 			if (!test)
 				contextemetier.SQLReader($"SELECT sum(rg) FROM modreg WHERE no_ligvte = {No_LigVte} and rg < 0", delegate (RepGestionSQL.SQLReaderResult data)
 				{
+					if (data.DataReader.IsDBNull(0))
+						return;
 					chaine.Append($"{Signature.FormatNF525DocumentDecimal(data.DataReader.GetDecimal(0))},");
 					test = true;
 				});
