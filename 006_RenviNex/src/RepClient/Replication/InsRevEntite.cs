@@ -80,9 +80,9 @@ namespace RenviNex.Replication {
                     }
                     else {
                         long no_societe = Convert.ToInt64(champ.Value);
-                        query1 += string.Format("s.no_societe = {0}", no_societe);
+                        query1 += string.Format("s.no_societe = {0} ORDER BY m.no_magasin", no_societe);
                         query3 += string.Format("s.no_societe = {0}", no_societe);
-                        query2 += string.Format("s.no_societe = {0}", no_societe);
+                        query2 += string.Format("s.no_societe = {0} ORDER BY s.no_magasin", no_societe);
                         query4 += string.Format("s.no_societe = {0}", no_societe);
                         CalculRev(ContexteMetier1, query4, listvaluemd5_1);
                         if(listvaluemd5_1.Count == 0) {
