@@ -196,10 +196,10 @@ namespace RenviNex.Replication
                         {
                             using (IDbCommand cmd = _Operation._SqlConnection.CreateCommand())
                             {
-                                SQL = $"UPDATE critcode SET no_critmod = '{this._No_CritMod}', no_libtaille = '{this._No_LibTaille}', no_dispotaille = {No_DispoTaille} WHERE no_code = '{No_Code}'";
+                                SQL = $"UPDATE critcode SET no_critmod = '{this._No_CritMod}', no_libtaille = '{this._No_LibTaille}', no_dispotaille = {(No_DispoTaille.HasValue ? No_DispoTaille.ToString() : "NULL")} WHERE no_code = '{No_Code}'";
                                 cmd.CommandText = SQL;
                                 cmd.ExecuteNonQuery();
-                                SQL = $"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{this._No_CritMod}', '{this._No_LibTaille}', '{No_Code}', {No_DispoTaille}) ON CONFLICT DO NOTHING";
+                                SQL = $"INSERT INTO critcode (no_critmod, no_libtaille, no_code, no_dispotaille) VALUES ('{this._No_CritMod}', '{this._No_LibTaille}', '{No_Code}', {(No_DispoTaille.HasValue ? No_DispoTaille.ToString() : "NULL")}) ON CONFLICT DO NOTHING";
                                 cmd.CommandText = SQL;
                                 cmd.ExecuteNonQuery();
                             }
@@ -215,7 +215,8 @@ namespace RenviNex.Replication
                                     cmd.ExecuteNonQuery();
                                 }
                                 _InsertToUpdate(No_Code, StrCodeTemp, NoReturns, Version, No_DispoTaille);
-                                _Reposte(No_Code, No_DispoTaille.Value);
+                                if (No_DispoTaille.HasValue)
+                                    _Reposte(No_Code, No_DispoTaille.Value);
                             }
                         }
                     }
@@ -246,7 +247,8 @@ namespace RenviNex.Replication
                         base._WriteSql(Operation, Version, NoReturns);
                     }
 
-                    _Reposte(No_Code, No_DispoTaille.Value);
+                    if (No_DispoTaille.HasValue)
+                        _Reposte(No_Code, No_DispoTaille.Value);
                 }
             }
             else
