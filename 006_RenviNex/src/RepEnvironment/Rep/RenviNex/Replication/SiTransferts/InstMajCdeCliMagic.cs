@@ -31,7 +31,7 @@ namespace RenviNex.Replication
             List<_detvte> LstDetvte = new List<_detvte>();
 
 
-            string SQL = $"SELECT d.qt_vte - d.qteres, d.no_detvte, d.no_critmod, a.no_libtaille FROM detvte AS d LEFT JOIN article AS a ON(d.no_article = a.no_article) WHERE d.no_article IS NOT null AND d.no_ligvte = '{No_LigVte}' AND ABS(d.qt_vte - d.qteres) > 0";
+            string SQL = $"SELECT d.qt_vte - d.qteres, d.no_detvte, d.no_critmod, a.no_libtaille FROM detvte AS d LEFT JOIN article AS a ON(d.no_article = a.no_article) WHERE d.no_article IS NOT null AND d.no_critmod IS NOT null AND a.no_libtaille IS NOT null AND d.no_ligvte = '{No_LigVte}' AND ABS(d.qt_vte - d.qteres) > 0";
 
             System.Data.IDbCommand cmd = _Operation._SqlConnection.CreateCommand();
             cmd.CommandText = SQL;
