@@ -293,7 +293,7 @@ namespace RenviNex.Replication
                 }
                 else
                 {
-                    _Writer.Close();
+                    _Writer?.Close();
                 }
             }
             public void CreateCommitReader(VNWSlot Slot)
@@ -308,8 +308,12 @@ namespace RenviNex.Replication
                 }
                 else
                 {
-                    _Writer.Flush();
-                    _Writer.Close();
+                    if (_Writer != null)
+                    {
+                        _Writer.Flush();
+                        _Writer.Close();
+                        _Writer = null;
+                    }
                     _StreamReader = new System.IO.StreamReader(NameFileComplete, Encoding.UTF8);
                 }
             }
@@ -717,6 +721,13 @@ namespace RenviNex.Replication
                             catch (Exception ex)
                             {
                                 OperationDiffererDone = false;
+                                try
+                                {
+                                    _AnnulBuffer();
+                                    Transaction.Rollback();
+                                    Transaction.Dispose();
+                                }
+                                catch { }
                                 Transaction = null;
                                 OperationTraitment.Logs.Warning(ex);
                                 throw (ex);
