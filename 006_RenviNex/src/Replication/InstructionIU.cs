@@ -8,6 +8,7 @@ using System.Data;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using System.Resources;
+using System.Globalization;
 
 using logger;
 using TemplateObjet;
@@ -369,7 +370,7 @@ namespace RenviNex.Replication
                     if (!keyHasValue)
                     {
                         BufferWhere = new StringBuilder();
-                        BufferWhere.AppendFormat("{0} = {1}", _ChampInterne, _Fields.ReturnObject(_ChampInterne).Value);
+                        BufferWhere.AppendFormat("{0}{1}", _ChampInterne, _Fields.SafeValueChamp(_ChampInterne, _Operation._Environment, _Operation._SqlConnection, true));
                     }
                     else
                     {
@@ -379,7 +380,7 @@ namespace RenviNex.Replication
                 }
                 else
                 {
-                    BufferWhere.AppendFormat("{0} = {1}", _ChampInterne, _Fields.ReturnObject(_ChampInterne).Value);
+                    BufferWhere.AppendFormat("{0}{1}", _ChampInterne, _Fields.SafeValueChamp(_ChampInterne, _Operation._Environment, _Operation._SqlConnection, true));
                 }
                 StringBuilder BufferField = new StringBuilder();
                 PFields.Add(new Field(_ChampInterne, ""));
@@ -873,7 +874,11 @@ namespace RenviNex.Replication
                     if (info.Value == "" || info.Value == "%nil%" || info.Value == null || info.Value == "0")
                     {
                         if (Operation._EspaceOperation._DicMagic.ContainsKey(key))
+                        {
                             fields.Add(new MagicField(info.Champ, Operation._EspaceOperation._DicMagic[key].Valeur, key));
+                            if (info.Champ == ChampInterne())
+                                LN_Part = true;
+                        }
                         else if (info.Champ == ChampInterne())
                         {
                             string value = CalNoInterne().ToString();
@@ -990,7 +995,9 @@ namespace RenviNex.Replication
                     return "= now()";
                 return "now()";
             }
-            if (IsNumeric)
+            double numericValue;
+            if (IsNumeric && double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out numericValue)
+                && !double.IsNaN(numericValue) && !double.IsInfinity(numericValue))
             {
                 if (Condition)
                     return string.Format("= {0}", Value);
