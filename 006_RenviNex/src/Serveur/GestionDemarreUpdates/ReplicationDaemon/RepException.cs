@@ -64,6 +64,8 @@ namespace RenviNex
 
         public string GetFormated(string StartOfEachLine)
         {
+            if (this.RepError == null)
+                return new RepError { BaseStringRawError = this.Message }.GetFormated(StartOfEachLine);
             return this.RepError.GetFormated(StartOfEachLine);
         }
     }
