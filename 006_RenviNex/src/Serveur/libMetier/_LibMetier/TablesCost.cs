@@ -148,6 +148,7 @@ namespace RenviNex
             }
             catch (Exception e)
             {
+                _UpToDate = false;
                 throw new LException(e, "Erreur au chargement du cache {0}", CacheName);
             }
         }
