@@ -440,7 +440,7 @@ namespace RenviNex
 			}
 			else
 			{
-				triggers = _TriggersByTableName.GetOrAdd(table, (key) => new TriggersEvents());
+				triggers = _TriggersByTableName.GetOrAdd(table.Trim().ToLower(), (key) => new TriggersEvents());
 			}
 			if (triggers != null)
 			{
@@ -460,7 +460,7 @@ namespace RenviNex
 			}
 			else
 			{
-				triggers = _TriggersByTableName.GetOrAdd(table, (key) => new TriggersEvents());
+				triggers = _TriggersByTableName.GetOrAdd(table.Trim().ToLower(), (key) => new TriggersEvents());
 			}
 			if (triggers != null)
 			{
