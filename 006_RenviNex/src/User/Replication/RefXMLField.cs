@@ -119,7 +119,7 @@ namespace RenviNex.Replication
 				foreach (String balise in _LocateXMLField.Keys)
 				{
 					return Value.Contains("<" + balise + " ") ||
-						   Value.Contains("<" + balise + " ") ||
+						   Value.Contains("<" + balise + ">") ||
 						   Value.Contains("&lt;" + balise + " ") ||
 						   Value.Contains("&lt;" + balise + "&gt;");
 				}
@@ -153,7 +153,7 @@ namespace RenviNex.Replication
 		                        continue;
 
 		                    var Balise = "<" + pair.Key + " ";
-		                    var Balise2 = "<" + pair.Key + " ";
+		                    var Balise2 = "<" + pair.Key + ">";
                             var Balise3 = "&lt;" + pair.Key + " ";
 
 		                    if (Value.Contains(Balise) || Value.Contains(Balise2) || Value.Contains(Balise3) || Value.Contains($"&lt;{pair.Key}&gt;"))
