@@ -80,7 +80,7 @@ namespace RenviNex.Replication
                 {
                     int n_retour = data.DataReader.GetInt32(0);
 
-                    if (n_retour > 0)
+                    if (n_retour > 0 && !data.DataReader.IsDBNull(3))
                     {
                         Commandbon = String.Format("UPDATE bon SET n_retour = '{0}', date_retour = '{2}' WHERE no_bon = '{1}'",
                                         n_retour, _Fields.ValeurChamp("no_bon"), StringSQL.FormatSQLDate(data.DataReader.GetDateTime(3)));
