@@ -389,10 +389,11 @@ namespace TemplateRecord
                     catch (NullReferenceException)
                     {
                         logger.ULog.AppLog.Warning("Impossible de fermer une fenêtre inexistante !");
-                        GetWindow().DialogResult = DialogResult.Abort;
+                        VForm win = GetWindow();
+                        if (win != null) win.DialogResult = DialogResult.Abort;
                     }
                 }
-                else
+                else if (GetWindow() != null)
                     GetWindow().DialogResult = DialogResult.Ignore;
             }
         }
