@@ -168,8 +168,8 @@ namespace TemplateRecord.Block
         protected virtual void DeletingData(Traitment DeleteTraitment, object[] reference, object[] Quarantaine)
         {
             Instructions Instructions = new Instructions();
-            EventArgMetier em = new EventArgMetier();
-            EvCreationMetierDirect(this, em);
+            EventArgMetier em = EvCreationMetierDirect != null ? new EventArgMetier() : new EventArtMetierTraitement(new ContexteFrontEnd(DeleteTraitment));
+            if (EvCreationMetierDirect != null) EvCreationMetierDirect(this, em); else EvCreationMetierTraitement(this, (EventArtMetierTraitement)em);
             _Metier = em.Metier;
 
             for (int i = 0; i < reference.Length; i++)
@@ -448,7 +448,7 @@ namespace TemplateRecord.Block
 
         public void NewMetier(ThreadStart AppelFin = null)
 		{
-            if (EvCreationMetierTraitement != null)
+            if (EvCreationMetierDirect != null)
             {
                 AppelEvCreationMetierDirect(AppelFin) ;
                 OnEvMetierInit();
