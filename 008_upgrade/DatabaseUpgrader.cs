@@ -76,6 +76,8 @@ namespace upgrade_db
         {
             List<ServiceInfos> RepServices = ServicesPolaris();
             ServiceUtils_Interne.StopService(RepServices);
+            try
+            {
             Installation Ancienne = Trouver(Params.CurrentPgPath);
             if (Params.HaveToInstall)
             {
@@ -130,7 +132,11 @@ namespace upgrade_db
                 ServiceUtils_Interne.StartService(Nouvelle.Service);
             else
                 Executer("pg_ctlcluster", Nouvelle.Service + " start");
-            ServiceUtils_Interne.StartService(RepServices);
+            }
+            finally
+            {
+                ServiceUtils_Interne.StartService(RepServices);
+            }
             if (Params.DeleteSetupAfter)
                 File.Delete(Params.SetupPath);
         }
