@@ -158,7 +158,7 @@ namespace upgrade_db
                                 throw new Exception("Attente annuler"); }
                                 int Time = 1000; 
                                 
-                                Time = Math.Min(Time, (int)(UpgradeArgs.WaitUntil - DateTime.Now).TotalMilliseconds);
+                                Time = (int)Math.Min(Time, (UpgradeArgs.WaitUntil - DateTime.Now).TotalMilliseconds);
                                 Thread.Sleep(Time);
                             } while ((UpgradeArgs.WaitUntil - DateTime.Now).TotalMilliseconds > 0);
                             using (MemoryMappedViewAccessor accessor = MemoryMappedFile.CreateViewAccessor())
