@@ -274,6 +274,10 @@ namespace upgrade_db
                 }
                 catch (Exception ex)
                 {
+                    //Arrêt du serveur Postgre
+                    ServiceUtils_Interne.StopService(ServiceName);
+                    //Démarrage du serveur Postgre
+                    ServiceUtils_Interne.StartService(ServiceName);
                     throw ex;
                 }
             }
