@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 
@@ -79,20 +80,22 @@ namespace NetworkLayer.Comm
 
         private static byte[] ReadExactly(Stream Input, int Size, bool EofAllowed)
         {
-            byte[] buffer = new byte[Size];
+            MemoryStream data = new MemoryStream();
+            byte[] buffer = new byte[Math.Min(Size, 81920)];
             int read = 0;
             while (read < Size)
             {
-                int n = Input.Read(buffer, read, Size - read);
+                int n = Input.Read(buffer, 0, Math.Min(buffer.Length, Size - read));
                 if (n <= 0)
                 {
                     if (read == 0 && EofAllowed)
                         return null;
                     throw new EndOfStreamException("Connexion VNW interrompue");
                 }
+                data.Write(buffer, 0, n);
                 read += n;
             }
-            return buffer;
+            return data.ToArray();
         }
     }
 }
