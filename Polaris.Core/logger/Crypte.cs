@@ -29,7 +29,7 @@ namespace logger
                 rsa = new RSACryptoServiceProvider { PersistKeyInCsp = false };
                 rsa.FromXmlString(File.ReadAllText(File.Exists(fPrivee) ? fPrivee : fPublique));
             }
-            else if (privee)
+            else if (privee && !File.Exists(fPublique))
             {
                 rsa = new RSACryptoServiceProvider(2048) { PersistKeyInCsp = false };
                 Directory.CreateDirectory(DossierCles);
