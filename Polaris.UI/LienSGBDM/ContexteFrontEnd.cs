@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using RenviNex;
 using RenviNex.Replication;
@@ -21,6 +22,15 @@ namespace LienSGBDM
         private readonly object _Sync = new object();
         private ContexteTransaction _Transaction;
         private Instructions _EnTransaction;
+        private List<RepJob> _JobsEnTransaction;
+
+        private static RepJob CreerJob(Instructions Instructions, RepPriorities RepPriorities, JobTypes JobTypes, string[] No_Magasins, bool Differee)
+        {
+            RepJob Job = new RepJob(Instructions) { Priority = RepPriorities, JobType = JobTypes, No_Magasins = No_Magasins ?? new string[0] };
+            if (Differee)
+                Job.F |= OperationFlag.Differed;
+            return Job;
+        }
 
         public ContexteFrontEnd(ProgressTraitment ProgressTraitment)
             : base(ProgressTraitment, SGBDM.ListeConnexions, Parametre.CurrentUser.Params, SGBDM.Replicateur.CurrentRights, false,
@@ -63,14 +73,14 @@ namespace LienSGBDM
             {
                 if (_Transaction != null)
                 {
-                    _EnTransaction.Add(Instructions);
+                    if (RepPriorities == RepPriorities.Normale && JobTypes == JobTypes.Standard && (No_Magasins == null || No_Magasins.Length == 0) && !Differee)
+                        _EnTransaction.Add(Instructions);
+                    else
+                        _JobsEnTransaction.Add(CreerJob(Instructions, RepPriorities, JobTypes, No_Magasins, Differee));
                     return new NoReturns();
                 }
             }
-            RepJob Job = new RepJob(Instructions) { Priority = RepPriorities, JobType = JobTypes, No_Magasins = No_Magasins ?? new string[0] };
-            if (Differee)
-                Job.F |= OperationFlag.Differed;
-            return SendToReplicateur(Job);
+            return SendToReplicateur(CreerJob(Instructions, RepPriorities, JobTypes, No_Magasins, Differee));
         }
 
         public override ContexteTransaction Transaction(bool Reload = true)
@@ -81,6 +91,7 @@ namespace LienSGBDM
                 {
                     _Transaction = new ContexteTransaction { TransactionName = Guid.NewGuid().ToString("N") };
                     _EnTransaction = new Instructions();
+                    _JobsEnTransaction = new List<RepJob>();
                 }
                 _Transaction.Cpt++;
                 return _Transaction;
@@ -96,6 +107,7 @@ namespace LienSGBDM
         {
             ContexteTransaction t;
             Instructions envoi;
+            List<RepJob> jobs;
             lock (_Sync)
             {
                 if (_Transaction == null)
@@ -104,10 +116,14 @@ namespace LienSGBDM
                     return new NoReturns();
                 t = _Transaction;
                 envoi = _EnTransaction;
+                jobs = _JobsEnTransaction;
                 _Transaction = null;
                 _EnTransaction = null;
+                _JobsEnTransaction = null;
             }
             NoReturns retour = envoi.Count == 0 ? new NoReturns() : SendToReplicateur(new RepJob(envoi) { JobType = JobTypes.Standard, No_Magasins = new string[0] });
+            foreach (RepJob job in jobs)
+                retour.Add(SendToReplicateur(job));
             ContextEventCommitArgs args = new ContextEventCommitArgs(retour);
             t.OnEvReload(args);
             t.OnEvCloture(args);
@@ -120,6 +136,7 @@ namespace LienSGBDM
             {
                 _Transaction = null;
                 _EnTransaction = null;
+                _JobsEnTransaction = null;
             }
         }
 
