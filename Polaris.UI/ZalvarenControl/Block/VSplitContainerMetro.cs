@@ -20,11 +20,13 @@ namespace ZalvarenControl.Block
 
         void ISupportInitialize.BeginInit()
         {
+            base.BeginInit();
             SuspendLayout();
         }
 
         void ISupportInitialize.EndInit()
         {
+            base.EndInit();
             ResumeLayout(true);
         }
     }
