@@ -122,7 +122,7 @@ namespace Polaris.Tests
             File.WriteAllText(piece, "chiffres du jour");
             string depot = Path.Combine(F.Dossier, "depot");
             UMessage msg = new UMessage { Subject = "Bilan {y}", BigBody = "<p>Bonjour</p>", SmallBody = "Votre bilan est prêt" };
-            msg.AddRecipients($"client@exemple.test;sms://06 12 34 56 78;ftp://u:p@127.0.0.1:{F.Ftp}/;{depot};imsg://vendeur");
+            msg.AddRecipients($"client@exemple.test;autre@exemple.test (Autre client);sms://06 12 34 56 78;ftp://u:p@127.0.0.1:{F.Ftp}/;{depot};imsg://vendeur");
             msg.AddAttachment(UMessageAttachment.CreateFromFile(piece, "rapport.txt", "text/plain", false), "", UMessageAttachmentZipMethod.MODEZIP_NONE);
             using (ContexteReplicateur ctx = F.Ctx())
                 msg.Send(ctx);
@@ -132,6 +132,7 @@ namespace Polaris.Tests
                 && File.Exists(Path.Combine(depot, "rapport.txt")) && F.Campagnes_("campaigns").Contains("Started"));
             string mail = F.Mails().Single(m => m.Contains("client@exemple.test"));
             Assert.Contains("To: client@exemple.test", mail);
+            Assert.Contains("autre@exemple.test", mail);
             Assert.Contains("admin@polaris.test", mail.Split('\n').First(l => l.StartsWith("From:")));
             Assert.Contains("rapport.txt", mail);
             Assert.Equal("chiffres du jour", File.ReadAllText(Path.Combine(F.Dossier, "ftp", "rapport.txt")));
