@@ -143,6 +143,15 @@ namespace Polaris.Tests
             Assert.Contains("Votre bilan est prêt", campagnes);
             Assert.Equal("<p>Bonjour</p>", Inbox(sujet, 32768));
             CronMessagesFixture.Attend(() => F.Count($"imessage WHERE envoye AND sujet = '{sujet}'") == 1);   // éléments envoyés
+
+            // Le dépôt suivant du même nom remplace le fichier.
+            File.WriteAllText(piece, "chiffres du lendemain");
+            UMessage suite = new UMessage { Subject = "Bilan suivant", BigBody = "x", SmallBody = "x" };
+            suite.AddRecipients(depot);
+            suite.AddAttachment(UMessageAttachment.CreateFromFile(piece, "rapport.txt", "text/plain", false), "", UMessageAttachmentZipMethod.MODEZIP_NONE);
+            using (ContexteReplicateur ctx = F.Ctx())
+                suite.Send(ctx);
+            CronMessagesFixture.Attend(() => File.ReadAllText(Path.Combine(depot, "rapport.txt")) == "chiffres du lendemain");
         }
 
         [Fact]
