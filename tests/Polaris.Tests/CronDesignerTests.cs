@@ -99,6 +99,10 @@ namespace Polaris.Tests
             Assert.True(e.CutAtMarque);
             Assert.Equal(RepCommon.PlancheEtiquettesOptions.NoPageNumber, e.PlancheOptions);
             Assert.Equal("marque,prix", e.StringTri);
+            // sans pagination enregistrée, la case « Faire figurer la pagination » est décochée
+            if (Ecran)
+                using (CronDesigner.LocalControls.EtqPrintOptions o = new CronDesigner.LocalControls.EtqPrintOptions())
+                    Assert.False(((CheckBox)o.Controls.Find("vCheckBoxPagination", true)[0]).Checked);
         }
 
         [Fact]
