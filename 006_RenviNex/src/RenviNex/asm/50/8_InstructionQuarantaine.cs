@@ -33,7 +33,7 @@ namespace RenviNex.Replication
 
 		protected internal override string _SqlQuery()
 		{
-            return string.Format("UPDATE {1} SET quarantaine = {0} WHERE {2} = '{3}'", (int)_Quarantaine, _Table, _ChampInterne, _Numero);
+            return string.Format("UPDATE {1} SET quarantaine = {0} WHERE {2} = '{3}'", (int)_Quarantaine, _Table, _ChampInterne, _Numero?.Replace("'", "''"));
 		}
 
 		protected internal override void _WriteSql(Operation Operation,double Version, NoReturns NoReturns)
