@@ -349,6 +349,11 @@ namespace Polaris.Tests
             Assert.Equal("30.00 28.00 50.00 20.00 40.00", F.Sql($"SELECT concat_ws(' ', p1, pvs1, p2, pvs2, pva) FROM {prix}{m2} AND no_soldemagasin = {m2}"));
             Assert.Equal(1L, F.Count($"article WHERE no_critmod = {cm} AND no_magasin = {m3}"));
             Assert.Equal(0L, F.Count(prix + m3));
+
+            // La même taille d'une autre grille pour deux magasins d'un travail : corrigée en la taille du modèle de même libellé, les deux fois.
+            F.Sql($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille) VALUES ({lt + 16384}, 'L', {lt + 16384})");
+            F.Job(RepDaemonBase.NewJob(new InstArticle(cm.ToString(), m2.ToString(), (lt + 16384).ToString()), new InstArticle(cm.ToString(), m3.ToString(), (lt + 16384).ToString())));
+            Assert.Equal(0L, F.Count($"article WHERE no_critmod = {cm} AND no_libtaille = {lt + 16384}"));
         }
         [Fact]
         public void SaleServesACustomerOrder()
