@@ -261,7 +261,8 @@ namespace Polaris.Tests
                 Assert.True(Crypte.Verifier(Signature.GetChaineFactureASigner(ctx, fa), signature($"SELECT signature FROM facture WHERE no_facture = {fa}")[2]));
             }
 
-            // L'archive du mois reprend et vérifie les grands totaux, le duplicata et la facture.
+            // L'archive du mois reprend et vérifie les grands totaux, le duplicata (un motif à accolades) et la facture.
+            F.Sql($"UPDATE duplicata SET motif = 'Ticket {{illisible}}' WHERE no_duplicata = {du}");
             F.Job(RepDaemonBase.NewJob(new InsArchive(new DateTime(2026, 5, 4), "", InsArchive.TypeGeneneration.MoisDate)));
             string[] noms = Entrees(File.OpenRead(Path.Combine(F.Daemon.Reglages.ZonePath, "Archives", "Mois", "Archive202605-NUR11.zip"))).Select(e => e.Key).ToArray();
             foreach (string n in new[] { "R13-63J", "R12-63J", "R13-63M", "R1213-62", "R12-61" })
