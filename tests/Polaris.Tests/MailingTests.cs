@@ -72,6 +72,17 @@ namespace Polaris.Tests
                 Assert.Equal("Printemps", relu.GetMailingLibelle());
                 Assert.Single(relu.GetMailingFilters());
                 Assert.Equal("b.montant", MetierMailing.ChampSQL.Return(MetierMailing.ChampExport.MontantBon));
+
+                // Bon de 10 % des ventes de 2024 dans la monnaie choisie : celles d'un magasin d'une autre monnaie n'y sont pas.
+                F.Sql("INSERT INTO magasin (no_magasin, code_magasin, no_monnaies) VALUES (950, 95, 1), (951, 96, 2);"
+                    + "INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (950, 950, '2024-03-01'), (951, 951, '2024-03-01');"
+                    + "INSERT INTO ligvte (no_ligvte, no_entvte, no_membre, total) VALUES (950, 950, 1, 100), (951, 951, 1, 300)");
+                MetierMailing p = Campagne(ctx, "Pourcentage", DateTime.Today);
+                p.GetMailingParams().Bons = new MetierMailing.InfoBon { GenerationBon = true, Type = MetierMailing.TypeDeBon.POURCENTAGE, NoMonnaies = 1, Montant = 10,
+                    DateDebut = new DateTime(2024, 1, 1), DateFin = new DateTime(2024, 12, 31) };
+                p.Sauvegarde(ctx, true);
+                p.CalculBons(ctx);
+                Assert.Equal(10m, F.Sql("SELECT b.montant FROM mailingmembre cm JOIN bon b ON b.no_bon = cm.no_bon WHERE cm.no_membre = 1 AND cm.no_mailing = " + p.GetMailingNoMailing()));
             }
         }
 
