@@ -117,6 +117,14 @@ namespace Polaris.Tests
                 MetierDebit d = vente("cc").CreateMetierDebit(ctx, cfg, true);
                 Assert.False(d.IsCreation());
                 Assert.Equal(d.GetPrincipalMagicField("no_ligvte").Value, vente("cc").CreateMetierDebit(ctx, cfg, true).GetPrincipalMagicField("no_ligvte").Value);
+
+                // Recharge de 50 d'une carte prépayée à 80 sur 100 : refusée, elle passerait sa valeur maximum.
+                F.Sql("INSERT INTO code (no_code, code, type) VALUES (2, 'CP1', 0); INSERT INTO cpcarte (no_cpcarte, no_code, valeur, valeur_max) VALUES (1, 2, 80, 100)");
+                MetierDebit.WebConnectVenteUpdateable recharge = vente("cc");
+                recharge.RefExt = "A2";
+                recharge.Reglements[0].Montant = 70;
+                recharge.RechargeCartePrePayees.Add(new MetierDebit.WebConnectCartePrePayee { Code = "CP1", Montant = 50 });
+                Assert.Contains("CP1", Assert.Throws<LException>(() => recharge.CreateMetierDebit(ctx, cfg, true)).Message);
             }
             Assert.Equal(1L, F.Count("ligvte WHERE tag = 'WC-A1' AND total = 20"));
             Assert.Equal(1L, F.Count("modreg JOIN ligvte USING(no_ligvte) WHERE tag = 'WC-A1' AND rg = 20"));
