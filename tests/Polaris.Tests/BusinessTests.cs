@@ -104,8 +104,8 @@ namespace Polaris.Tests
         public void SaleSignedGrandTicketAndAuditSnapshots()
         {
             F.Sql($"INSERT INTO magasin (no_magasin, code_magasin, nom) VALUES ({BusinessFixture.No(1)}, 1, 'Vente') ON CONFLICT DO NOTHING");
-            long t1 = F.Vente(10, 12m), t2 = F.Vente(11, 30m);
-            foreach (long t in new[] { t1, t2 })
+            long t1 = F.Vente(10, 12m), t2 = F.Vente(11, 30m), t3 = F.Vente(12, -30m);
+            foreach (long t in new[] { t1, t2, t3 })
                 F.Job(RepDaemonBase.NewJob(new InsSignerVente("ligvte", new MagicField("no_ligvte", t)), new InsGrandTicket(new MagicField("no_ligvte", t))));
 
             string s1 = (string)F.Sql($"SELECT signature FROM ligvte WHERE no_ligvte = {t1}"), s2 = (string)F.Sql($"SELECT signature FROM ligvte WHERE no_ligvte = {t2}");
@@ -116,6 +116,7 @@ namespace Polaris.Tests
             {
                 Assert.True(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, t2), s2.Split('\t')[2]));
                 Assert.True(Crypte.Verifier(Signature.GetChaineGrandTicketASigner(ctx, t2), ((string)F.Sql($"SELECT signature FROM grandticket WHERE no_ligvte = {t2}")).Split('\t')[2]));
+                Assert.StartsWith("-30002000-3000,", Signature.GetChaineVenteASigner(ctx, t3));  // un remboursement signe ses règlements négatifs
                 // Une ligne changée après coup casse la signature.
                 F.Sql($"UPDATE detvte SET pvt = 3 WHERE no_ligvte = {t2}");
                 Assert.False(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, t2), s2.Split('\t')[2]));
