@@ -163,6 +163,11 @@ namespace Polaris.Tests
             // Un gencod de plus pour ce critère et cette taille : code et lien critcode.
             F.Job(RepDaemonBase.NewJob(new InstGencodMagic(Champs(new Field("no_code", BusinessFixture.No(36)), new Field("code", "3700000000015"), new Field("type", 1)), new MagicField("no_critmod", cm), lt)));
             Assert.Equal(1L, F.Count($"code JOIN critcode USING (no_code) WHERE code = '3700000000015' AND no_critmod = {cm} AND no_libtaille = {lt}"));
+
+            // Le même gencod passé sur une taille sans dispotaille : son lien critcode suit, sans dispotaille.
+            F.Sql($"INSERT INTO libtaille (no_libtaille, libelle, no_grille_taille) VALUES ({BusinessFixture.No(37)}, 'L', 1)");
+            F.Job(RepDaemonBase.NewJob(new InstGencodMagic(Champs(new Field("no_code", BusinessFixture.No(36)), new Field("code", "3700000000015"), new Field("type", 1)), new MagicField("no_critmod", cm), BusinessFixture.No(37))));
+            Assert.Equal(1L, F.Count($"code JOIN critcode USING (no_code) WHERE code = '3700000000015' AND no_libtaille = {BusinessFixture.No(37)} AND no_dispotaille IS NULL"));
         }
 
         // Les entrées d'une archive zip, dans leur ordre, et leur réécriture.
