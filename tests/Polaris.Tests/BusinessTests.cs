@@ -370,10 +370,11 @@ namespace Polaris.Tests
                 $"INSERT INTO si_entcdecli (no_si_entcdecli) VALUES ({e}); INSERT INTO si_ligcdecli (no_si_ligcdecli, no_si_entcdecli, no_critmod) VALUES ({e}, {e}, 77);" +
                 $"INSERT INTO si_detcdecli (no_si_detcdecli, no_si_ligcdecli, no_article, qte_cde) VALUES ({e}, {e}, {a}, 3);" +
                 $"INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES ({l}, {e}, current_date); INSERT INTO ligvte (no_ligvte, no_entvte) VALUES ({l}, {l});" +
-                $"INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte) VALUES ({l}, {l}, {a}, 77, 2)");
+                $"INSERT INTO detvte (no_detvte, no_ligvte, no_article, no_critmod, qt_vte) VALUES ({l}, {l}, {a}, 77, 2), ({BusinessFixture.No(93)}, {l}, {a}, NULL, 1)");  // une ligne sans critère ne sert rien
             F.Job(RepDaemonBase.NewJob(new InstMajCdeCliMagic(e.ToString(), l.ToString())));
             Assert.Equal(1L, F.Count($"ligvtecdecli WHERE no_si_entcdecli = {e} AND no_ligvte = {l}"));
             Assert.Equal(2, F.Sql($"SELECT qteres FROM detvte WHERE no_detvte = {l}"));
+            Assert.Equal(0, F.Sql($"SELECT qteres FROM detvte WHERE no_detvte = {BusinessFixture.No(93)}"));
             Assert.Equal(2, F.Sql($"SELECT qte_exp FROM si_detcdecli WHERE no_si_detcdecli = {e}"));
             Assert.Equal((int)TRAITEMENT_CDES.VALIDEE_MANQUE, F.Sql($"SELECT etat FROM si_entcdecli WHERE no_si_entcdecli = {e}"));  // un article reste à servir
         }
