@@ -159,6 +159,10 @@ namespace Polaris.Tests
             Assert.Equal(new object[] { 50m, 1, 5, new DateTime(2026, 3, 2) }, new[] { F.Sql($"SELECT vente FROM carte WHERE no_carte = {carte}"),
                 F.Sql($"SELECT n_passage FROM carte WHERE no_carte = {carte}"), F.Sql($"SELECT n_point FROM carte WHERE no_carte = {carte}"), F.Sql($"SELECT date_passage FROM carte WHERE no_carte = {carte}") });
             Assert.Equal(1, F.Sql($"SELECT n_retour FROM bon WHERE no_bon = {bon}"));
+            // Sa ligne de vente annulée, le bon n'a plus de date de retour.
+            F.Sql($"UPDATE ligvte SET annulation = true WHERE no_ligvte = {d}");
+            F.Job(RepDaemonBase.NewJob(new InstMajBon(bon)));
+            Assert.Equal(1L, F.Count($"bon WHERE no_bon = {bon} AND date_retour IS NULL"));
 
             // Un gencod de plus pour ce critère et cette taille : code et lien critcode.
             F.Job(RepDaemonBase.NewJob(new InstGencodMagic(Champs(new Field("no_code", BusinessFixture.No(36)), new Field("code", "3700000000015"), new Field("type", 1)), new MagicField("no_critmod", cm), lt)));
