@@ -117,6 +117,19 @@ namespace Polaris.Tests
                 Assert.True(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, t2), s2.Split('\t')[2]));
                 Assert.True(Crypte.Verifier(Signature.GetChaineGrandTicketASigner(ctx, t2), ((string)F.Sql($"SELECT signature FROM grandticket WHERE no_ligvte = {t2}")).Split('\t')[2]));
                 Assert.StartsWith("-30002000-3000,", Signature.GetChaineVenteASigner(ctx, t3));  // un remboursement signe ses règlements négatifs
+                // Sans clé privée, signer ne remplace pas la clé publique : les signatures passées restent vérifiables.
+                string cles = Crypte.DossierCles, publique = Directory.CreateDirectory(Path.Combine(F.Daemon.Reglages.ZonePath, "nf525-publique")).FullName;
+                File.Copy(Path.Combine(cles, "nf525.pub"), Path.Combine(publique, "nf525.pub"), true);
+                Crypte.DossierCles = publique;
+                try
+                {
+                    Assert.Throws<CryptographicException>(() => Crypte.Signer("vente"));
+                    Assert.True(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, t2), s2.Split('\t')[2]));
+                }
+                finally
+                {
+                    Crypte.DossierCles = cles;
+                }
                 // Une ligne changée après coup casse la signature.
                 F.Sql($"UPDATE detvte SET pvt = 3 WHERE no_ligvte = {t2}");
                 Assert.False(Crypte.Verifier(Signature.GetChaineVenteASigner(ctx, t2), s2.Split('\t')[2]));
