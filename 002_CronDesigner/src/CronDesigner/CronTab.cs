@@ -158,7 +158,7 @@ namespace CronDesigner
                                 RepMessage Repmsg = SGBDM.Replicateur.Send(Source, VNWPacket.BuildQuery("LAUNCHCRON", No_CronTab));
 
                                 //Si renvoi non OK, exception
-                                if((int) Repmsg.AnswerCode != 250)
+                                if(Repmsg.AnswerCode != RepMessage.CodeRéponse.TraitementOk)
                                     throw new RepException(Repmsg);
                             }
                         };
