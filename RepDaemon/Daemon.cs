@@ -274,7 +274,7 @@ namespace RepDaemon
                 List<string> descente = new List<string>();
                 for (int p = 0; p < NbPrioritiesHandled; p++)
                 {
-                    StringBuilder condition = new StringBuilder(string.Format("priority = {0} AND (op_id & 16383) <> {1} AND ", p, nur));
+                    StringBuilder condition = new StringBuilder(string.Format("priority = {0} AND (op_id & {2}) <> {1} AND ", p, nur, ConstantesTechniques.MaskNoInterne));
                     if (LocalReplicationMap.GenerateWhereConditionForPriority(carte, condition, (RepPriorities)p))
                         descente.AddRange(OpIdUtils.GetFromBase(pt, SqlPool, conn, condition.Append(" ORDER BY oa").ToString()).Select(id => RepJob.LoadFromBase(pt, conn, id).ToXml()));
                 }
