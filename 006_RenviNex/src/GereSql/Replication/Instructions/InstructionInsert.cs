@@ -167,7 +167,7 @@ namespace RenviNex.Replication
             }
             else
             {
-                this._Operation._OperationProgressTraitment.Logs.Warning(new UEG_Exception((uint)33554548, new object[] { this._Table, this._Fields.ValeurChamp(this._ChampInterne) }));
+                this._Operation._OperationProgressTraitment.Logs.Warning(new UEG_Exception(33554548, new object[] { this._Table, this._Fields.ValeurChamp(this._ChampInterne) }));
             }
         }
 

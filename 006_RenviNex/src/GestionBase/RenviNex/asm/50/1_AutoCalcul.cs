@@ -132,7 +132,7 @@ namespace RenviNex.Replication
 
 					if (_Key)
 					{
-						decimal Valeur = Math.Truncate(Convert.ToDecimal(maxTrouver) / (decimal)10) + _Cpt;
+						decimal Valeur = Math.Truncate(Convert.ToDecimal(maxTrouver) / 10) + _Cpt;
 						Return = Ean13.CalculEan(string.Format("{0:d" + (_TailleCode - 1).ToString() + "}", Convert.ToInt64(Valeur))).TrimStart('0').Trim();
 					}
 					else
