@@ -79,8 +79,7 @@ namespace RenviNex.Replication
 				{
 					strWhere = strWhere.Remove(strWhere.Length - 5, 5);
 				}
-				string q = string.Format("UPDATE {0} SET {1} WHERE {2}", _Table, strFields.ToString(), strWhere.ToString());
-			return q;
+				return string.Format("UPDATE {0} SET {1} WHERE {2}", _Table, strFields.ToString(), strWhere.ToString());
 			}
 			return "";
 		}
