@@ -11,7 +11,7 @@ namespace Mailing
             InitializeComponent();
             BlockParametre BlockParametre = new BlockParametre();
             BlockParametre.TitreEnCreation = LoadResources.LoadPack.Translate("Création d'une campagne de publipostage/Mailing");
-            BlockParametre.TytreEnModification = LoadResources.LoadPack.Translate("Visualisation d'une campagne de publipostage/Mailing");
+            BlockParametre.TitreEnModification = LoadResources.LoadPack.Translate("Visualisation d'une campagne de publipostage/Mailing");
             BlockParametre.TitreAction = LoadResources.LoadPack.Translate("Création d'une campagne de publipostage/Mailing");
 
             BlockParametre.ParametreIBlock ParamIBlockHeader = new BlockParametre.ParametreIBlock(new BlockEntMailing(),

@@ -45,7 +45,7 @@ namespace TemplateRecord.Block
         }
         public readonly List<ParametreIBlock> ListBlock = new List<ParametreIBlock>();
         public string TitreEnCreation = "";
-        public string TytreEnModification = "";
+        public string TitreEnModification = "";
         public readonly ParametreIBlock BlockListe = new ParametreIBlock();
         public string DocumentDAide = "";
         public string TitreAction = "";
