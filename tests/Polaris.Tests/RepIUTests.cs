@@ -47,9 +47,7 @@ namespace Polaris.Tests
         public void SendSMS_RefuseSansCreditPuisEnvoieApresCredit()
         {
             int port = PortLibre();
-            string stub = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/commapi/commapi.py");
-            if (!File.Exists(stub))
-                stub = "/work/main/stubs/commapi/commapi.py";
+            string stub = Path.Combine(RepDaemonBase.Depot(), "stubs", "commapi", "commapi.py");
             using (Process p = Process.Start(new ProcessStartInfo("python3", stub + " --port " + port) { UseShellExecute = false }))
             {
                 try
