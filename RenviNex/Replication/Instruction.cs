@@ -194,16 +194,16 @@ namespace RenviNex.Replication
                 this._Operation._EspaceOperation.Results._NbModifs += num;
                 if (num == 0 && this._ErreurStop)
                 {
-                    this._Operation._OperationProgressTraitment.Logs.Error(new UEG_Exception((uint)50331654, new object[] { sql }));
+                    this._Operation._OperationProgressTraitment.Logs.Error(new UEG_Exception(50331654, new object[] { sql }));
                 }
                 else if (num == 0 && this._ErreurSiPasDeModif)
                 {
-                    this._Operation._OperationProgressTraitment.Logs.Warning((Exception)new UEG_Exception((uint)50331654, new object[] { sql }));
+                    this._Operation._OperationProgressTraitment.Logs.Warning(new UEG_Exception(50331654, new object[] { sql }));
                 }
             }
             catch (Exception ex)
             {
-                throw new UEG_Exception(ex, (uint)16777221, new object[] { sql });
+                throw new UEG_Exception(ex, 16777221, new object[] { sql });
             }
         }
 
@@ -239,7 +239,7 @@ namespace RenviNex.Replication
             }
             catch (Exception ex)
             {
-                throw new UEG_Exception(ex, (uint)16777219, new object[] { dbCommand.CommandText });
+                throw new UEG_Exception(ex, 16777219, new object[] { dbCommand.CommandText });
             }
         }
 
@@ -250,7 +250,7 @@ namespace RenviNex.Replication
             InfoTable infoTable = this._Operation._Environment.Daemon.SqlPool.BaseSchema.ReturnObject(table.ToLower().Trim());
             if (infoTable == (InfoTable)null)
             {
-                throw new Exception(LoadResources.LoadPack.StringFormat("La table «{0}» recherchée dans ChampInterne est introuvable !", (object)table));
+                throw new Exception(LoadResources.LoadPack.StringFormat("La table «{0}» recherchée dans ChampInterne est introuvable !", table));
             }
 
             if (infoTable.ClePrimaire.Index.Length > 1)
@@ -278,12 +278,12 @@ namespace RenviNex.Replication
             try
             {
                 IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
-                this._Operation._OperationProgressTraitment.Logs.Debug("Mappage du numéro {0} vers le numéro {1} de la table {2}", (object)VNoInterne, (object)RNoInterne, (object)table);
-                cmd = string.Format("SELECT count(*) FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)table, (object)vNo);
+                this._Operation._OperationProgressTraitment.Logs.Debug("Mappage du numéro {0} vers le numéro {1} de la table {2}", VNoInterne, RNoInterne, table);
+                cmd = string.Format("SELECT count(*) FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", table, vNo);
                 dbCommand.CommandText = cmd;
                 if (Convert.ToInt64(dbCommand.ExecuteScalar()) == 0L)
                 {
-                    cmd = string.Format("INSERT INTO mappage (nomtable, vno_interne, rno_interne) VALUES('{0}', '{1}', '{2}')", (object)table, (object)vNo, (object)rNo);
+                    cmd = string.Format("INSERT INTO mappage (nomtable, vno_interne, rno_interne) VALUES('{0}', '{1}', '{2}')", table, vNo, rNo);
                     this._Execute(cmd);
                     lock (Instruction.ObjSync)
                     {
@@ -294,17 +294,17 @@ namespace RenviNex.Replication
                         }
                     }
                 }
-                cmd = string.Format("UPDATE mappage SET rno_interne = '{0}' WHERE nomtable = '{1}'AND vno_interne = '{2}'", (object)rNo, (object)table, (object)vNo);
+                cmd = string.Format("UPDATE mappage SET rno_interne = '{0}' WHERE nomtable = '{1}'AND vno_interne = '{2}'", rNo, table, vNo);
                 dbCommand.CommandText = cmd;
                 if (dbCommand.ExecuteNonQuery() == 0)
                 {
-                    throw new UEG_Exception((uint)16777221, new object[] { dbCommand.CommandText });
+                    throw new UEG_Exception(16777221, new object[] { dbCommand.CommandText });
                 }
 
             }
             catch (Exception ex)
             {
-                throw new UEG_Exception(ex, (uint)16777221, new object[] { cmd });
+                throw new UEG_Exception(ex, 16777221, new object[] { cmd });
             }
         }
 
@@ -337,7 +337,7 @@ namespace RenviNex.Replication
                 if (!(VNoInterne == "null") && !(VNoInterne == "%nil%"))
                 {
                     IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
-                    dbCommand.CommandText = string.Format("SELECT rno_interne FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", (object)Table, (object)VNoInterne?.Replace("'", "''"));
+                    dbCommand.CommandText = string.Format("SELECT rno_interne FROM mappage WHERE nomtable = '{0}' AND vno_interne = '{1}'", Table, VNoInterne?.Replace("'", "''"));
                     try
                     {
                         object obj = dbCommand.ExecuteScalar();
@@ -353,7 +353,7 @@ namespace RenviNex.Replication
                             }
                             else
                             {
-                                throw new UEG_Exception((uint)16777390, Table);
+                                throw new UEG_Exception(16777390, Table);
                             }
                             return this._ReturnRNoInterne(champ, obj.ToString(), Table, hNo);
                         }
@@ -361,7 +361,7 @@ namespace RenviNex.Replication
                     }
                     catch (Exception ex)
                     {
-                        throw new UEG_Exception(ex, (uint)16777219, new object[] { dbCommand.CommandText });
+                        throw new UEG_Exception(ex, 16777219, new object[] { dbCommand.CommandText });
                     }
                 }
                 return VNoInterne;
@@ -377,11 +377,11 @@ namespace RenviNex.Replication
                     return;
                 }
                 IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
-                dbCommand.CommandText = string.Format("SELECT rno_interne, vno_interne FROM mappage WHERE nomtable = '{0}'", (object)Table);
+                dbCommand.CommandText = string.Format("SELECT rno_interne, vno_interne FROM mappage WHERE nomtable = '{0}'", Table);
                 try
                 {
                     Dictionary<string, string> dicMappage = new Dictionary<string, string>();
-                    using (IDataReader dataReader = (IDataReader)new DataZalvaren(dbCommand.ExecuteReader()))
+                    using (IDataReader dataReader = new DataZalvaren(dbCommand.ExecuteReader()))
                     {
                         while (dataReader.Read())
                         {
@@ -400,7 +400,7 @@ namespace RenviNex.Replication
                 }
                 catch (Exception ex)
                 {
-                    throw new UEG_Exception(ex, (uint)16777219, new object[] { dbCommand.CommandText });
+                    throw new UEG_Exception(ex, 16777219, new object[] { dbCommand.CommandText });
                 }
             }
         }
@@ -414,11 +414,11 @@ namespace RenviNex.Replication
                     return Numeros;
                 }
                 IDbCommand dbCommand = this._Operation._SqlConnection.CreateCommand();
-                dbCommand.CommandText = string.Format("SELECT rno_interne, vno_interne FROM mappage WHERE nomtable = '{0}'", (object)Table);
+                dbCommand.CommandText = string.Format("SELECT rno_interne, vno_interne FROM mappage WHERE nomtable = '{0}'", Table);
                 try
                 {
                     Dictionary<string, string> dicMappage = new Dictionary<string, string>();
-                    using (IDataReader dataReader = (IDataReader)new DataZalvaren(dbCommand.ExecuteReader()))
+                    using (IDataReader dataReader = new DataZalvaren(dbCommand.ExecuteReader()))
                     {
                         while (dataReader.Read())
                         {
@@ -434,7 +434,7 @@ namespace RenviNex.Replication
                 }
                 catch (Exception ex)
                 {
-                    throw new UEG_Exception(ex, (uint)16777219, new object[] { dbCommand.CommandText });
+                    throw new UEG_Exception(ex, 16777219, new object[] { dbCommand.CommandText });
                 }
             }
         }
@@ -446,7 +446,7 @@ namespace RenviNex.Replication
             {
                 if (!hNo.Add(No))
                 {
-                    throw new UEG_Exception((uint)16777390, No);
+                    throw new UEG_Exception(16777390, No);
                 }
                 No = dicMappage[No];
             }
@@ -522,7 +522,7 @@ namespace RenviNex.Replication
             IDataReader dataReader = (IDataReader)null;
             try
             {
-                dataReader = (IDataReader)new DataZalvaren(dbCommand.ExecuteReader());
+                dataReader = new DataZalvaren(dbCommand.ExecuteReader());
                 while (dataReader.Read())
                 {
                      var key = $"{dataReader.GetString(0)}-{NUR}-{_Operation._Environment.Daemon.Licence.LicenceID}";

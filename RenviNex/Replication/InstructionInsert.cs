@@ -57,7 +57,7 @@ namespace RenviNex.Replication
             stringBuilder.Append(" (");
             foreach (Field field in (CollectionBase)this._Fields)
             {
-                stringBuilder.AppendFormat("{0} ,", (object)field.Champ);
+                stringBuilder.AppendFormat("{0} ,", field.Champ);
             }
 
             stringBuilder = stringBuilder.Remove(stringBuilder.Length - 2, 2);
