@@ -572,7 +572,7 @@ CREATE OR REPLACE VIEW _view_d_entmail_retours AS
 
 -- Mobile number in international form (+indicatif) for SMS, NULL if the number is not a mobile (06/07 in France, 04 in Belgium, 10 digits).
 CREATE OR REPLACE FUNCTION getValidTelForSms(text, bigint) RETURNS text LANGUAGE sql STABLE AS $$
-    SELECT CASE WHEN t ~ CASE (SELECT indicatif FROM pays WHERE no_pays = $2) WHEN '32' THEN '^04[0-9]{8}$' ELSE '^0[67][0-9]{8}$' END THEN '+' || COALESCE((SELECT indicatif FROM pays WHERE no_pays = $2), '33') || substr(t, 2)
+    SELECT CASE WHEN t ~ CASE ind WHEN '32' THEN '^04[0-9]{8}$' ELSE '^0[67][0-9]{8}$' END THEN '+' || COALESCE(ind, '33') || substr(t, 2)
                 WHEN t ~ '^\+[0-9]{10,14}$' THEN t END
-    FROM (SELECT regexp_replace(COALESCE($1, ''), '[ .()-]', '', 'g') AS t) x
+    FROM (SELECT regexp_replace(COALESCE($1, ''), '[ .()-]', '', 'g') AS t, (SELECT indicatif FROM pays WHERE no_pays = $2) AS ind) x
 $$;
