@@ -272,23 +272,18 @@ namespace upgrade_db
                         PostgreSqlUtils.ClosePgHba(PgHbaPath);
                     }
                 }
-                catch (Exception ex)
+                finally
                 {
                     //Arrêt du serveur Postgre
                     ServiceUtils_Interne.StopService(ServiceName);
                     //Démarrage du serveur Postgre
                     ServiceUtils_Interne.StartService(ServiceName);
-                    throw ex;
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            //Arrêt du serveur Postgre
-            ServiceUtils_Interne.StopService(ServiceName);
-            //Démarrage du serveur Postgre
-            ServiceUtils_Interne.StartService(ServiceName);
 
         }
 
