@@ -168,8 +168,15 @@ namespace TemplateRecord.Block
         protected virtual void DeletingData(Traitment DeleteTraitment, object[] reference, object[] Quarantaine)
         {
             Instructions Instructions = new Instructions();
-            EventArgMetier em = EvCreationMetierDirect != null ? new EventArgMetier() : new EventArtMetierTraitement(new ContexteFrontEnd(DeleteTraitment));
-            if (EvCreationMetierDirect != null) EvCreationMetierDirect(this, em); else EvCreationMetierTraitement(this, (EventArtMetierTraitement)em);
+            EventArgMetier em;
+            if (EvCreationMetierDirect != null)
+                EvCreationMetierDirect(this, em = new EventArgMetier());
+            else
+            {
+                EventArtMetierTraitement metiertraitement = new EventArtMetierTraitement(new ContexteFrontEnd(DeleteTraitment));
+                EvCreationMetierTraitement(this, metiertraitement);
+                em = metiertraitement;
+            }
             _Metier = em.Metier;
 
             for (int i = 0; i < reference.Length; i++)
