@@ -425,7 +425,7 @@ namespace RepDaemon
                 {
                     slot.SendPacket(BroadcastTraitment, VNWPacket.BuildNotice(NoticeMsg, Convert.ToString(NoticeData)));
                 }
-                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+                catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is ArgumentException) // ArgumentException : flux d'un client qui vient de se déconnecter
                 {
                     BroadcastTraitment.Logs.Warning(ex);
                 }
