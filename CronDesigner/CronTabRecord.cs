@@ -163,13 +163,13 @@ namespace CronDesigner
         {
             _Libelle.Text = SqlDatas[0];
             _Args = SqlDatas[2];
+            _NoProfil = SqlDatas[5];
             _Editeur = null;
             _Operation.Text = SqlDatas[1];
             ChoisitEditeur();
             CronTabOptions o = (CronTabOptions)int.Parse(SqlDatas[3]);
             _Options.RawValue = Enum.GetValues(typeof(CronTabOptions)).Cast<CronTabOptions>().Where(f => (o & f) != 0).Cast<object>().ToArray();
             _Service.SelectedItem = _Service.Items.Cast<Service>().FirstOrDefault(x => x.No == SqlDatas[4]);
-            _NoProfil = SqlDatas[5];
             _SendReportTo.Text = SqlDatas[6];
             for (int i = 0; i < _Dates.Length; i++)
                 _Dates[i].Text = SqlDatas[7 + i];

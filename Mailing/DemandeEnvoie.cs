@@ -64,7 +64,7 @@ namespace Mailing
 
 		private void vButtonTemplate2_Click(object sender, EventArgs e)
 		{
-			if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(IOLicence.CSTRights.Mailing_Annuler_Envoi) )
+			if (!LienSGBDM.SGBDM.Replicateur.CurrentRights.ContainsAll(IOLicence.CSTRights.ENVOIE_SMS) )
 			{
 				MessageBox.Show(FindForm(), LoadResources.LoadPack.Translate("Vous n'avez pas le droit de poster des SMS/MessageMobile."), LoadResources.LoadPack.Translate("Droits"), MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return;

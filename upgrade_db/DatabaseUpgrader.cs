@@ -17,7 +17,7 @@ namespace upgrade_db
     public class DatabaseUpgrader
     {
         const string Utilisateur = "postgres";
-        const string MotDePasse = "postgres";
+        static readonly string MotDePasse = Environment.GetEnvironmentVariable("PGPASSWORD") ?? "postgres";
         static readonly bool EstWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         class Installation

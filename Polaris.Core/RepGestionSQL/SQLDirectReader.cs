@@ -97,6 +97,14 @@ namespace RepGestionSQL
             using (IDbCommand Command = SQLConnection.CreateCommand())
             {
                 Command.CommandText = Query.Sql;
+                if (Query.Parametres != null)
+                    foreach (KeyValuePair<string, object> Parametre in Query.Parametres)
+                    {
+                        IDbDataParameter P = Command.CreateParameter();
+                        P.ParameterName = Parametre.Key;
+                        P.Value = Parametre.Value;
+                        Command.Parameters.Add(P);
+                    }
                 switch (Query.Type)
                 {
                     case TypeQuery.Scalaire:

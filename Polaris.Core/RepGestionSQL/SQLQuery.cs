@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 
 namespace RepGestionSQL
@@ -18,6 +19,8 @@ namespace RepGestionSQL
         public readonly int UID;
         public readonly TypeQuery Type;
         public readonly string Sql;
+        // Valeurs des paramètres @nom de la requête.
+        public readonly IDictionary<string, object> Parametres;
 
         public SQLQuery(int UID, string Sql)
             : this(UID, TypeQuery.Lecture, Sql)
@@ -29,6 +32,12 @@ namespace RepGestionSQL
             this.UID = UID;
             this.Type = Type;
             this.Sql = Sql;
+        }
+
+        public SQLQuery(int UID, string Sql, IDictionary<string, object> Parametres)
+            : this(UID, TypeQuery.Lecture, Sql)
+        {
+            this.Parametres = Parametres;
         }
     }
 

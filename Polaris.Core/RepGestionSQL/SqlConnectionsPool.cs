@@ -46,13 +46,13 @@ namespace RepGestionSQL
                 Pooling = false,
                 CommandTimeout = 0,
             };
-            CloseConnections(null);
             lock (_SyncSchema)
             {
                 DbURL = u;
                 _ConnectionString = b.ConnectionString;
                 _BaseSchema = null;
             }
+            CloseConnections(null);
         }
 
         public IDbConnection GetConnection(ProgressTraitment Traitment, int Timeout = -1)

@@ -273,10 +273,10 @@ namespace RenviNex.Replication
 					}
 
 					string ConditionArticle = string.Format("a.no_magasin = '{0}' AND m.no_marque = '{1}' AND m.no_sous_famille = '{2}' AND m.no_categorie1 = '{3}' AND m.no_categorie2 = '{4}' AND m.no_categorie3 = '{5}' AND m.no_categorie4 = '{6}' AND c.no_niveau1 = '{7}' AND c.no_niveau2 = '{8}' AND c.no_niveau3 = '{9}' AND c.no_niveau4 = '{10}' AND f.no_famille = '{11}' AND f.no_rayon = '{12}'"
-					                                        , this.Fields.ValeurChamp("no_magasin"), this.Fields.ValeurChamp("no_marque"), this.Fields.ValeurChamp("no_sous_famille")
+					                                        , Array.ConvertAll(new string[] { this.Fields.ValeurChamp("no_magasin"), this.Fields.ValeurChamp("no_marque"), this.Fields.ValeurChamp("no_sous_famille")
 					                                        , this.Fields.ValeurChamp("no_categorie1"), this.Fields.ValeurChamp("no_categorie2"), this.Fields.ValeurChamp("no_categorie3"), this.Fields.ValeurChamp("no_categorie4")
 					                                        , this.Fields.ValeurChamp("no_niveau1"), this.Fields.ValeurChamp("no_niveau2"), this.Fields.ValeurChamp("no_niveau3"), this.Fields.ValeurChamp("no_niveau4")
-					                                        , this.Fields.ValeurChamp("no_famille"), this.Fields.ValeurChamp("no_rayon"));
+					                                        , this.Fields.ValeurChamp("no_famille"), this.Fields.ValeurChamp("no_rayon") }, Valeur => Valeur.Replace("'", "''")));
 
 					string Sql = "";
 
@@ -305,7 +305,7 @@ namespace RenviNex.Replication
 						if (Element != 0 && (InfoPlan.NiveauDetail & Element) != 0 && Element != ElementDeSaisie.Taille)
 						{
 							string Champ = TagNInterne.Return(InfoPlan.NiveauDetail & Element);
-							Condition += string.Format(" AND {0} = '{1}'", Champ, this.Fields.ValeurChamp(Champ));
+							Condition += string.Format(" AND {0} = '{1}'", Champ, this.Fields.ValeurChamp(Champ).Replace("'", "''"));
 						}
 					}
 

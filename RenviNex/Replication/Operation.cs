@@ -980,11 +980,6 @@ namespace RenviNex.Replication
                     DejaTraitee = false;
                     _OperationProgressTraitment = OperationTraitment;
 
-                    #region Réinitialisation des maximums de champs qui concernent le contexte d'opération
-                    _EspaceOperation._DicInfoTableMax.Clear();
-                    _EspaceOperation._DicInfoCodeMax.Clear();
-                    #endregion
-
                     #region "Dé-positionnement des flags ModifierOAetID et NeSauvegardePasCommeDerniere"
                     _Job.F &= ~OperationFlag.ModifierOAetID;
                     _Job.F &= ~OperationFlag.NeSauvegardePasCommeDerniere;

@@ -55,12 +55,15 @@ namespace RenviNex.Utilitaires
                     }
                 }
                 var Pool = RepEnv.Daemon.SqlPool;
+                // Chaque argument (ou chaque numéro d'une liste) passe en paramètre de la requête.
+                var Parametres = new Dictionary<string, object>();
+                string[] NomsParametres = Args.Select((Arg, i) => string.Join(",", Arg.Split(',').Select((Valeur, j) => { Parametres["p" + i + "_" + j] = long.Parse(Valeur); return "@p" + i + "_" + j; }))).ToArray();
                 var Query = new SQLQuery[]
                                             {
                                                 new SQLQuery(0, string.Format("SET geqo_threshold = {0}",12)),
                                                 new SQLQuery(1, string.Format("SET join_collapse_limit = {0}",Math.Max(8,estimatedJointSize))),
                                                 new SQLQuery(2, string.Format("SET from_collapse_limit = {0}",Math.Max(8,estimatedJointSize))),
-                                                new SQLQuery(3, string.Format(TypeInfos.SqlQuery, Args))
+                                                new SQLQuery(3, string.Format(TypeInfos.SqlQuery.Replace("'{", "{").Replace("}'", "}"), NomsParametres), Parametres)
                                             };
                 var DirectReader = new SQLDirectReader(Pool, Query);
                 DirectReader.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult SqlDataResult)

@@ -81,6 +81,16 @@ namespace Polaris.Tests
                 System.Threading.Thread.Sleep(1000);
                 Assert.False(ouverte.ContainHasBeenModified());
             }
+            // la tâche d'un autre profil, sans destinataire : son éditeur reçoit le profil de la tâche
+            F.Sql($"UPDATE crontab SET no_profil = '20012', args = '{args.ToXml().Replace("'", "''")}' WHERE no_crontab = '{no}'");
+            CronTabRecord autre = new CronTabRecord();
+            using (VForm w = autre.CreateRecordWindow(null))
+            {
+                autre.LoadData(no);
+                for (DateTime fin = DateTime.Now.AddSeconds(15); !w.Visible && DateTime.Now < fin; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                Assert.Equal("20012", SerializableXml<CronArgsBon>.LoadFromXML(autre.Tache().Config).ReportOptions.Destinataires);
+            }
         }
 
         [Fact]

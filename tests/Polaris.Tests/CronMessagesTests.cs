@@ -122,7 +122,7 @@ namespace Polaris.Tests
             File.WriteAllText(piece, "chiffres du jour");
             string depot = Path.Combine(F.Dossier, "depot");
             UMessage msg = new UMessage { Subject = "Bilan {y}", BigBody = "<p>Bonjour</p>", SmallBody = "Votre bilan est prêt" };
-            msg.AddRecipients($"client@exemple.test;autre@exemple.test (Autre client);sms://06 12 34 56 78;ftp://u:p@127.0.0.1:{F.Ftp}/;{depot};imsg://vendeur");
+            msg.AddRecipients($"client@exemple.test;mail://sans-arobase;autre@exemple.test (Autre client);sms://06 12 34 56 78;ftp://u:p@127.0.0.1:{F.Ftp}/;{depot};imsg://vendeur");
             msg.AddAttachment(UMessageAttachment.CreateFromFile(piece, "rapport.txt", "text/plain", false), "", UMessageAttachmentZipMethod.MODEZIP_NONE);
             using (ContexteReplicateur ctx = F.Ctx())
                 msg.Send(ctx);

@@ -148,10 +148,15 @@ namespace Polaris.Tests
                     job.NomDeTransation = nom;
                     F.Job(job);
                 }
+                RepJob marque = RepDaemonBase.NewJob(new InstructionInsert("marque", new[] { new Field("nom", "transaction") }));
+                marque.NomDeTransation = nom;
+                F.Job(marque);
                 Assert.Equal(0L, F.Count($"magasin WHERE code_magasin IN ({tr + 1}, {tr + 2})"));
                 RepMessage fin = F.Send(commit ? "COMMITTRANSACTION" : "ROLLBACKTRANSACTION", nom);
                 Assert.Equal(RepMessage.CodeRéponse.TraitementOk, fin.AnswerCode);
                 Assert.Equal(commit ? 2L : 0L, F.Count($"magasin WHERE code_magasin IN ({tr + 1}, {tr + 2})"));
+                if (commit)   // le maximum des magasins, écrit avant la marque, est gardé
+                    Assert.Equal(F.Sql($"SELECT no_magasin FROM magasin WHERE code_magasin = {tr + 2}"), F.Sql("SELECT max_no_interne FROM maxtable WHERE nomtable = 'magasin'"));
                 if (!commit)
                     Assert.Equal(RepMessage.CodeRéponse.TraitementErreur, F.Send("COMMITTRANSACTION", nom).AnswerCode);
             }

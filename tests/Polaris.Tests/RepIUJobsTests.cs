@@ -148,11 +148,13 @@ namespace Polaris.Tests
         public void Photo_TelechargeeDuParentEtGardeeALaTaille()
         {
             long no = (5L << 14) + 11;
+            string png;
             using (Bitmap b = new Bitmap(400, 200))
             using (MemoryStream m = new MemoryStream())
             {
                 b.Save(m, System.Drawing.Imaging.ImageFormat.Png);
-                F.Sql($"INSERT INTO photo (no_photo, data) VALUES ({no}, '{Convert.ToBase64String(m.ToArray())}')");
+                png = Convert.ToBase64String(m.ToArray());
+                F.Sql($"INSERT INTO photo (no_photo, data) VALUES ({no}, '{png}')");
             }
             RepDaemonBase.Exec(F.EnfantCs, $"INSERT INTO photo (no_photo, data) VALUES ({no}, '')");
             using (ContexteReplicateur ctx = F.Enfant.CreateContext(new ProgressTraitment()))
@@ -163,6 +165,8 @@ namespace Polaris.Tests
                     Assert.Equal(new Size(128, 64), i.Size);
                 Assert.Equal(f, new PhotoHelper(ctx, no, PhotoSize.SMALL).GetSafePhotoFilename(ctx));
                 Assert.Null(new PhotoHelper(ctx, no + 16384, PhotoSize.SMALL).GetSafePhotoFilename(ctx));
+                // la photo donnée par l'appelant est décodée et rangée sans lecture de la base
+                Assert.True(File.Exists(new PhotoHelper(ctx, no + 32768).RappatriementDepuisBase(ctx, png)));
             }
             Assert.Equal("", F.Sql($"SELECT data FROM photo WHERE no_photo = {no}"));   // le parent l'a mise sur son disque
         }

@@ -223,7 +223,7 @@ namespace norroZo.IMail {
                         MailMessage mess = new MailMessage();
                         foreach (string recipient in destAddrMail) {
                             string destAdr = CleanRecipient(recipient);
-                            if (destAdr != "")
+                            if (destAdr != "" && GetMailAddress(destAdr) != null)
                                 mess.To.Add(GetMailAddress(destAdr));
                         }
                         if (mess.To.Count > 0) {
@@ -242,7 +242,8 @@ namespace norroZo.IMail {
                             while (rec.Count > 0 && mess.To.Count < adddrLimit) {
                                 string recipient = rec.Dequeue();
                                 destAddrMail.Add(recipient);
-                                mess.To.Add(UMessageMAIL.GetMailAddress(recipient.Replace("mail://", "")));
+                                if (UMessageMAIL.GetMailAddress(recipient.Replace("mail://", "")) != null)
+                                    mess.To.Add(UMessageMAIL.GetMailAddress(recipient.Replace("mail://", "")));
                             }
                             foreach (UMessageAttachment file in msg.Attachements) {
                                 string path = ctx.Daemon.Config.ZonePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + "xfers" + Path.DirectorySeparatorChar + file.DataFilename;

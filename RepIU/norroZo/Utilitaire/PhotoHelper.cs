@@ -169,50 +169,50 @@ namespace norroZo.Utilitaire
 				ctx.SQLReader( $"SELECT data FROM photo WHERE no_photo = {_NoPhoto}" , ( row) => {
 					data = row.DataReader.GetString( 0 );
 				} );
+			}
 
-				// Si il y a une photo encodée en base64
-				if( data != "" && data != null )
+			// Si il y a une photo encodée en base64
+			if( data != "" && data != null )
+			{
+				// on s'assure que la photo n'existe pas sous un format quelconque -> idéal pour éviter les bugs!
+				Delete();
+
+				// Décoder la photo
+				var raw = Convert.FromBase64String( data );
+
+				using( Image image = Image.FromStream( new MemoryStream( raw ) ) )
 				{
-					// on s'assure que la photo n'existe pas sous un format quelconque -> idéal pour éviter les bugs!
-					Delete();
-
-					// Décoder la photo
-					var raw = Convert.FromBase64String( data );
-
-					using( Image image = Image.FromStream( new MemoryStream( raw ) ) )
-					{
-						// Récupérer le type de l'extension
-						string extension = ".jpg";
-						foreach( var encoder in ImageCodecInfo.GetImageEncoders().Where( x => x.FormatID == image.RawFormat.Guid ).FirstOrDefault().FilenameExtension.Split( ';' ) ) {
-							extension = encoder.Substring( 1 ).ToLower();
-							break;
-						}
-
-						// Sauver la photo
-						pathImage = Path.Combine( Original.PhotoPath , Original.BaseName + extension );
-						using( FileStream file = File.Create( pathImage ) ) {
-							file.Write( raw , 0 , raw.Length );
-						}
+					// Récupérer le type de l'extension
+					string extension = ".jpg";
+					foreach( var encoder in ImageCodecInfo.GetImageEncoders().Where( x => x.FormatID == image.RawFormat.Guid ).FirstOrDefault().FilenameExtension.Split( ';' ) ) {
+						extension = encoder.Substring( 1 ).ToLower();
+						break;
 					}
 
-					// Effacer la photo
-					if( TriggerOFF ) {
-						ctx.Transaction( true );
-						try {
-							//STATIQUE : table photo
-							ctx.SQLReader( "ALTER TABLE photo DISABLE TRIGGER USER" );
-							ctx.SQLReader( $"UPDATE photo SET data = '' WHERE no_photo = {_NoPhoto}" );
-							ctx.SQLReader( "ALTER TABLE photo ENABLE TRIGGER USER" );
-							ctx.Commit();
-						}
-						catch {
-							ctx.RollBack();
-							throw;
-						}
+					// Sauver la photo
+					pathImage = Path.Combine( Original.PhotoPath , Original.BaseName + extension );
+					using( FileStream file = File.Create( pathImage ) ) {
+						file.Write( raw , 0 , raw.Length );
 					}
-					else { //STATIQUE : table photo
+				}
+
+				// Effacer la photo
+				if( TriggerOFF ) {
+					ctx.Transaction( true );
+					try {
+						//STATIQUE : table photo
+						ctx.SQLReader( "ALTER TABLE photo DISABLE TRIGGER USER" );
 						ctx.SQLReader( $"UPDATE photo SET data = '' WHERE no_photo = {_NoPhoto}" );
+						ctx.SQLReader( "ALTER TABLE photo ENABLE TRIGGER USER" );
+						ctx.Commit();
 					}
+					catch {
+						ctx.RollBack();
+						throw;
+					}
+				}
+				else { //STATIQUE : table photo
+					ctx.SQLReader( $"UPDATE photo SET data = '' WHERE no_photo = {_NoPhoto}" );
 				}
 			}
 			return pathImage;
