@@ -9,6 +9,7 @@ namespace RenviNex.Replication
 	using RepCommon;
 	using RepGestionSQL;
 	using Npgsql;
+	using TemplateObjet.API;
 
 	/// <summary>
 	/// Mise à jour des plans d'achat.
@@ -276,7 +277,7 @@ namespace RenviNex.Replication
 					                                        , Array.ConvertAll(new string[] { this.Fields.ValeurChamp("no_magasin"), this.Fields.ValeurChamp("no_marque"), this.Fields.ValeurChamp("no_sous_famille")
 					                                        , this.Fields.ValeurChamp("no_categorie1"), this.Fields.ValeurChamp("no_categorie2"), this.Fields.ValeurChamp("no_categorie3"), this.Fields.ValeurChamp("no_categorie4")
 					                                        , this.Fields.ValeurChamp("no_niveau1"), this.Fields.ValeurChamp("no_niveau2"), this.Fields.ValeurChamp("no_niveau3"), this.Fields.ValeurChamp("no_niveau4")
-					                                        , this.Fields.ValeurChamp("no_famille"), this.Fields.ValeurChamp("no_rayon") }, Valeur => Valeur.Replace("'", "''")));
+					                                        , this.Fields.ValeurChamp("no_famille"), this.Fields.ValeurChamp("no_rayon") }, FormatString.SqlEscape));
 
 					string Sql = "";
 
@@ -305,7 +306,7 @@ namespace RenviNex.Replication
 						if (Element != 0 && (InfoPlan.NiveauDetail & Element) != 0 && Element != ElementDeSaisie.Taille)
 						{
 							string Champ = TagNInterne.Return(InfoPlan.NiveauDetail & Element);
-							Condition += string.Format(" AND {0} = '{1}'", Champ, this.Fields.ValeurChamp(Champ).Replace("'", "''"));
+							Condition += string.Format(" AND {0} = '{1}'", Champ, FormatString.SqlEscape(this.Fields.ValeurChamp(Champ)));
 						}
 					}
 

@@ -57,13 +57,23 @@ namespace RenviNex.Utilitaires
                 var Pool = RepEnv.Daemon.SqlPool;
                 // Chaque argument (ou chaque numéro d'une liste) passe en paramètre de la requête.
                 var Parametres = new Dictionary<string, object>();
-                string[] NomsParametres = Args.Select((Arg, i) => string.Join(",", Arg.Split(',').Select((Valeur, j) => { Parametres["p" + i + "_" + j] = long.Parse(Valeur); return "@p" + i + "_" + j; }))).ToArray();
+                string[] NomsParametres = new string[Args.Length];
+                for (int i = 0; i < Args.Length; i++)
+                {
+                    string[] Valeurs = Args[i].Split(',');
+                    for (int j = 0; j < Valeurs.Length; j++)
+                    {
+                        Parametres["p" + i + "_" + j] = long.Parse(Valeurs[j]);
+                        Valeurs[j] = "@p" + i + "_" + j;
+                    }
+                    NomsParametres[i] = string.Join(",", Valeurs);
+                }
                 var Query = new SQLQuery[]
                                             {
                                                 new SQLQuery(0, string.Format("SET geqo_threshold = {0}",12)),
                                                 new SQLQuery(1, string.Format("SET join_collapse_limit = {0}",Math.Max(8,estimatedJointSize))),
                                                 new SQLQuery(2, string.Format("SET from_collapse_limit = {0}",Math.Max(8,estimatedJointSize))),
-                                                new SQLQuery(3, string.Format(TypeInfos.SqlQuery.Replace("'{", "{").Replace("}'", "}"), NomsParametres), Parametres)
+                                                new SQLQuery(3, string.Format(TypeInfos.SqlQuery, NomsParametres), Parametres)
                                             };
                 var DirectReader = new SQLDirectReader(Pool, Query);
                 DirectReader.DatasTraitment += delegate (SQLDirectReader Reader, SQLReaderResult SqlDataResult)
@@ -111,7 +121,7 @@ namespace RenviNex.Utilitaires
 
         public enum Queries
         {
-            [SqlQuery("SELECT * FROM article WHERE no_magasin = '{0}' AND no_article = '{1}'")]
+            [SqlQuery("SELECT * FROM article WHERE no_magasin = {0} AND no_article = {1}")]
             [Description("Stock pour la taille {1} et le magasin {0}")]
             StockTailleMagasin,
 

@@ -157,10 +157,11 @@ namespace Polaris.Tests
             DemandeEnvoie d1 = demande();
             Assert.Contains("2 point(s) SMS prémium(s) pour 2 client(s)", Ctl<Control>(d1, "vLabel1").Text);
             // le droit d'annuler ne suffit pas pour poster
+            Rights droits = SGBDM.Replicateur.CurrentRights;
             SGBDM.Replicateur.CurrentRights = new Rights { Masque = CSTRights.Mailing_Annuler_Envoi };
             Clic(d1, "vButtonTemplate2", () => _Boites.Count > 0);
             Assert.Equal(new[] { "Droits" }, _Boites);
-            SGBDM.Replicateur.CurrentRights = new Rights { Masque = CSTRights.ENVOIE_SMS | CSTRights.Mailing_Annuler_Envoi | CSTRights.Desabo };
+            SGBDM.Replicateur.CurrentRights = droits;
             Clic(d1, "vButtonTemplate2", () => _Boites.Count > 0);
             Assert.Equal(new[] { "Stop" }, _Boites);
             Assert.Equal(SendSMS.StatutTravail.Nouveau, sms.SetObtenirTravail(ctx, t.id_travail).statut);

@@ -223,8 +223,9 @@ namespace norroZo.IMail {
                         MailMessage mess = new MailMessage();
                         foreach (string recipient in destAddrMail) {
                             string destAdr = CleanRecipient(recipient);
-                            if (destAdr != "" && GetMailAddress(destAdr) != null)
-                                mess.To.Add(GetMailAddress(destAdr));
+                            MailAddress adresse = destAdr != "" ? GetMailAddress(destAdr) : null;
+                            if (adresse != null)
+                                mess.To.Add(adresse);
                         }
                         if (mess.To.Count > 0) {
                             System.Text.Encoding Enc = msg.Encoding;
@@ -242,8 +243,9 @@ namespace norroZo.IMail {
                             while (rec.Count > 0 && mess.To.Count < adddrLimit) {
                                 string recipient = rec.Dequeue();
                                 destAddrMail.Add(recipient);
-                                if (UMessageMAIL.GetMailAddress(recipient.Replace("mail://", "")) != null)
-                                    mess.To.Add(UMessageMAIL.GetMailAddress(recipient.Replace("mail://", "")));
+                                MailAddress adresse = UMessageMAIL.GetMailAddress(recipient.Replace("mail://", ""));
+                                if (adresse != null)
+                                    mess.To.Add(adresse);
                             }
                             foreach (UMessageAttachment file in msg.Attachements) {
                                 string path = ctx.Daemon.Config.ZonePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + "xfers" + Path.DirectorySeparatorChar + file.DataFilename;
